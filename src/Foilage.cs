@@ -1,0 +1,648 @@
+using BEPUphysics.DataStructures;
+using BEPUphysics.Entities;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Engine
+{
+    /// <summary>
+    /// Serialized per-tile foliage data, written by Optimize and read back by Loadfoilage in the
+    /// same tile order.
+    /// </summary>
+    public class FoilageData
+    {
+        public int numIndice;
+        public int numVertice;
+        public Int16[] indices;
+        public VertexFormatFoilage[] vertices;
+        public float radius;
+        public Vector3 center;
+        public Vector3 position;
+    }
+
+    /// <summary>
+    /// One grid tile of merged foliage. render holds one flag per view index, so qIndex must be 0
+    /// or 1.
+    /// </summary>
+    public class FoilageGrid
+    {
+        public bool[] render = new bool[2];
+        public int numIndice;
+        public int numVertice;
+        public Vector3 position;
+        public IndexBuffer indiceBuffer;
+        public VertexBuffer verticeBuff;
+        public BoundingSphere boundingSphere;
+    }
+
+    /// <summary>
+    /// Merges bush and grass patch instances into a 24 by 24 grid of static buffers, one draw call
+    /// per visible tile.
+    /// </summary>
+    public class Foilage
+    {
+        /// <summary>
+        /// Sized from xDim and zDim, which are static fields declared later; static initializers
+        /// have already run before this instance field is set.
+        /// </summary>
+        private FoilageGrid[] foilageGrid = new FoilageGrid[xDim*zDim];
+
+        private const bool UseGrid = true;
+        private const int NumModels = 2;
+
+        /// <summary>
+        /// Order must match modelTypes and the models array: index 0 is the bush, index 1 the grass
+        /// patch.
+        /// </summary>
+        public static string[] modelNames = new string[]
+        {
+            "bush",
+            "grasspatch",
+        };
+        private static WorldObject.ObjectType[] modelTypes = new WorldObject.ObjectType[]
+        {
+            WorldObject.ObjectType.Bush,
+            WorldObject.ObjectType.GrassPatch,
+        };
+        private static bool haveFoilage = false;
+        private static ModelInstance[] models = new ModelInstance[NumModels];
+
+        static int xDim = 24;
+        static int zDim = 24;
+        private static bool intialized = false;
+        private static bool bushInit = false;
+        private static bool grassPatchInit = false;
+        Texture2D texDiff;
+        Texture2D texNorm;
+        int numPrimitives;
+        int numVertices;
+        Int16[] indices;
+        VertexFormatFoilage[] vertices;
+        IndexBuffer indiceBuffer;
+        VertexBuffer verticeBuff;
+        VertexDeclaration vertexDeclaration;
+
+
+
+        List<Model> tmpModelList = new List<Model>();
+        List<Matrix> tmpTransformList = new List<Matrix>();
+        List<ModelInstance> tmpModelTypeList = new List<ModelInstance>();
+        List<WorldObject.ObjectType> tmpObjectTypeList = new List<WorldObject.ObjectType>();
+        /// <summary>
+        /// Vertices are baked into world space in Optimize, so every tile is drawn with this
+        /// identity world matrix.
+        /// </summary>
+        private static Matrix tmpWorld = Matrix.Identity;
+
+        FoilageData[] tmpFoilage;
+        public FoilageData[] GetFoilageGrid()
+        {
+            return tmpFoilage;
+        }
+
+        /// <summary>
+        /// Foilage
+        /// </summary>
+        /// <param name="e">The Foilager Object</param>
+
+        public void AddModel(WorldObject e)
+        {
+            
+
+            // The static flag makes the texture and model load happen once per process, not once
+            // per instance.
+            if (!intialized)
+            {
+                intialized = true;
+                vertexDeclaration = new VertexDeclaration(EngineGame.GetDevice(), VertexFormatFoilage.VertexElements);
+                texDiff = EngineGame.m_LevelAsset.Load<Texture2D>(@"textures\props\plants");
+                texNorm = EngineGame.m_LevelAsset.Load<Texture2D>(@"textures\props\plants_norm");
+                for (int i = 0; i < NumModels; i++)
+                {
+                    models[i].model = EngineGame.m_LevelAsset.Load<Model>(@"models\props\" + modelNames[i]);
+                    models[i].transforms = new Matrix[models[i].model.Bones.Count];
+                    models[i].model.CopyAbsoluteBoneTransformsTo(models[i].transforms);
+
+                    // Set up tags for mesh parts.
+                    foreach (ModelMesh mesh in models[i].model.Meshes)
+                    {
+                        mesh.Tag = new MeshTag();
+
+                        foreach (ModelMeshPart part in mesh.MeshParts)
+                        {
+                            part.Effect = EngineGame.MaterialEffect;
+                        }
+                    }
+                }
+            }
+
+            // Only objects with X and Z in 10000 to 20000 and Y in -1000 to 10000 are collected;
+            // everything else is dropped silently.
+            if(!(
+            e.transform.Translation.X < 10000 ||
+            e.transform.Translation.Y < -1000 ||
+            e.transform.Translation.Z < 10000 ||
+            e.transform.Translation.X > 20000 ||
+            e.transform.Translation.Y > 10000 ||
+            e.transform.Translation.Z > 20000))
+            {
+
+                if (e.Type == WorldObject.ObjectType.Bush)
+                {
+                    tmpModelList.Add(models[0].model);
+                    tmpTransformList.Add(e.transform);
+                    tmpObjectTypeList.Add(e.Type);
+                    
+                }
+
+                if (e.Type == WorldObject.ObjectType.GrassPatch)
+                {
+                    tmpModelList.Add(models[1].model);
+                    tmpTransformList.Add(e.transform);
+                    tmpObjectTypeList.Add(e.Type);
+
+                }
+            }
+            
+        }
+
+        /// <summary>
+        /// Builds the tile buffers from the collected instances and clears the lists; does nothing
+        /// when nothing was added.
+        /// </summary>
+        public void Optimize()
+        {
+            int i, j, k;
+            float x, z;
+
+            if (tmpModelList.Count > 0)
+            {
+                haveFoilage = true;
+            }
+            else
+            {
+                return;
+
+            }
+
+
+            numPrimitives = 0;
+            numVertices = 0;
+            List<int>[] parts = new List<int>[xDim * zDim];
+
+            tmpFoilage = new FoilageData[xDim * zDim];
+
+            // The names are swapped: upperBound collects the minimum position and lowerBound the
+            // maximum, starting from opposite extremes.
+            Vector3 upperBound = new Vector3(100000, 100000, 100000);
+            Vector3 lowerBound = new Vector3(-100000, -100000, -100000);
+            float tileLength, tileHeight, tileWidth;
+
+            Vector3 Pos;
+            
+
+            for (i = 0; i < tmpModelList.Count; i++)
+            {
+                Matrix tmpW = tmpTransformList[i];
+                Pos = tmpW.Translation;
+
+                if (Pos.X < upperBound.X) upperBound.X = Pos.X;
+                if (Pos.Y < upperBound.Y) upperBound.Y = Pos.Y;
+                if (Pos.Z < upperBound.Z) upperBound.Z = Pos.Z;
+
+                if (Pos.X > lowerBound.X) lowerBound.X = Pos.X;
+                if (Pos.Y > lowerBound.Y) lowerBound.Y = Pos.Y;
+                if (Pos.Z > lowerBound.Z) lowerBound.Z = Pos.Z;
+            }
+
+            // All three sizes are divided by xDim. With X from 10000 to 12400, each tile is 100
+            // wide and its half width is 50.
+            tileWidth = (lowerBound.X - upperBound.X) / xDim;
+            tileHeight = (lowerBound.Y - upperBound.Y) / xDim;
+            tileLength = (lowerBound.Z - upperBound.Z) / xDim;
+
+            float width = tileWidth / 2;
+            float length = tileLength / 2;
+            int num = 0;
+
+            // Tile centres sit half a tile inside the bounds. Float stepping can yield more or
+            // fewer than xDim*zDim cells, and the index loops below assume exactly that many. Zero
+            // extent gives a zero step, so the loop never ends.
+            for (x = upperBound.X + width; x < lowerBound.X; x += tileWidth)
+            {
+                for (z = upperBound.Z + length; z < lowerBound.Z; z += tileLength)
+                {
+                    foilageGrid[num] = new FoilageGrid();
+                    foilageGrid[num].render[0] = false;
+                    foilageGrid[num].render[1] = false;
+                    foilageGrid[num].position.X = x;
+                    foilageGrid[num].position.Y = upperBound.Y;
+                    foilageGrid[num].position.Z = z;
+
+
+                    tmpFoilage[num] = new FoilageData();
+                    tmpFoilage[num].numIndice = 0;
+                    tmpFoilage[num].numVertice = 0;
+                    tmpFoilage[num].position = foilageGrid[num].position;
+                    num++;
+                }
+            }
+            
+
+            num = 0;
+
+            // First pass only sizes each tile, so the arrays in the second pass can be allocated
+            // once.
+            for (i = 0; i < xDim; i++)
+            {
+                for (j = 0; j < zDim; j++)
+                {
+                    parts[num] = new List<int>();
+
+                    foilageGrid[num].numIndice = 0;
+                    foilageGrid[num].numVertice = 0;
+
+                    // First compute the sizes required.
+                    for (k = 0; k < tmpModelList.Count; k++)
+                    {
+                        // Strict comparisons, so an instance lying exactly on a tile edge,
+                        // including the outermost instances at the bounds, joins no tile.
+                        if (tmpTransformList[k].Translation.X > foilageGrid[num].position.X - width 
+                            && tmpTransformList[k].Translation.X < foilageGrid[num].position.X + width 
+                            && tmpTransformList[k].Translation.Z > foilageGrid[num].position.Z - length 
+                            && tmpTransformList[k].Translation.Z < foilageGrid[num].position.Z + length)
+                        {
+
+
+                            parts[num].Add(k);
+
+                            for (int l = 0; l < tmpModelList[k].Meshes.Count; l++)
+                            {
+
+                                // Only meshes whose name contains "foilage" are merged; other
+                                // meshes of the model are ignored.
+                                if (tmpModelList[k].Meshes[l].Name.Contains("foilage"))
+                                {
+                                    //number of indices in current mesh, as shorts
+                                    foilageGrid[num].numIndice +=
+                                        tmpModelList[k].Meshes[l].IndexBuffer.SizeInBytes / sizeof(Int16);
+
+                                    // Number of vertices in current mesh.
+                                    foilageGrid[num].numVertice +=
+                                        tmpModelList[k].Meshes[l].MeshParts[0].NumVertices;
+
+                                }
+                            }
+                        }
+                    }
+                    num++;
+                }
+            }
+
+            uint ui = 0;
+
+            num = 0;
+            for (i = 0; i < xDim; i++)
+            {
+                for (j = 0; j < zDim; j++)
+                {
+
+                    // Tiles with fewer than 2 indices get no buffers; Update and Draw check the
+                    // same threshold before using them.
+                    if (foilageGrid[num].numIndice < 2)
+                    {
+                        num++;
+                        continue;
+                    }
+
+
+                    int index = 0;
+                    int vertex = 0;
+
+
+                    indices = new Int16[foilageGrid[num].numIndice];
+                    vertices = new VertexFormatFoilage[foilageGrid[num].numVertice];
+
+                    tmpFoilage[num].numIndice = foilageGrid[num].numIndice;
+                    tmpFoilage[num].numVertice = foilageGrid[num].numVertice;
+                    tmpFoilage[num].indices = new Int16[foilageGrid[num].numIndice];
+                    tmpFoilage[num].vertices = new VertexFormatFoilage[foilageGrid[num].numVertice];
+
+                    // Add the verticies to the main buffer.
+                    for (int currPartCount = 0; currPartCount < parts[num].Count; currPartCount++)
+                    {
+                        int currPartNum = parts[num][currPartCount];
+
+
+
+                        Matrix[] tmpTransforms = new Matrix[tmpModelList[currPartNum].Bones.Count];
+                        tmpModelList[currPartNum].CopyAbsoluteBoneTransformsTo(tmpTransforms);
+                        
+
+                        // Cycle through each mesh part.
+                        for (int meshNum = 0; meshNum < tmpModelList[currPartNum].Meshes.Count; meshNum++)
+                        {
+
+                            if (tmpModelList[currPartNum].Meshes[meshNum].Name.Contains("foilage"))
+                            {
+
+
+
+                                int numIndices =
+                                    tmpModelList[currPartNum].Meshes[meshNum].IndexBuffer.SizeInBytes / sizeof(Int16);
+
+                                Int16[] tmpIndices = new Int16[numIndices];
+                                tmpModelList[currPartNum].Meshes[meshNum].IndexBuffer.GetData(tmpIndices);
+
+                                for (int ind = 0; ind < numIndices; ind++)
+                                {
+                                    // Indices are offset by the vertices already written to this
+                                    // tile. They are 16-bit, so a tile past 32767 vertices wraps
+                                    // and points at wrong vertices.
+                                    tmpFoilage[num].indices[index] = (Int16)(tmpIndices[ind] + vertex);
+                                    indices[index++] = (Int16)(tmpIndices[ind] + vertex);
+
+                                }
+
+                                int tmpNumVerticies = tmpModelList[currPartNum].Meshes[meshNum].MeshParts[0].NumVertices;
+
+                                VertexFormatIntermediate[] tmpVertices = new VertexFormatIntermediate[tmpNumVerticies];
+
+                                // The source vertices are read in the intermediate layout and only
+                                // position and the first UV are kept.
+                                tmpModelList[currPartNum].Meshes[meshNum].VertexBuffer.GetData(tmpVertices);
+
+                                // Retrieve the vertices into main memory, using a temporary buffer.
+                                for (int tm = 0; tm < tmpNumVerticies; tm++)
+                                {
+                                    vertices[vertex].pos = tmpVertices[tm].pos;
+                                    vertices[vertex].uv = tmpVertices[tm].uv0;
+
+                                    // The bone transform goes first, then the instance transform,
+                                    // giving world-space positions so tiles need no per-draw
+                                    // matrix.
+                                    Matrix w = tmpTransforms[tmpModelList[currPartNum].Meshes[meshNum].ParentBone.Index] *
+                                        tmpTransformList[currPartNum];
+                                    vertices[vertex].pos = Vector3.Transform(vertices[vertex].pos, w);
+
+                                    tmpFoilage[num].vertices[vertex] = vertices[vertex];
+                                    vertex++;
+                                    ui++;
+
+
+                                }
+                            }
+                        }
+
+                    }
+
+                    // Create our shared index buffer.
+                    foilageGrid[num].indiceBuffer = new IndexBuffer(
+                        EngineGame.GetDevice(),
+                        indices.Length * sizeof(Int16),
+                        BufferUsage.None,
+                        IndexElementSize.SixteenBits);
+
+                    // Create our shared vertex buffer.
+                    foilageGrid[num].verticeBuff = new VertexBuffer(
+                        EngineGame.GetDevice(),
+                        vertices.Length * VertexFormatFoilage.SizeInBytes,
+                        BufferUsage.None);
+
+                    // Set the index buffer data.
+                    foilageGrid[num].indiceBuffer.SetData(indices);
+
+                    // Set the vertex buffer data.
+                    foilageGrid[num].verticeBuff.SetData(vertices);
+
+                    // Create the bounding sphere.
+                    math.SphereFromDistantPoints(ref vertices, foilageGrid[num].numVertice, ref foilageGrid[num].boundingSphere);
+
+
+                    // Only the sphere is saved; Loadfoilage uses its centre as the tile position
+                    // for distance tests.
+                    tmpFoilage[num].radius = foilageGrid[num].boundingSphere.Radius;
+                    tmpFoilage[num].center = foilageGrid[num].boundingSphere.Center;
+
+                    num++;
+                }
+            }
+
+            tmpModelList.Clear();
+            tmpTransformList.Clear();
+            tmpObjectTypeList.Clear();
+
+                        
+            
+        }
+
+        /// <summary>
+        /// Rebuilds tiles from saved level data rather than from models. Array order must match the
+        /// x, z order Optimize used.
+        /// </summary>
+        public void Loadfoilage()
+        {
+
+            vertexDeclaration = new VertexDeclaration(EngineGame.GetDevice(), VertexFormatFoilage.VertexElements);
+            texDiff = EngineGame.m_LevelAsset.Load<Texture2D>(@"textures\props\plants");
+            texNorm = EngineGame.m_LevelAsset.Load<Texture2D>(@"textures\props\plants_norm");
+
+
+            FoilageData[] inFoilage = EngineGame.m_LevelAsset.Load<FoilageData[]>(@"level\foilagedata");
+
+
+            for (int n = 0; n < inFoilage.Length; ++n)
+            {
+                foilageGrid[n] = new FoilageGrid();
+                foilageGrid[n].render[0] = false;
+                foilageGrid[n].render[1] = false;
+                foilageGrid[n].position = inFoilage[n].center;
+                foilageGrid[n].numIndice = inFoilage[n].numIndice;
+                foilageGrid[n].numVertice = inFoilage[n].numVertice;
+
+                // Tiles with no indices keep null buffers and are skipped in Update by the index
+                // check.
+                if (foilageGrid[n].numIndice > 0)
+                {
+                    haveFoilage = true;
+
+                    foilageGrid[n].indiceBuffer = new IndexBuffer(
+                   EngineGame.GetDevice(),
+                   inFoilage[n].indices.Length * sizeof(Int16),
+                   BufferUsage.None,
+                   IndexElementSize.SixteenBits);
+
+                    // Create our shared vertex buffer.
+                    foilageGrid[n].verticeBuff = new VertexBuffer(
+                        EngineGame.GetDevice(),
+                        inFoilage[n].vertices.Length * VertexFormatFoilage.SizeInBytes,
+                        BufferUsage.None);
+
+                    // Set the index buffer data.
+                    foilageGrid[n].indiceBuffer.SetData(inFoilage[n].indices);
+
+                    // Set the vertex buffer data.
+                    foilageGrid[n].verticeBuff.SetData(inFoilage[n].vertices);
+
+                    // Create the bounding sphere.
+                    foilageGrid[n].boundingSphere = new BoundingSphere(inFoilage[n].center, inFoilage[n].radius);
+                }
+     
+                
+       
+
+            }
+
+
+        }
+
+
+        /// <summary>
+        /// Only resets the collection lists and always returns null.
+        /// </summary>
+        public WorldObject CreatObject(WorldObject e)
+        {
+
+            tmpTransformList.Clear();
+            tmpModelTypeList.Clear();
+            tmpObjectTypeList.Clear();
+            return null;
+        }
+
+        public void AddToPhysicsWorld(WorldObject e)
+        {
+        }
+
+        /// <summary>
+        /// Sets this view's render flag per tile: a tile is drawn if within 1800 units of the
+        /// camera and its bounding sphere meets the frustum.
+        /// </summary>
+        public void Update(GameTime gameTime, player playerRef, int qIndex)
+        {
+            if (!haveFoilage)
+                return;
+
+            int i = 0;
+            for (int x = 0; x < xDim; x++)
+            {
+                for (int z = 0; z < zDim; z++)
+                {
+                    foilageGrid[i].render[qIndex] = false;
+
+                    // Squared distance, compared with 1800 squared, saves a square root per tile.
+                    float dist = (playerRef.qBuffer[qIndex].pos - foilageGrid[i].position).LengthSquared();
+
+                    if (dist < 1800*1800 && foilageGrid[i].numIndice >= 2)
+                    {
+                        bool Hit = false;
+
+                        playerRef.qBuffer[qIndex].frustum.Intersects(ref foilageGrid[i].boundingSphere, out Hit);
+
+                        if (Hit)
+                        {
+                            foilageGrid[i].render[qIndex] = true;
+                            
+                        }
+
+
+                        
+
+                    }
+                    i++;
+                }
+
+            }
+
+        }
+
+
+        /// <summary>
+        /// Draws every flagged tile with shared foliage textures. Culling is disabled so both sides
+        /// of the leaf cards show.
+        /// </summary>
+        public void Draw(player playerRef, int qIndex, bool editable, RenderPass pass)
+        {
+            if (!haveFoilage)
+                return;
+
+            EngineGame.MaterialParams.propDiffuse1.SetValue(texDiff);
+            EngineGame.MaterialParams.propDiffuse2.SetValue(texNorm);
+            EngineGame.GetDevice().RenderState.CullMode = CullMode.None;
+            EngineGame.MaterialEffect.CurrentTechnique = EngineGame.MaterialParams.T_PropFoilage;
+            EngineGame.MaterialEffect.Begin();
+
+            for (int i = 0; i < EngineGame.MaterialParams.T_PropFoilage.Passes.Count; i++)
+            {
+                EffectPass pass2 = EngineGame.MaterialParams.T_PropFoilage.Passes[i];
+                pass2.Begin();
+
+                EngineGame.MaterialParams.matWorld.SetValue(tmpWorld);
+
+                int num = 0;
+
+                for (int x = 0; x < xDim; x++)
+                {
+                    for (int z = 0; z < zDim; z++)
+                    {
+
+                        if (foilageGrid[num].render[qIndex])
+                        {
+                            EngineGame.MaterialParams.matWorld.SetValue(tmpWorld);
+
+                            // Hook up the tile's geometry.
+                            EngineGame.GetDevice().Indices =
+                                foilageGrid[num].indiceBuffer;
+                            EngineGame.GetDevice().VertexDeclaration =
+                                vertexDeclaration;
+                            EngineGame.GetDevice().Vertices[0].SetSource(
+                                foilageGrid[num].verticeBuff,
+                                0,
+                                VertexFormatFoilage.SizeInBytes);
+
+                            // Submit the draw call.
+                            EngineGame.MaterialEffect.CommitChanges();
+                            EngineGame.GetDevice().DrawIndexedPrimitives(
+                                PrimitiveType.TriangleList,
+                                0,
+                                0,
+                                foilageGrid[num].numVertice,
+                                0,
+                                foilageGrid[num].numIndice / 3);
+
+                        }
+                        num++;
+
+                    }
+                }
+                pass2.End();
+            }
+            EngineGame.MaterialEffect.End();
+
+        }
+
+
+
+
+        public bool Callback(WorldObject e)
+        {
+            return true;
+        }
+
+        public Model GetModel()
+        {
+            return null;
+        }
+
+
+        public struct ModelInstance
+        {
+            public Model model;
+            public Matrix[] transforms;
+            public WorldObject.ObjectType woType;
+        }
+    }
+}
