@@ -8,13 +8,9 @@ namespace Engine
     using Microsoft.Xna.Framework.Content;
     using Microsoft.Xna.Framework.GamerServices;
     using Microsoft.Xna.Framework.Graphics;
-    using Microsoft.Xna.Framework.Design;
     using Microsoft.Xna.Framework.Input;
-    using Microsoft.Xna.Framework.Media;
 
     using BEPUphysics;
-    using BEPUphysics.BroadPhaseEntries.MobileCollidables;
-    using BEPUphysics.Settings;
 
     using SkinnedModel;
 

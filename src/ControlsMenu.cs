@@ -82,7 +82,7 @@ namespace Engine
         {
             if(MainIsParent)
             {
-                MenuMgr.MenuMoveTo(Menus.Main);
+                MenuMgr.MenuMoveTo(Menus.MainMenu);
             }
             else
             {

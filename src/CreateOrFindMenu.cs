@@ -57,7 +57,7 @@ namespace Engine
 
         void JoinMenuEntrySelected(object sender, PlayerIndexEventArgs e)
         {
-            MenuMgr.MenuMoveTo(Menus.GamersSignIn);
+            MenuMgr.MenuMoveTo(Menus.GamerSighIn);
         }
 
         void ConfirmSessionCreated(object sender, PlayerIndexEventArgs e)
@@ -67,7 +67,7 @@ namespace Engine
 
         void OnCancel(object sender, PlayerIndexEventArgs e)
         {
-            MenuMgr.MenuMoveTo(Menus.Main);
+            MenuMgr.MenuMoveTo(Menus.MainMenu);
         }
 
         public override void MakeActive()

@@ -111,9 +111,9 @@ namespace Engine
             {
                 // Start at a position just to one side of the menu.
                 Vector2 position = positions[playerNum];
-                // Slides left by up to 256 pixels on this screen and right by up to 512 otherwise;
+                // Slides left by up to 256 pixels while turning on and right by up to 512 otherwise;
                 // the offset is squared, so at TransitionPosition 0.5 it is 64 or 128.
-                if (AccMenuState == Menus.GamersSignIn)
+                if (AccMenuState == MenuState.TransitionOn)
                 {
                     position.X -= transitionOffset * 256;
                 }

@@ -322,7 +322,7 @@ namespace Engine
                 EngineGame.ThreadSaveHighScore();
             }
 
-            MenuMgr.MenuMoveTo(Menus.Main);
+            MenuMgr.MenuMoveTo(Menus.MainMenu);
         }
 
         // Get number from string array

@@ -51,7 +51,7 @@ namespace Engine
 
         void ContinueMenuEntrySelected(object sender, PlayerIndexEventArgs e)
         {
-            MenuMgr.MenuMoveTo(Menus.GamersSignIn);
+            MenuMgr.MenuMoveTo(Menus.GamerSighIn);
         }
 
         void SelectMapMenuEntrySelected(object sender, PlayerIndexEventArgs e)
@@ -65,7 +65,7 @@ namespace Engine
 
         void OnCancel(object sender, PlayerIndexEventArgs e)
         {
-            MenuMgr.MenuMoveTo(Menus.CreateFind);
+            MenuMgr.MenuMoveTo(Menus.CreateOrFind);
         }
 
         public override void MakeActive()

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics;
-using BEPUphysics.Entities.Prefabs;
 
 namespace Engine
 {

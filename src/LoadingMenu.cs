@@ -93,7 +93,7 @@ namespace Engine
                             // it should not try to catch up.
                             
                             EngineGame.LoadSystems();
-                            MenuMgr.MenuMoveTo(Menus.GamePlay);
+                            MenuMgr.MenuMoveTo(Menus.Game);
                             game.ResetElapsedTime();
                             EngineGame.StopVideo();
 

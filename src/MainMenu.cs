@@ -69,7 +69,7 @@ namespace Engine
         /// <param name="e"></param>
         void ConfirmSessionCreated(object sender, PlayerIndexEventArgs e)
         {
-            EngineGame.NetSession.PlayerJoinMatch(PlayerIndex.One);
+            EngineGame.NetSession.PlayerJoinMatch((int)PlayerIndex.One);
         }
 
         #endregion
@@ -222,7 +222,7 @@ namespace Engine
         void LiveMenuEntrySelected(object sender, PlayerIndexEventArgs e)
         {
             EngineGame.NetSession.SessionType = NetworkSessionType.PlayerMatch;
-            MenuMgr.MenuMoveTo(Menus.CreateFind);
+            MenuMgr.MenuMoveTo(Menus.CreateOrFind);
         }
 
 
@@ -238,14 +238,14 @@ namespace Engine
 
         void ProfileSignedInConfirm(object sender, PlayerIndexEventArgs e)
         {
-            MenuMgr.MenuMoveTo(Menus.CreateFind);
+            MenuMgr.MenuMoveTo(Menus.CreateOrFind);
         }
 
 
 
         void HighScoreMenuSelect(object sender, PlayerIndexEventArgs e)
         {
-            MenuMgr.MenuMoveTo(Menus.HighScoreMenu);
+            MenuMgr.MenuMoveTo(Menus.HighScore);
         }
 
         void OptionScreenMenu(object sender, PlayerIndexEventArgs e)

@@ -107,7 +107,7 @@ namespace Engine
             }
             else
             {
-                MenuMgr.MenuMoveTo(Menus.GamersSignIn);
+                MenuMgr.MenuMoveTo(Menus.GamerSighIn);
             }
             
         }
@@ -127,7 +127,7 @@ namespace Engine
 
         private void OnCancel(object sender, PlayerIndexEventArgs e)
         {
-            MenuMgr.MenuMoveTo(Menus.Main);
+            MenuMgr.MenuMoveTo(Menus.MainMenu);
         }
 
         public override void MakeActive()
@@ -137,7 +137,7 @@ namespace Engine
 
         void ConfirmSessionCreated(object sender, PlayerIndexEventArgs e)
         {
-            MenuMgr.MenuMoveTo(Menus.GamersSignIn);
+            MenuMgr.MenuMoveTo(Menus.GamerSighIn);
         }
     }
 }

@@ -7,25 +7,9 @@ using Microsoft.Xna.Framework.Input;
 
 using BEPUphysics;
 using BEPUphysics.Entities;
-using BEPUphysics.CollisionShapes;
-using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.CollisionTests;
-using BEPUphysics.Collidables;
-using BEPUphysics.Collidables.MobileCollidables;
-using BEPUphysics.NarrowPhaseSystems;
-using BEPUphysics.PhysicsDrawer;
 using BEPUphysics.DataStructures;
-using BEPUphysics.CollisionShapes.ConvertTransform;
-using BEPUphysics.MathExtensions;
-using BEPUphysics.Settings;
-using BEPUphysics.BroadPhaseEntries.MobileCollidables;
-using BEPUphysics.Constraints.SolverGroups;
-using BEPUphysics.Constraints.SingleEntity;
-using BEPUphysics.BroadPhaseSystems;
-using BEPUphysics.MathExtensions;
 using BEPUphysics.DataStructures;
 
-using Engine.Graphics;
 
 namespace Engine
 {

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 
 using BEPUphysics;
-using BEPUphysics.Character;
 
 namespace Engine
 {
@@ -577,7 +576,7 @@ namespace Engine
         }
         void ConfirmSessionFound(object sender, PlayerIndexEventArgs e)
         {
-            MenuMgr.MenuMoveTo(Menus.JoinSession);
+            MenuMgr.MenuMoveTo(Menus.Join);
         }
 
         /// <summary>
@@ -596,7 +595,7 @@ namespace Engine
             // Turn off all the screens and go back to the StartUpPage
             GameplayScreen.EndGamePlay();
             MenuMgr.HiddenAll();
-            MenuMgr.MakeActive(Menus.GamersSignIn);
+            MenuMgr.MakeActive(Menus.GamerSighIn);
             MenuMgr.SetMenuTransition(Menus.Background, MenuState.TransitionOn);
 
             // Pauses are cleared so the next match does not start paused.

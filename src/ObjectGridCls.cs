@@ -2,19 +2,12 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework; 
 using Microsoft.Xna.Framework.Graphics; 
 using BEPUphysics;
-using BEPUphysics.CollisionShapes;
-using BEPUphysics.CollisionShapes.MobileCollisionShapes;
-using BEPUphysics.MathExtensions;
-using BEPUphysics.PositionUpdating;
-using Microsoft.Xna.Framework.Graphics.PackedVector;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework; 
 using Microsoft.Xna.Framework.Content; 
 using Microsoft.Xna.Framework.Graphics; 
 using BEPUphysics; 
-using BEPUphysics.CollisionShapes; 
 using BEPUphysics.DataStructures;
-using BEPUphysics.MathExtensions; 
 
 namespace Engine 
 { 

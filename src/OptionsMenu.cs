@@ -177,7 +177,7 @@ namespace Engine
             //because if it was the main menu, this menu will lose focus
             if (MainIsParent)
             {
-                MenuMgr.MenuMoveTo(Menus.Main);
+                MenuMgr.MenuMoveTo(Menus.MainMenu);
             }
             //else we'll just close this menu and let the pause menu continue
             else

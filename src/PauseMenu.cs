@@ -302,13 +302,13 @@ namespace Engine
 
             if (EngineGame.m_Players[(int)EngineGame.controllingPlayer].score > 0)
             {
-                MenuMgr.MakeActive(Menus.HighScoreMenu);
+                MenuMgr.MakeActive(Menus.HighScore);
                 MenuMgr.SetMenuTransition(Menus.Background, MenuState.TransitionOn);
                 // check if high score
                 HighScoreMenu.newHighScore = EngineGame.m_Players[(int)EngineGame.controllingPlayer].score;
             }
             else
-                MenuMgr.MenuMoveTo(Menus.Main);
+                MenuMgr.MenuMoveTo(Menus.MainMenu);
 
             MenuMgr.SetMenuTransition(Menus.Background, MenuState.TransitionOn); // we will be in the background music menu
             EngineGame.m_Players[(int)e.PlayerIndex].m_IsPaused = false;

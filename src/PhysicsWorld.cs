@@ -582,7 +582,7 @@ namespace Engine
                 foreach (WorldObject o in ePhysicsObjectList)
                 {
                     // Only objects in the default state block movement.
-                    if (o.State == default(WorldObject.StateType))
+                    if (o.State == default(WorldObject.ObjectState))
                     {
                         foreach (ModelMesh m in o.GetModel().Meshes)
                         {
@@ -674,7 +674,7 @@ namespace Engine
 
                     foreach (WorldObject o in ePhysicsObjectList)
                     {
-                        if (o.State == default(WorldObject.StateType))
+                        if (o.State == default(WorldObject.ObjectState))
                         {
                             foreach (ModelMesh m in o.GetModel().Meshes)
                             {
@@ -769,8 +769,8 @@ namespace Engine
                     foreach (WorldObject o in ePhysicsObjectList)
                     {
                         // Only objects with Type from 16 to 36 are tested against weapon rays.
-                        if (o.Type > 15 &&
-                            o.Type < 37)
+                        if ((int)o.Type > 15 &&
+                            (int)o.Type < 37)
                         {
                             foreach (ModelMesh m in o.GetModel().Meshes)
                             {
@@ -1038,8 +1038,8 @@ namespace Engine
         {
 
             // Types 0 to 6 and anything above 15 enter the world; 7 to 15 are ignored.
-            if (e.Type > 15 ||
-                (e.Type >= 0 && e.Type <= 6))
+            if ((int)e.Type > 15 ||
+                ((int)e.Type >= 0 && (int)e.Type <= 6))
             {
                 SetModelPhysics(e.GetModel(), e);
                 ePhysicsObjectList.Add(e);

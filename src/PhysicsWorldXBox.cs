@@ -6,7 +6,6 @@ using BEPUphysics;
 using BEPUphysics.Entities;
 using BEPUphysics.DataStructures;
 using BEPUphysicsDrawer.Models;
-using SYRAREX.Helpers.GeneralTimer;
 
 namespace Engine
 {

@@ -200,7 +200,7 @@ namespace Engine
 
                     GameplayScreen.EndGamePlay();
                     MenuMgr.HiddenAll();
-                    MenuMgr.MakeActive(Menus.HighScoreMenu);
+                    MenuMgr.MakeActive(Menus.HighScore);
 
                     MenuMgr.SetMenuTransition(Menus.Background, MenuState.TransitionOn);
                     HighScoreMenu.newHighScore = EngineGame.m_Players[(int)EngineGame.controllingPlayer].score;
@@ -332,7 +332,7 @@ namespace Engine
                 {
                     // Running overrides scoping: holding run while aiming still gives the Run
                     // stance.
-                    if (input.mouseRightButton == MouseButtonState.Pressed || m_Scope == true)
+                    if (input.mouseRightButton == input.BUTTON_DOWN || m_Scope == true)
                     {
                         if (ipRun == false)
                         {

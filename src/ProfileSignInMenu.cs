@@ -1,5 +1,4 @@
 using System;
-using CollisionDemo;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
@@ -94,7 +93,7 @@ namespace Engine
                 {
                     // Falls back to the main menu once the guide or marketplace has been shown and
                     // no valid profile came back.
-                    MenuMgr.MenuMoveTo(Menus.Main);
+                    MenuMgr.MenuMoveTo(Menus.MainMenu);
                 }
             }
         }

@@ -4,9 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using BEPUphysics;
-using BEPUphysics.CollisionTests;
-using BEPUphysics.Collidables;
-using BEPUphysics.BroadPhaseEntries.MobileCollidables;
 
 namespace Engine
 {
@@ -115,7 +112,7 @@ namespace Engine
 
 			int index = 0;
 			// load all prop models
-			for (ObjectType o = ObjectType.Barrel; o < ObjectType.NumTypes; o++) {
+			for (ObjectType o = ObjectType.Barrel; o < ObjectType.NumPropObjects; o++) {
 				propModel [index] = EngineGame.m_LevelAsset.Load<Model> ("models\\props\\" + ObjectTypeNames [(int)o] );
 				propTransforms [index] = new Matrix[propModel [index].Bones.Count];
 				propModel [index].CopyAbsoluteBoneTransformsTo (propTransforms [index]);
@@ -147,7 +144,7 @@ namespace Engine
             obj.PhysicsType = WorldObject.PhysicsTypeList[(int)obj.Type];
 			// The result indexes propModel, which is filled in enum order starting at Barrel, so
 			// the enum layout and this offset must agree.
-			obj.currentPropType = (int)obj.Type - (int)ObjectType.UndefinedPropType;
+			obj.currentPropType = (int)obj.Type - (int)ObjectType.Barrel;
             obj.State = WorldObject.ObjectState.Ready;
 
 			// Runs against the shared model, so the slots it writes to mesh tags apply to every

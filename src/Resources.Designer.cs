@@ -476,5 +476,10 @@ namespace Engine {
                 return ResourceManager.GetString("Yes", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   The number of menu slots, one per value of Menus (added by hand: a .resx holds no int).
+        /// </summary>
+        internal const int numMenus = 15;
     }
 }

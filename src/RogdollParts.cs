@@ -2,14 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using BEPUphysics;
-using BEPUphysics.CollisionShapes;
-using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.CollisionTests;
-using BEPUphysics.PhysicsDrawer;
 using BEPUphysics.DataStructures;
-using BEPUphysics.CollisionShapes.ConvertTransform;
-using BEPUphysics.MathExtensions;
-using BEPUphysics.Settings;
 using BEPUphysics.Entities;
 
 namespace Engine

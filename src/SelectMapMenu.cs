@@ -80,7 +80,7 @@ namespace Engine
 
         void OnCancel(object sender, PlayerIndexEventArgs e)
         {
-            MenuMgr.MenuMoveTo(Menus.Main);
+            MenuMgr.MenuMoveTo(Menus.MainMenu);
         }
              
         void PlayerSelectLevelSelected(object sender, PlayerIndexEventArgs e)

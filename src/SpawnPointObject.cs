@@ -5,8 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using System.Xml.Serialization;
 using BEPUphysics;
 using BEPUphysics.Entities;
-using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.EntityStateManagement;
 
 
 namespace Engine

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
-using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics;
 using BEPUphysics.Entities;
 using BEPUphysics.DataStructures;
@@ -47,12 +46,12 @@ namespace Engine{
 
 
         /// <summary>
-        /// Fires for both Trigger and TriggerOff types, marks itself Done and spawns a wave; always
+        /// Fires for both TriggerOn and TriggerOff types, marks itself Done and spawns a wave; always
         /// returns false.
         /// </summary>
         public override bool Callback(WorldObject e)
         {
-            if(Type == WorldObject.ObjectType.Trigger || Type == ObjectType.TriggerOff)
+            if(Type == WorldObject.ObjectType.TriggerOn || Type == ObjectType.TriggerOff)
             {
                 State = ObjectState.Done;
                 GameplayScreen.currentLevel.SpawnWave();

@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Engine;
-using Engine.Graphics;
-using Engine.Sound;
 
 namespace Engine
 {
@@ -713,7 +711,7 @@ namespace Engine
                     }
 
                     // Only weapons are listed in currentUnlockNames.
-                    if (UnlockList[i].type >= UnlockTypes.M4 && UnlockList[i].type <= UnlockTypes.Shotgun)
+                    if (UnlockList[i].type >= UnlockTypes.M4 && UnlockList[i].type <= UnlockTypes.ShotGun)
                     {
                         EngineGame.currentUnlockNames[EngineGame.numUnlockNames] = unlockSaveNames[i];
                         EngineGame.numUnlockNames++;

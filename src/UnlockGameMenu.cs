@@ -128,7 +128,7 @@ namespace Engine
 
                     ResetMenuEntries();
 
-                    MenuMgr.MenuMoveTo(Menus.Main);
+                    MenuMgr.MenuMoveTo(Menus.MainMenu);
                 }
 
                 // Stops rumble on all four pads on every active frame while this screen is up.
@@ -229,7 +229,7 @@ namespace Engine
             if (Guide.IsTrialMode)
                 GameplayScreen.ExitLevel = true;
 
-            MenuMgr.MenuMoveTo(Menus.Main);
+            MenuMgr.MenuMoveTo(Menus.MainMenu);
         }
 
         #endregion

@@ -273,7 +273,7 @@ namespace Engine
             GameplayScreen.EndGamePlay();
 
             MenuMgr.HiddenAll();
-            MenuMgr.MakeActive(Menus.HighScoreMenu);
+            MenuMgr.MakeActive(Menus.HighScore);
             MenuMgr.SetMenuTransition(Menus.Background, MenuState.TransitionOn);
 
             HighScoreMenu.newHighScore = EngineGame.m_Players[(int)EngineGame.controllingPlayer].score;

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using BEPUphysics;
-using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Entities;
 using System.Xml.Serialization;
 

@@ -1065,7 +1065,7 @@ namespace Engine
     static Matrix tmpMuzzleUpdate = Matrix.Identity;
     static Vector3 tmpDirUpdate = Vector3.Zero;
     static Vector3 muzzlePosUpdate = Vector3.Zero;
-    static RayCastStruct tmpPhyE = new RayCastStruct();
+    static PhysicsWorld.RayCastStruct tmpPhyE = new PhysicsWorld.RayCastStruct();
     static Matrix tmpMatSoundEmit = Matrix.Identity;
     static RaycastCollision tmpRaycastResult = new RaycastCollision();
     static StickersClass.StickerQueue_Struct tmpSticker;

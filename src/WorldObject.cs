@@ -7,9 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using BEPUphysics;
 using BEPUphysics.Entities;
-using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.EntityStateManagement;
-using BEPUphysics.Materials;
 
 
 namespace Engine

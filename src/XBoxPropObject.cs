@@ -52,9 +52,9 @@ namespace Engine
 
         public int GetPropType()
         {
-            // Ground cover and every trigger type report 0x16, one past the last prop model index;
+            // Every trigger type reports 0x16, one past the last prop model index;
             // propTransforms[0x16] holds the trigger box transforms.
-            if (this.ObjType >= WorldObject.ObjectType.GrassPatch && this.ObjType <= WorldObject.ObjectType.TriggerUnlockHealth)
+            if (this.ObjType >= WorldObject.ObjectType.TriggerOn && this.ObjType <= WorldObject.ObjectType.TriggerUnlockHealth)
             {
                 return 0x16;
             }
@@ -83,8 +83,8 @@ namespace Engine
                 this.propType = 0;
                 this.textureIndex1 = 0;
                 this.textureIndex2 = 0;
-                // One model slot per type from Barrel up to, but not including, BarrelPhys; the
-                // load loop below must fill exactly this many.
+                // 22 model slots; the load loop below fills one per type from Barrel up to, but
+                // not including, NumPropObjects (21), and the last stays empty.
                 int num = 0x16;
                 propModelXBox = new OptimizedModel[num];
                 vertexDeclaration = new VertexDeclaration(EngineGame.GetDevice(), VertexFormatLight.VertexElements);
@@ -100,7 +100,7 @@ namespace Engine
                 }
                 int index = 0;
                 WorldObject.ObjectType i = WorldObject.ObjectType.Barrel;
-                while (i < WorldObject.ObjectType.BarrelPhys)
+                while (i < WorldObject.ObjectType.NumPropObjects)
                 {
                     propModel[index] = EngineGame.m_LevelAsset.Load<Model>(@"models\props\" + WorldObject.ObjectTypeNames[(int) i]);
                     propTransforms[index] = new Matrix[propModel[index].Bones.Count];
@@ -217,19 +217,19 @@ namespace Engine
                 // NumUnlockTypes stays when the player already carries the weapon the trigger
                 // offers. It is passed on as is.
                 UnlockTypes numUnlockTypes = UnlockTypes.NumUnlockTypes;
-                if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockM4) && (playerRef.fpsWeapon.secondaryWeapon != player.Weapons.M4))
+                if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockM4) && (playerRef.fpsWeapon.secondaryWeapon != (int)WeaponTypes.M4))
                 {
                     numUnlockTypes = UnlockTypes.M4;
                 }
-                else if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockAK47) && (playerRef.fpsWeapon.secondaryWeapon != player.Weapons.AK47))
+                else if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockAK47) && (playerRef.fpsWeapon.secondaryWeapon != (int)WeaponTypes.AK47))
                 {
                     numUnlockTypes = UnlockTypes.AK47;
                 }
-                else if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockMAC10) && (playerRef.fpsWeapon.secondaryWeapon != player.Weapons.MAC10))
+                else if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockMAC10) && (playerRef.fpsWeapon.secondaryWeapon != (int)WeaponTypes.Mac10))
                 {
                     numUnlockTypes = UnlockTypes.Mac10;
                 }
-                else if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockShotGun) && (playerRef.fpsWeapon.secondaryWeapon != player.Weapons.Shotgun))
+                else if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockShotGun) && (playerRef.fpsWeapon.secondaryWeapon != (int)WeaponTypes.ShotGun))
                 {
                     numUnlockTypes = UnlockTypes.ShotGun;
                 }
@@ -340,7 +340,7 @@ namespace Engine
             this.disSqr = (this.transform.Translation - playerRef.qBuffer[qIndex].pos).LengthSquared();
             // Only prop model types are drawn here. Triggers, grass patches and bushes are
             // skipped.
-            if (this.renderProp && (((this.ObjType != WorldObject.ObjectType.GrassPatch) && (this.ObjType != WorldObject.ObjectType.Bush)) && ((this.ObjType >= WorldObject.ObjectType.Barrel) && (this.ObjType < WorldObject.ObjectType.BarrelPhys))))
+            if (this.renderProp && (((this.ObjType != WorldObject.ObjectType.GrassPatch) && (this.ObjType != WorldObject.ObjectType.Bush)) && ((this.ObjType >= WorldObject.ObjectType.Barrel) && (this.ObjType < WorldObject.ObjectType.NumPropObjects))))
             {
                 int num;
                 int num2;

@@ -6,11 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics;
-using BEPUphysics.CollisionShapes;
-using BEPUphysics.CollisionShapes.MobileCollisionShapes;
-using BEPUphysics.MathExtensions;
-using BEPUphysics.PositionUpdating;
-using Microsoft.Xna.Framework.Graphics.PackedVector;
 using System.Collections.Generic;
 using System.Threading;
 #endregion
@@ -159,8 +154,8 @@ namespace Engine
                     continue;
                 }
 
-                // Only object types from PapamobilA to ZBldg count for the bounds and the grid.
-                if ((tmpObj2.ObjType < WorldObject.ObjectType.PapamobilA) || (tmpObj2.ObjType > WorldObject.ObjectType.ZBldg))
+                // Only object types from Barrel to PhysicsProp count for the bounds and the grid.
+                if ((tmpObj2.ObjType < WorldObject.ObjectType.Barrel) || (tmpObj2.ObjType > WorldObject.ObjectType.PhysicsProp))
                     continue;
 
                 if (minPt.X > tmpObj2.transform.Translation.X)
@@ -231,7 +226,7 @@ namespace Engine
                             continue;
                         }
 
-                        if ((tmpObj2.ObjType < WorldObject.ObjectType.PapamobilA) || (tmpObj2.ObjType > WorldObject.ObjectType.ZBldg))
+                        if ((tmpObj2.ObjType < WorldObject.ObjectType.Barrel) || (tmpObj2.ObjType > WorldObject.ObjectType.PhysicsProp))
                             continue;
 
                         tmpBoundingSphereX.Radius = 100.0f;
@@ -246,12 +241,12 @@ namespace Engine
                     tmpObjIndex++;
                 }
             }
-            // Create any GLOW objects
+            // Create the spawn markers, the player start and the waypoints
             foreach (WorldObject.GroupList group in tmpGroup)
             {
                 foreach (WorldObject o in group.objs)
                 {
-                    if ((o.Type >= WorldObject.ObjectType.GLOWLight) && (o.Type < WorldObject.ObjectType.Loot))
+                    if ((o.Type >= WorldObject.ObjectType.SpawnCowboy) && (o.Type < WorldObject.ObjectType.NumEditorObjects))
                     {
                         o.CreatObject(o);
                     }
