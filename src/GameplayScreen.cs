@@ -306,6 +306,7 @@ namespace Engine
 
         public void StartGame()
         {
+            m_ExitLevel = false;
             NumberOfLocalPlayers = 0;
             if (networkSession == null)
             {

@@ -318,6 +318,7 @@ namespace Engine
             if (numSet && !tagSet)
             {
                 EngineGame.highScoreTag[newIndex] = String.Concat(newTag[0].ToString(), newTag[1].ToString(), newTag[2].ToString());
+                tagSet = true;
 
                 EngineGame.ThreadSaveHighScore();
             }

@@ -34,6 +34,13 @@ namespace Engine
         public bool[] GamePadWasConnected = new bool[MaxInputs];
 
         /// <summary>
+        /// The states this instance answers from: the static frame for the menus' instance, its
+        /// own copies for a follower.
+        /// </summary>
+        readonly GamePadState[] current, last;
+        readonly bool follows;
+
+        /// <summary>
         /// Set while the wave and unlock scenes run; IsPauseGame then answers false.
         /// </summary>
         public static bool disablePause = false;
@@ -43,15 +50,34 @@ namespace Engine
         #region Update
 
         /// <summary>
-        /// Keeps last frame's states and reads every pad.
+        /// The menus' instance: Update reads the pads into the static frame.
+        /// </summary>
+        public InputState() : this(false)
+        {
+        }
+
+        /// <summary>
+        /// With follow, Update copies the menus' frame and compares it with the one this instance
+        /// saw at its last Update, so a reader on another thread (the pause menu, on the gameplay
+        /// thread) sees each press once whatever its pace.
+        /// </summary>
+        public InputState(bool follow)
+        {
+            follows = follow;
+            current = follow ? new GamePadState[MaxInputs] : CurrentGamePadStates;
+            last = follow ? new GamePadState[MaxInputs] : LastGamePadStates;
+        }
+
+        /// <summary>
+        /// Keeps last frame's states and reads every pad (or the menus' frame, for a follower).
         /// </summary>
         public void Update()
         {
             for (int i = 0; i < MaxInputs; i++)
             {
-                LastGamePadStates[i] = CurrentGamePadStates[i];
-                CurrentGamePadStates[i] = GamePad.GetState((PlayerIndex)i);
-                GamePadWasConnected[i] = LastGamePadStates[i].IsConnected;
+                last[i] = current[i];
+                current[i] = follows ? CurrentGamePadStates[i] : GamePad.GetState((PlayerIndex)i);
+                GamePadWasConnected[i] = last[i].IsConnected;
             }
         }
 
@@ -144,7 +170,8 @@ namespace Engine
         }
 
         /// <summary>
-        /// A new press of A or Start; playerIndex is the pad.
+        /// A new press of A; playerIndex is the pad. Not Start: it also pauses and resumes, and the
+        /// pause menu, read on the gameplay thread, would pick an entry with the same press.
         /// </summary>
         public bool IsMenuSelect(PlayerIndex? controllingPlayer, out PlayerIndex playerIndex)
         {
@@ -194,7 +221,7 @@ namespace Engine
                 case MenuKey.Down: return s.IsButtonDown(Buttons.DPadDown) || s.ThumbSticks.Left.Y < -StickThreshold;
                 case MenuKey.Left: return s.IsButtonDown(Buttons.DPadLeft) || s.ThumbSticks.Left.X < -StickThreshold;
                 case MenuKey.Right: return s.IsButtonDown(Buttons.DPadRight) || s.ThumbSticks.Left.X > StickThreshold;
-                case MenuKey.Select: return s.IsButtonDown(Buttons.A) || s.IsButtonDown(Buttons.Start);
+                case MenuKey.Select: return s.IsButtonDown(Buttons.A);
                 case MenuKey.Cancel: return s.IsButtonDown(Buttons.B) || s.IsButtonDown(Buttons.Back);
                 default: return s.IsButtonDown(Buttons.Start) || s.IsButtonDown(Buttons.Back); // Pause
             }
@@ -204,14 +231,14 @@ namespace Engine
         /// True when the key is down this frame but did not last frame, on the given pad or, for
         /// null, on the first pad where it does.
         /// </summary>
-        static bool IsNewPress(MenuKey key, PlayerIndex? controllingPlayer, out PlayerIndex playerIndex)
+        bool IsNewPress(MenuKey key, PlayerIndex? controllingPlayer, out PlayerIndex playerIndex)
         {
             for (int i = 0; i < MaxInputs; i++)
             {
                 if (controllingPlayer.HasValue && i != (int)controllingPlayer.Value)
                     continue;
 
-                if (IsDown(CurrentGamePadStates[i], key) && !IsDown(LastGamePadStates[i], key))
+                if (IsDown(current[i], key) && !IsDown(last[i], key))
                 {
                     playerIndex = (PlayerIndex)i;
                     return true;
@@ -224,14 +251,14 @@ namespace Engine
         /// <summary>
         /// True while the key is down this frame, on the given pad or any pad for null.
         /// </summary>
-        static bool IsHeld(MenuKey key, PlayerIndex? controllingPlayer)
+        bool IsHeld(MenuKey key, PlayerIndex? controllingPlayer)
         {
             for (int i = 0; i < MaxInputs; i++)
             {
                 if (controllingPlayer.HasValue && i != (int)controllingPlayer.Value)
                     continue;
 
-                if (IsDown(CurrentGamePadStates[i], key))
+                if (IsDown(current[i], key))
                     return true;
             }
             return false;

@@ -253,6 +253,7 @@ namespace Engine
             OptionsMenu.MainIsParent = true;
             OptionsMenu.backgroundTexture = backgroundTexture;
             MenuMgr.MenuMoveTo(Menus.OptionsMenu);
+            ((OptionsMenu)MenuMgr.GetMenu(Menus.OptionsMenu)).SetSelected();
         }
         void ControlsScreenMenu(object sender, PlayerIndexEventArgs e)
         {

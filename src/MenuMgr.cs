@@ -179,7 +179,8 @@ namespace Engine
             {
                 // TotalGameTime.Minutes is the minutes field, not total minutes, so the check
                 // fires from minute 7 to 59 of each hour.
-                if (gameTime.TotalGameTime.Minutes >= 7 && menuList[(int)Menus.UnlockGame].AccMenuState != MenuState.Active)
+                // Not during a load: the load would never finish and keep menu input blocked.
+                if (gameTime.TotalGameTime.Minutes >= 7 && menuList[(int)Menus.UnlockGame].AccMenuState != MenuState.Active && !((LoadingMenu)menuList[(int)Menus.Loading]).IsLoading)
                 {
                     // Set before the switch so the unlock screen is forced only once per run, even
                     // if the player dismisses it.

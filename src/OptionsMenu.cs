@@ -45,11 +45,11 @@ namespace Engine
             TransitionOffTime = TimeSpan.FromSeconds(0.5);
 
             // Hook up menu event handlers.
-            controllerLow.Selected += SetSensitivityLow;
-            controllerMed.Selected += SetSensitivityMed;
-            controllerHi.Selected += SetSensitivityHi;
-            controllerYInverted.Selected += SetYInverted;
-            controllerYNormal.Selected += SetYNormal;
+            controllerLow.Selected += SetSensitivityMed;
+            controllerMed.Selected += SetSensitivityHi;
+            controllerHi.Selected += SetSensitivityLow;
+            controllerYInverted.Selected += SetYNormal;
+            controllerYNormal.Selected += SetYInverted;
             musicVolume.Selected += MusicVolume;
 
             MenuEntries.Add(controllerLow);

@@ -25,6 +25,8 @@ namespace Engine
         OptionsMenu pauseOptionMenu = new OptionsMenu(EngineGame.GetGame(), "");
         ControlsMenu controlsShowMenu = new ControlsMenu(EngineGame.GetGame(), "");
         bool quitMatchMenu = false;
+        // HandleInput runs on the gameplay update thread, out of step with the menu frame.
+        InputState pauseInput = new InputState(true);
 
         static Color titleColor = new Color(220, 220, 220, 255);
         static Color shadowColor = new Color(20, 20, 20, 255);
@@ -227,6 +229,8 @@ namespace Engine
 
         public virtual void HandleInput(InputState input, GameTime gameTime)
         {
+            pauseInput.Update();
+            input = pauseInput;
             if (inOptionsMenu)
             {
                 pauseOptionMenu.HandleInput(input, gameTime);

@@ -533,7 +533,7 @@ namespace Engine
             if (WaveMachanic.AllWavesDone)
             {
                 overWaveCount++;
-                waveEndString += (WaveMachanic.CurrentWave + overWaveCount).ToString() + " Complete";
+                waveEndString += (WaveMachanic.CurrentWave + overWaveCount - 1).ToString() + " Complete";
             }
             else
             {

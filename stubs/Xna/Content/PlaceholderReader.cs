@@ -21,8 +21,9 @@
 //                                              one part: a box of 8 vertices and 12 triangles (36 16-bit indices),
 //                                              the position at the start of each vertex of Stride bytes (default 56),
 //                                              other bytes zero; BoundingSphere around the box; a BasicEffect.
-//     <SkinningData Bones="n">                 optional, becomes Model.Tag: n identity bind poses, bone i's parent
-//       <Clip Name="" Seconds="s"/> ...        i - 1, each clip with identity keyframes for every bone at 0 and at s.
+//     <SkinningData Bones="n">                 optional, becomes Model.Tag: n bind poses, identity unless turned by a
+//       <Bone Index="i" Axis="x y z" Degrees="d"/> ...   Bone element; bone i's parent i - 1; each clip with
+//       <Clip Name="" Seconds="s"/> ...        keyframes at the bind pose for every bone at 0 and at s.
 //     </SkinningData>
 //   </Model>
 using System;
@@ -158,10 +159,23 @@ namespace Microsoft.Xna.Framework.Content
             List<Matrix> bindPose = new List<Matrix>();
             List<Matrix> inverseBindPose = new List<Matrix>();
             List<int> hierarchy = new List<int>();
+            Matrix[] local = new Matrix[boneCount];
             for (int i = 0; i < boneCount; i++)
             {
-                bindPose.Add(Matrix.Identity);
-                inverseBindPose.Add(Matrix.Identity);
+                local[i] = Matrix.Identity;
+            }
+            // A turned bone stands for art whose rest pose is not the identity (the weapons' camera bone).
+            foreach (XElement b in e.Elements("Bone"))
+            {
+                local[Int(b, "Index", null)] = Matrix.CreateFromAxisAngle(Vector3.Normalize(Vec(Str(b, "Axis"))),
+                    MathHelper.ToRadians(float.Parse(Str(b, "Degrees"), CultureInfo.InvariantCulture)));
+            }
+            Matrix absolute = Matrix.Identity;
+            for (int i = 0; i < boneCount; i++)
+            {
+                absolute = local[i] * absolute;
+                bindPose.Add(local[i]);
+                inverseBindPose.Add(Matrix.Invert(absolute));
                 hierarchy.Add(i - 1);
             }
             Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
@@ -173,7 +187,7 @@ namespace Microsoft.Xna.Framework.Content
                 {
                     for (int i = 0; i < boneCount; i++)
                     {
-                        keyframes.Add(new Keyframe(i, time, Matrix.Identity));
+                        keyframes.Add(new Keyframe(i, time, local[i]));
                     }
                 }
                 clips.Add(Str(c, "Name"), new AnimationClip(duration, keyframes));
