@@ -266,6 +266,8 @@ namespace Engine
         public static void GameOver()
         {
             InputState.disablePause = true;
+            // The next game starts without the fade-in that follows a respawn.
+            fadeInTimer = 3.0f;
 
             EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_IsPlaying = false;
             EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_IsReady = false;

@@ -21,9 +21,10 @@
 //                                              one part: a box of 8 vertices and 12 triangles (36 16-bit indices),
 //                                              the position at the start of each vertex of Stride bytes (default 56),
 //                                              other bytes zero; BoundingSphere around the box; a BasicEffect.
-//     <SkinningData Bones="n">                 optional, becomes Model.Tag: n bind poses, identity unless turned by a
-//       <Bone Index="i" Axis="x y z" Degrees="d"/> ...   Bone element; bone i's parent i - 1; each clip with
-//       <Clip Name="" Seconds="s"/> ...        keyframes at the bind pose for every bone at 0 and at s.
+//     <SkinningData Bones="n">                 optional, becomes Model.Tag: n bind poses, bone i's parent i - 1,
+//       <Bone Index="i" Axis="x y z" Degrees="d"/> ...
+//                                              bone i's bind pose turned about the axis, the others identity;
+//       <Clip Name="" Seconds="s"/> ...        each clip with keyframes at the bind pose for every bone at 0 and at s.
 //     </SkinningData>
 //   </Model>
 using System;

@@ -105,7 +105,7 @@ namespace Microsoft.Xna.Framework.Graphics
                 m_Texts.Clear();
                 bool stable = line == m_PreviousLine;
                 m_PreviousLine = line;
-                if (stable && line.Length > 0 && line != LastScreen)
+                if (stable && line != LastScreen)
                 {
                     LastScreen = line;
                     Console.Out.WriteLine(line);
