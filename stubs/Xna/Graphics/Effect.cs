@@ -124,9 +124,9 @@ namespace Microsoft.Xna.Framework.Graphics
     }
 
     /// <summary>The techniques of an effect; an unknown name gives null.</summary>
-    public sealed class EffectTechniqueCollection : ReadOnlyCollection<EffectTechnique>
+    public sealed class EffectTechniqueCollection : NamedCollection<EffectTechnique>
     {
-        internal EffectTechniqueCollection(IList<EffectTechnique> list) : base(list)
+        internal EffectTechniqueCollection(IList<EffectTechnique> list) : base(list, item => item.Name)
         {
         }
 
@@ -135,14 +135,7 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             get
             {
-                foreach (EffectTechnique technique in this)
-                {
-                    if (technique.Name == name)
-                    {
-                        return technique;
-                    }
-                }
-                return null;
+                return Find(name);
             }
         }
     }
@@ -156,9 +149,9 @@ namespace Microsoft.Xna.Framework.Graphics
     }
 
     /// <summary>The parameters of an effect; an unknown name gives null.</summary>
-    public sealed class EffectParameterCollection : ReadOnlyCollection<EffectParameter>
+    public sealed class EffectParameterCollection : NamedCollection<EffectParameter>
     {
-        internal EffectParameterCollection(IList<EffectParameter> list) : base(list)
+        internal EffectParameterCollection(IList<EffectParameter> list) : base(list, item => item.Name)
         {
         }
 
@@ -167,14 +160,7 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             get
             {
-                foreach (EffectParameter parameter in this)
-                {
-                    if (parameter.Name == name)
-                    {
-                        return parameter;
-                    }
-                }
-                return null;
+                return Find(name);
             }
         }
     }

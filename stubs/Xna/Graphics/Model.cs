@@ -183,9 +183,9 @@ namespace Microsoft.Xna.Framework.Graphics
     }
 
     /// <summary>The bones of a model.</summary>
-    public sealed class ModelBoneCollection : ReadOnlyCollection<ModelBone>
+    public sealed class ModelBoneCollection : NamedCollection<ModelBone>
     {
-        internal ModelBoneCollection(IList<ModelBone> list) : base(list)
+        internal ModelBoneCollection(IList<ModelBone> list) : base(list, item => item.Name)
         {
         }
 
@@ -194,22 +194,15 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             get
             {
-                foreach (ModelBone bone in this)
-                {
-                    if (bone.Name == boneName)
-                    {
-                        return bone;
-                    }
-                }
-                throw new KeyNotFoundException(boneName);
+                return Find(boneName) ?? throw new KeyNotFoundException(boneName);
             }
         }
     }
 
     /// <summary>The meshes of a model.</summary>
-    public sealed class ModelMeshCollection : ReadOnlyCollection<ModelMesh>
+    public sealed class ModelMeshCollection : NamedCollection<ModelMesh>
     {
-        internal ModelMeshCollection(IList<ModelMesh> list) : base(list)
+        internal ModelMeshCollection(IList<ModelMesh> list) : base(list, item => item.Name)
         {
         }
 
@@ -218,14 +211,7 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             get
             {
-                foreach (ModelMesh mesh in this)
-                {
-                    if (mesh.Name == meshName)
-                    {
-                        return mesh;
-                    }
-                }
-                throw new KeyNotFoundException(meshName);
+                return Find(meshName) ?? throw new KeyNotFoundException(meshName);
             }
         }
     }
