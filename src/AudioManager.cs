@@ -111,7 +111,7 @@ namespace Engine
 
         /// <summary>
         /// Sets the position, forward, and up vector of our test emitter to match that of the
-        /// object we are attaching it as.
+        /// object we are attaching it as, and applies it to the cue with the listener.
         /// </summary>
         private void Apply3D(Cue3D cue3D)
         {
@@ -121,6 +121,7 @@ namespace Engine
                 emitter.Forward = cue3D.Emitter.Transform.Forward;
                 emitter.Up = cue3D.Emitter.Transform.Up;
                 emitter.Velocity = cue3D.Emitter.Transform.Forward;
+                cue3D.Cue.Apply3D(listener, emitter);
             }
         }
 

@@ -532,10 +532,10 @@ namespace Engine
         public virtual void HandleInput(InputState input, GameTime gameTime)
         {
             // Move to the previous menu item?
-            if (input.IsMenuUp(controllingPlayer))
+            if (input.IsMenuUp(controllingPlayer) && menuEntries.Exists(e => !e.IsGrayedOut && e.IsEnabled))
             {
                 // Skips grayed-out and disabled entries, wrapping from the top to the last entry;
-                // if every entry is skipped this loop never ends, and an empty list throws.
+                // the cursor stays when no entry can take it.
                 do
                 {
                     --selectedEntry;
@@ -547,7 +547,7 @@ namespace Engine
             }
 
             // Move to the next menu item?
-            if (input.IsMenuDown(controllingPlayer))
+            if (input.IsMenuDown(controllingPlayer) && menuEntries.Exists(e => !e.IsGrayedOut && e.IsEnabled))
             {
                 do
                 {

@@ -36,6 +36,28 @@ namespace Engine.Tests
         }
 
         [Fact]
+        public void CursorStaysWhenNoEntryCanTakeIt()
+        {
+            GameHost.Start();
+            IList<MenuEntry> entries = MenuMgr.GetMenu(Menus.MainMenu).MenuEntries;
+            GameHost.Highlight("New Game");
+            try
+            {
+                foreach (MenuEntry entry in entries)
+                    entry.IsGrayedOut = true;
+                GameHost.Press("DPadDown");
+                TimeSpan frame = EngineGame.m_CurrentGameTime.TotalRealTime;
+                Assert.True(GameHost.WaitFor(() => EngineGame.m_CurrentGameTime.TotalRealTime > frame, 2000), "the game froze");
+            }
+            finally
+            {
+                foreach (MenuEntry entry in entries)
+                    entry.IsGrayedOut = false;
+            }
+            Assert.True(GameHost.WaitFor(() => GameHost.Highlighted == "New Game"), GameHost.Screen);
+        }
+
+        [Fact]
         public void OptionsChangeSensitivityInversionAndMusicVolume()
         {
             GameHost.Start();

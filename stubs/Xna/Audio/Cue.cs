@@ -1,6 +1,7 @@
 // Stand-in for XNA Game Studio 3.1: Microsoft.Xna.Framework.Audio.Cue and AudioStopOptions (XACT; headless, no
 // sound; written from the game's calls).
 using System;
+using Microsoft.Xna.Framework;
 
 namespace Microsoft.Xna.Framework.Audio
 {
@@ -57,6 +58,17 @@ namespace Microsoft.Xna.Framework.Audio
                 m_State = State.Playing;
             }
             m_Engine.Register(this);
+        }
+
+        /// <summary>
+        /// Not in XNA: the emitter position of the last Apply3D, null before one; lets a test read what was applied.
+        /// </summary>
+        public Vector3? Position3D { get; private set; }
+
+        /// <summary>Places the cue's sound as the listener hears it from the emitter (the emitter's position is stored).</summary>
+        public void Apply3D(AudioListener listener, AudioEmitter emitter)
+        {
+            Position3D = emitter.Position;
         }
 
         /// <summary>Pauses a playing cue.</summary>
