@@ -72,7 +72,8 @@ namespace Engine
         NetworkSessionProperties sessionProperties = new NetworkSessionProperties();
         NetworkSessionProperties searchProperties = new NetworkSessionProperties();
 
-        // String shown when the host terminates the session.
+        // String shown when the host terminates the session, or a network operation fails; Update
+        // shows it once no session is left.
         string sessionEndMessage;
 
         // Selected session type.
@@ -164,11 +165,10 @@ namespace Engine
                 // The gamer selection returned here is discarded; create only uses the session
                 // type and limits.
                 MyNetworkSessionComponent.ChooseGamers(sessionType, pIndex);
-                // The same constant is passed for local and total gamers, so a hosted session
-                // holds at most 4 players in total.
+                // Up to four local gamers, and MaxGamers in total with the remote ones.
                 asyncResult = NetworkSession.BeginCreate(sessionType,
                                                          MaxLocalGamers,// maxLocalGamers 
-                                                         MaxLocalGamers,// Max Players included local and remote gamers
+                                                         MaxGamers,// Max Players included local and remote gamers
                                                          MaxPrivateGamers,// Max private gamers
                                                          null,// Net Session Properties
                                                          null, //AsyncCallback Object
@@ -176,14 +176,15 @@ namespace Engine
             }
             catch (Exception)
             {
+                // Told by the next Update, over the popup the caller shows after this returns.
+                sessionEndMessage = Resources.ErrorNetwork;
             }
         }
         private void CreateSessionOperationCompleted()
         {
             try
             {
-                // Exceptions from EndCreate are swallowed, leaving networkSession null, so Update
-                // keeps returning early.
+                // A failed EndCreate leaves networkSession null and is told to the player.
                 networkSession = NetworkSession.EndCreate(asyncResult);
 
                 // Without host migration the session cannot outlive the host leaving.
@@ -199,6 +200,7 @@ namespace Engine
             }
             catch (Exception)
             {
+                sessionEndMessage = Resources.ErrorNetwork;
             }
         }
         public void FindSessions(PlayerIndex pIndex)
@@ -217,17 +219,20 @@ namespace Engine
             }
             catch (Exception)
             {
+                sessionEndMessage = Resources.ErrorNetwork;
             }
         }
         private void FindSessionsOperationCompleted()
         {
             try
             {
-                // On failure the previous search results stay in place.
+                // On failure the previous search results are dropped and the failure is told.
                 availableSessions = NetworkSession.EndFind(asyncResult);
             }
             catch (Exception)
             {
+                availableSessions = null;
+                sessionEndMessage = Resources.ErrorNetwork;
             }
         }
         public void Update(GameTime gameTime)
@@ -248,6 +253,12 @@ namespace Engine
 
                 // Cleared after completion so the same result is never ended twice.
                 asyncResult = null;
+            }
+            // A failure or a session end is told once no session is left.
+            if (networkSession == null && sessionEndMessage != null)
+            {
+                MenuMgr.DisplayPopupBox(sessionEndMessage, null, null, 1);
+                sessionEndMessage = null;
             }
             // If we are not a part of a session, so don't have to process anything.
             if (networkSession == null)
@@ -281,9 +292,12 @@ namespace Engine
 
                     networkSession.Update();
 
-                    // Once the session has ended, the loop below runs on a finished session.
+                    // Once the session has ended, it is left and nothing more is read from it.
                     if (networkSession.SessionState == NetworkSessionState.Ended)
+                    {
                         LeaveSession();
+                        return;
+                    }
 
                     /// On every frame receive data from the server and read state. And also that we are not the host, because
                     /// host already receive input from all the client gamer. Otherwise there is no meaning to be both host and client!
@@ -423,7 +437,7 @@ namespace Engine
                 messageDisplay.ShowMessage(Resources.MessageGamerJoined, e.Gamer.Gamertag);
 
             // find an open player slot 
-            int freePlayerSlot = 0;
+            int freePlayerSlot = -1;
             // Local gamers search slots 0 to 3, remote gamers 4 to 15.
             int readIndex = 0;          // read player data from the index
             int maxPlayerInList = MaxLocalGamers;
@@ -439,14 +453,15 @@ namespace Engine
             {
                 if (!EngineGame.m_Players[i].m_IsConnected)
                 {
-                    // If no slot is free, freePlayerSlot stays 0 and slot 0 is overwritten while
-                    // the gamer's Tag stays unset.
                     freePlayerSlot = i;
                     // Set the gamer to use the player object.
                     e.Gamer.Tag = EngineGame.m_Players[i];
                     break;
                 }
             }
+            // With no slot free the gamer gets no player, and no other player's slot is taken.
+            if (freePlayerSlot < 0)
+                return;
 
             // Set the gamer tag to the player slot.
             // Fill in missing information
@@ -526,11 +541,13 @@ namespace Engine
             GameplayScreen.EndGamePlay();
         }
         /// <summary>
-        /// Only ends gameplay; the session object is neither disposed nor cleared here.
+        /// Ends gameplay, then disposes and clears the session.
         /// </summary>
         private void LeaveSession()
         {
             GameplayScreen.EndGamePlay();
+            networkSession.Dispose();
+            networkSession = null;
         }
         /// <summary>
         /// Marks the player ready and, once every connected local slot is ready, either starts
@@ -602,8 +619,8 @@ namespace Engine
             for (int i = 0; i < MaxLocalGamers; ++i)
                 EngineGame.m_Players[i].m_IsPaused = false;
 
-            // if Online unassign the network session
-            if (SessionType == NetworkSessionType.SystemLink)
+            // if Online unassign the network session; only the host of a session ends its game
+            if (SessionType == NetworkSessionType.SystemLink && networkSession != null && networkSession.IsHost)
                 networkSession.EndGame();
 
         }//endofQuit

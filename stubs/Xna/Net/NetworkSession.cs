@@ -9,7 +9,7 @@ namespace Microsoft.Xna.Framework.Net
     /// <summary>
     /// A session of the signed-in local gamers, hosted by this machine. Its events wait for Update.
     /// </summary>
-    public sealed class NetworkSession
+    public sealed class NetworkSession : IDisposable
     {
         // Events raised by the next Update, as XNA does.
         private readonly Queue<Action> m_Pending = new Queue<Action>();
@@ -116,6 +116,13 @@ namespace Microsoft.Xna.Framework.Net
         {
             SessionState = NetworkSessionState.Lobby;
             m_Pending.Enqueue(delegate { Raise(GameEnded, new GameEndedEventArgs()); });
+        }
+
+        /// <summary>Leaves the session: it has ended, and its pending events are dropped.</summary>
+        public void Dispose()
+        {
+            m_Pending.Clear();
+            SessionState = NetworkSessionState.Ended;
         }
 
         /// <summary>The gamer of the given id, or null.</summary>
