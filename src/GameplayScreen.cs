@@ -307,6 +307,7 @@ namespace Engine
         public void StartGame()
         {
             m_ExitLevel = false;
+            GamePlayStarted = true;
             NumberOfLocalPlayers = 0;
             if (networkSession == null)
             {
@@ -591,7 +592,7 @@ namespace Engine
 
             // Both worker threads start at most once per activation. The flag is set before they
             // start so a second Update call cannot spawn duplicates.
-            if (IsActive && !EngineGame.m_UpdateThreadRunning)
+            if (IsActive && !EngineGame.m_UpdateThreadRunning && GamePlayStarted)
             {
                 EngineGame.m_UpdateThreadRunning = true;
 
@@ -612,7 +613,9 @@ namespace Engine
                     return;
                 }
             }
-            else if(m_ExitLevel)
+            // EndGamePlay also clears GamePlayStarted, which the update thread does not reset
+            // on its way out as it does ExitLevel.
+            else if(m_ExitLevel || !GamePlayStarted)
             {
                 ExitScreen(); 
             }
@@ -845,7 +848,7 @@ namespace Engine
 
 
                             mapMat.Translation = new Vector3(0.7f, 0.525f, 0.0f);
-                            DrawMap(mapTex,EngineGame.m_Players[(int)EngineGame.controllingPlayer]);  // top level
+                            DrawMap(mapTex,EngineGame.m_Players[i]);  // top level
                                                                                                     
                             if (EngineGame.m_Players[i].m_IsPaused)
                             {

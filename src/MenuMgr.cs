@@ -291,7 +291,7 @@ namespace Engine
         {
             Menu.spriteBatch.Begin();
             Rectangle screenRect = new Rectangle(0, 0, playerRef.m_Viewport.Width, playerRef.m_Viewport.Height);
-            Menu.spriteBatch.Draw(tex, screenRect, new Color(0, 0, 0, (byte)0));
+            Menu.spriteBatch.Draw(tex, screenRect, Color.White);
             Menu.spriteBatch.End();
         }
 

@@ -62,9 +62,9 @@ namespace Engine
             MenuEntry backMenuEntry = new MenuEntry(Resources.Back);
             backMenuEntry.Selected += BackToParent;
             MenuEntries.Add(backMenuEntry);
-            // Starts from the controlling gamer's profile defaults when someone is signed in,
+            // Starts from the controlling gamer's profile defaults when that gamer is signed in,
             // otherwise from non-inverted look and medium sensitivity.
-            if (Gamer.SignedInGamers.Count > 0)
+            if (Gamer.SignedInGamers[EngineGame.controllingPlayer] != null)
             {
                 SetInvertY(Gamer.SignedInGamers[EngineGame.controllingPlayer].GameDefaults.InvertYAxis);
                 SetSensitivity(Gamer.SignedInGamers[EngineGame.controllingPlayer].GameDefaults.ControllerSensitivity);
