@@ -104,8 +104,9 @@ namespace Engine
             if (playerRef.m_IsReady)
             {
                 float msgScale = Menu.titleScale;
-                // Negated half the text size is used as the origin for the Ready message.
-                Vector2 size = (Menu.font.MeasureString(Resources.Ready) / 2) * -1f;
+                // Half the text size as the origin centres the Ready message on the position, as
+                // the entries are.
+                Vector2 size = (Menu.font.MeasureString(Resources.Ready) / 2);
 
                 Color color = new Color(192, 192, 192, 255);
 

@@ -207,9 +207,10 @@ namespace Engine
                 }
             }
 
-            // Left and right are forwarded whether or not the slot has joined, as the join list
-            // has nothing to change sideways.
-            if (input.IsMenuLeft(null, out playerIndex) || input.IsMenuRight(null, out playerIndex))
+            // Left and right go only to a joined slot's options menu; the join list has nothing
+            // to change sideways.
+            if ((input.IsMenuLeft(null, out playerIndex) || input.IsMenuRight(null, out playerIndex)) &&
+                EngineGame.m_Players[(int)playerIndex].m_IsConnected)
             {
                 EngineGame.m_Players[(int)playerIndex].gamerOptionsMenu.HandleInput(input, playerIndex, gameTime);
             }

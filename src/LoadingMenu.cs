@@ -58,7 +58,9 @@ namespace Engine
             // Store useful information.
             this.backgroundThread = new Thread(BackgroundWorkerThread);
             // A manual-reset event stays signalled once set, so every later WaitOne returns at
-            // once.
+            // once. The previous load's handle is closed first.
+            if (this.backgroundThreadExit != null)
+                this.backgroundThreadExit.Close();
             this.backgroundThreadExit = new ManualResetEvent(false);
             this.graphicsDevice = game.GraphicsDevice;
             loadingScreen = Menu.content.Load<Texture2D>(@"textures\ui_loading");

@@ -44,15 +44,14 @@ namespace Engine
         //-----------------//
         public void Update(GameTime gameTime)
         {
-            // Milliseconds is only the millisecond part of the elapsed time, so any frame of a
-            // second or longer adds less than it should.
-            slideShowStartTimer += gameTime.ElapsedRealTime.Milliseconds * 0.001f;
+            // The whole elapsed time counts, a frame of a second or longer included.
+            slideShowStartTimer += (float)gameTime.ElapsedRealTime.TotalSeconds;
             // The first second only counts toward the start delay; slide and fade timers stay at
             // zero until it has passed.
             if (slideShowStartTimer > 1.0f)
             {
-                slideShowTimer += gameTime.ElapsedRealTime.Milliseconds * 0.001f;
-                slideShowFadeTimer += gameTime.ElapsedRealTime.Milliseconds * 0.001f;
+                slideShowTimer += (float)gameTime.ElapsedRealTime.TotalSeconds;
+                slideShowFadeTimer += (float)gameTime.ElapsedRealTime.TotalSeconds;
                 if (slideShowFadeTimer > 1.0f)
                 {
                     // Clamped so the fade alpha never goes past fully opaque.
@@ -83,10 +82,10 @@ namespace Engine
                     slideShowTimer = 0;
                     slideShowFadeTimer = 0;
                 }
-                else if (slideShowIndex >= 4)
+                else if (slideShowIndex >= 4 && !slideShowFadeOut)
                 {
-                    // On the last slide the fade timer is reset on every frame past 6 seconds, so
-                    // the fade-out alpha stays at 1.0 - 0.
+                    // On the last slide the fade timer is reset once, past 6 seconds, and the
+                    // fade-out then runs over one second.
                     slideShowFadeTimer = 0;
                     slideShowFadeOut = true;
                 }
