@@ -68,12 +68,12 @@ namespace Engine
             WorldObject.ObjectType.Bush,
             WorldObject.ObjectType.GrassPatch,
         };
-        private static bool haveFoilage = false;
+        private bool haveFoilage = false;
         private static ModelInstance[] models = new ModelInstance[NumModels];
 
         static int xDim = 24;
         static int zDim = 24;
-        private static bool intialized = false;
+        private bool intialized = false;
         private static bool bushInit = false;
         private static bool grassPatchInit = false;
         Texture2D texDiff;
@@ -113,8 +113,8 @@ namespace Engine
         {
             
 
-            // The static flag makes the texture and model load happen once per process, not once
-            // per instance.
+            // The flag makes the texture and declaration load happen once per instance; the shared
+            // models load again from the content cache.
             if (!intialized)
             {
                 intialized = true;
@@ -219,8 +219,13 @@ namespace Engine
                 if (Pos.Z > lowerBound.Z) lowerBound.Z = Pos.Z;
             }
 
-            // All three sizes are divided by xDim. With X from 10000 to 12400, each tile is 100
-            // wide and its half width is 50.
+            // Widened by one unit, so the outermost objects lie inside the outer tiles and a zero
+            // extent still gives tiles a size.
+            upperBound.X -= 1; upperBound.Z -= 1;
+            lowerBound.X += 1; lowerBound.Z += 1;
+
+            // All three sizes are divided by xDim. With X from 10000 to 12400, each tile is about
+            // 100 wide and its half width about 50.
             tileWidth = (lowerBound.X - upperBound.X) / xDim;
             tileHeight = (lowerBound.Y - upperBound.Y) / xDim;
             tileLength = (lowerBound.Z - upperBound.Z) / xDim;
@@ -230,8 +235,7 @@ namespace Engine
             int num = 0;
 
             // Tile centres sit half a tile inside the bounds. Float stepping can yield more or
-            // fewer than xDim*zDim cells, and the index loops below assume exactly that many. Zero
-            // extent gives a zero step, so the loop never ends.
+            // fewer than xDim*zDim cells, and the index loops below assume exactly that many.
             for (x = upperBound.X + width; x < lowerBound.X; x += tileWidth)
             {
                 for (z = upperBound.Z + length; z < lowerBound.Z; z += tileLength)
@@ -269,12 +273,10 @@ namespace Engine
                     // First compute the sizes required.
                     for (k = 0; k < tmpModelList.Count; k++)
                     {
-                        // Strict comparisons, so an instance lying exactly on a tile edge,
-                        // including the outermost instances at the bounds, joins no tile.
-                        if (tmpTransformList[k].Translation.X > foilageGrid[num].position.X - width 
-                            && tmpTransformList[k].Translation.X < foilageGrid[num].position.X + width 
-                            && tmpTransformList[k].Translation.Z > foilageGrid[num].position.Z - length 
-                            && tmpTransformList[k].Translation.Z < foilageGrid[num].position.Z + length)
+                        // The tile is found from the offset to the low bounds, so an instance on a
+                        // tile edge joins exactly one tile.
+                        if ((int)((tmpTransformList[k].Translation.X - upperBound.X) / tileWidth) == i
+                            && (int)((tmpTransformList[k].Translation.Z - upperBound.Z) / tileLength) == j)
                         {
 
 
@@ -507,6 +509,7 @@ namespace Engine
         public WorldObject CreatObject(WorldObject e)
         {
 
+            tmpModelList.Clear();
             tmpTransformList.Clear();
             tmpModelTypeList.Clear();
             tmpObjectTypeList.Clear();
