@@ -202,12 +202,12 @@ namespace Engine
 
                     if (m_NumAnimations > 1)
                     {
-                        // For fire clips, bone 2 is not blended. Its world transform comes
-                        // straight from player 1, the newly started fire clip, so this bone
+                        // For fire clips, bone 2 is not blended. Its skin and world transforms
+                        // come straight from player 1, the newly started fire clip, so this bone
                         // follows the shot immediately instead of fading in.
                         if ((m_Anims[(int)m_CurrentAnim].flags & Animation.AF_FIRE) > 0 && a == 2)
                         {
-                            m_ModelTransform[qIndex][a] = m_TransformBlend[0][a];
+                            m_ModelTransform[qIndex][a] = m_TransformBlend[1][a];
                             m_WorldTransformBlend[0][a] = m_WorldTransformBlend[1][a];
                         }
                         else
@@ -267,7 +267,7 @@ namespace Engine
                 // When the blend runs out, the new clip on player 1 takes over. The players are
                 // swapped so that index 0 always holds the only playing clip, and the old player
                 // is cleared.
-                if (m_AnimationBlendTime < 0.0f)
+                if (m_AnimationBlendTime <= 0.0f)
                 {
                     m_AnimationBlendTime = 0.0f;
                     m_NumAnimations = 1;
@@ -343,15 +343,14 @@ namespace Engine
 
         /// <summary>
         /// This switches to the clip at once on player 0 with no cross-fade, and it clears player
-        /// 1. The blend time is still set from the table, so Update will scale player 0 until that
-        /// time runs out.
+        /// 1. There is no blend time, so Update shows player 0 alone.
         /// </summary>
         public void DumpAnimationForNew(Anim animClip)
         {
             m_CurrentAnim = animClip;
             m_PreviusAnim = m_CurrentAnim;
             m_NumAnimations = 1;
-            m_AnimationBlendTime = m_Anims[(int)m_CurrentAnim].blendTime;
+            m_AnimationBlendTime = 0.0f;
             m_AnimationPlayer[0].StartClip(m_Anims[(int)m_CurrentAnim].clip);
             m_AnimationPlayer[1].StartClip(null);
         }
@@ -423,7 +422,8 @@ namespace Engine
 
         /// <summary>
         /// This rebinds the existing players to another model without creating new ones. The
-        /// current clip state is kept, and only the blend is reset.
+        /// current clip state is kept, only the blend is reset, and the transforms take the new
+        /// bone count.
         /// </summary>
         public void Set(Model m)
         {
@@ -433,6 +433,8 @@ namespace Engine
 
             skinningData = m.Tag as SkinningData;
             boneCount = skinningData.BindPose.Count;
+            Array.Resize(ref m_ModelTransform[0], boneCount);
+            Array.Resize(ref m_ModelTransform[1], boneCount);
 
             m_AnimationPlayer[0].SetSkinningData(skinningData);
             m_AnimationPlayer[1].SetSkinningData(skinningData);

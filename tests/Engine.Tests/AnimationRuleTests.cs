@@ -89,6 +89,29 @@ namespace Engine.Tests
             Assert.Equal(Anim.sw50Walk, a.m_CurrentAnim);
         }
 
+        [Fact]
+        public void ABlendThatRunsOutExactlyStillHandsOverToTheNewClip()
+        {
+            Animation a = Hands();
+            a.PlayAnimation(Anim.sw50Idle, false);
+            a.PlayAnimation(Anim.sw50Walk, false);
+            // 25 ms takes 0.125 of the blend time: the 0.5 blend is used up to exactly zero.
+            Frames(a, 6, 25);
+            Assert.True(a.PlayAnimation(Anim.sw50Scope, false));
+        }
+
+        [Fact]
+        public void ADumpedClipKeepsPlayingAfterItsBlendTime()
+        {
+            Animation a = Hands();
+            a.PlayAnimation(Anim.sw50Reload, false);
+            Frames(a, 10);
+            a.DumpAnimationForNew(Anim.sw50Idle);
+            Frames(a, 10);
+            // The idle clip is still the one playing, so it is not started again.
+            Assert.False(a.PlayAnimation(Anim.sw50Idle, false));
+        }
+
         /// <summary>An animation of the SW50 hands, as Weapons.Set builds it.</summary>
         static Animation Hands()
         {
@@ -98,9 +121,9 @@ namespace Engine.Tests
             return a;
         }
 
-        static void Frames(Animation a, int count)
+        static void Frames(Animation a, int count, int ms = 16)
         {
-            TimeSpan step = TimeSpan.FromMilliseconds(16);
+            TimeSpan step = TimeSpan.FromMilliseconds(ms);
             for (int i = 0; i < count; i++)
             {
                 Matrix root = Matrix.Identity;
