@@ -605,11 +605,11 @@ namespace Engine
             foreach (ModelMesh mesh in charModel.Meshes)
 
             {
-                // world is reassigned each mesh, so every mesh after the first also carries the
-                // bone transforms of the earlier meshes.
-                world = transforms[mesh.ParentBone.Index] * world;
-                world.Translation = m_Pos + new Vector3(0.0f, -38f, 0.0f);
-                EngineGame.m_EffectParams.matWorld.SetValue(world);
+                // Each mesh starts from the player's world, so it carries only its own bone
+                // transform.
+                Matrix meshWorld = transforms[mesh.ParentBone.Index] * world;
+                meshWorld.Translation = m_Pos + new Vector3(0.0f, -38f, 0.0f);
+                EngineGame.m_EffectParams.matWorld.SetValue(meshWorld);
 
                 mesh.Draw();
             }
@@ -637,7 +637,7 @@ namespace Engine
             EngineGame.MaterialParams.matProj.SetValue(m_Projection);
         }
 
-        private static Matrix[] healthBarTransform = new Matrix[2];
+        private Matrix[] healthBarTransform = new Matrix[2];
         public void DrawWeaponUI(int renderPass, int qIndex)
         {
             // The health value maps missing health to a texture offset: at 60 health it is 40 *
@@ -793,7 +793,7 @@ namespace Engine
         static float distance = 0.0f;
         static Vector3 cameraHeadJog = Vector3.Zero;
 
-        static Vector3 tmpTranslation = Vector3.Zero;
+        Vector3 tmpTranslation = Vector3.Zero;
         static Vector3 hitLocation = Vector3.Zero;
         static Vector3 hitNormal = Vector3.Zero;
         static Vector3 testHitLocation = Vector3.Zero;
@@ -842,7 +842,7 @@ namespace Engine
         public CharacterController characterController;
         public Capsule FPSCapsule;
         public Capsule FPSCollision;
-        public static float tmpDeathOffset = 0;
+        public float tmpDeathOffset = 0;
         public static int newLifePoints = 0;
         #endregion
 

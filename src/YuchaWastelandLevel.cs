@@ -339,7 +339,7 @@ namespace Engine
             if (input.gotoFPSMode)
             {
                 IsEditorMode = false;
-                player.tmpDeathOffset = 0.0f;
+                EngineGame.m_Players[(int)EngineGame.controllingPlayer].tmpDeathOffset = 0.0f;
                 EngineGame.m_Players[(int)EngineGame.controllingPlayer].health = 100.0f;
                 EngineGame.m_Players[(int)EngineGame.controllingPlayer].flyMode = false;
                 WaveMachanic.Reset();

@@ -45,6 +45,45 @@ namespace Engine.Tests
             Assert.Equal(2 * 8, Vertices(f));
         }
 
+        [Fact]
+        public void EachLocalPlayerKeepsItsOwnCamera()
+        {
+            RuleLevel.Loaded();
+            player one = EngineGame.m_Players[0], two = EngineGame.m_Players[1];
+            Vector3 onePos = one.m_Pos, twoPos = two.m_Pos;
+            two.m_IsLocal = true;
+            one.m_Pos = one.m_NewPos = new Vector3(15000, 0, 15000);
+            two.m_Pos = two.m_NewPos = new Vector3(12000, 0, 12000);
+            one.ipJumpTimer = two.ipJumpTimer = 2;
+            one.playerHeadJogYOffset = 0;
+            Update(one, two);
+            float eye = Matrix.Invert(one.qBuffer[0].view).Translation.Y;
+
+            // The second player dies; the first one's camera does not sink with it.
+            two.health = 0;
+            for (int i = 0; i < 5; i++)
+                Update(one, two);
+            Assert.Equal(eye, Matrix.Invert(one.qBuffer[0].view).Translation.Y, 2);
+            Assert.True((one.lastCameraLookPoint - one.m_Pos - one.m_Dir * 5000).Length() < 100);
+            Matrix[] bar = (Matrix[])typeof(player).GetField("healthBarTransform",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance).GetValue(two);
+            Assert.True((bar[0].Translation - two.m_Pos).Length() < 200);
+
+            two.m_IsLocal = false;
+            two.health = 100;
+            one.m_Pos = one.m_NewPos = onePos;
+            two.m_Pos = two.m_NewPos = twoPos;
+        }
+
+        /// <summary>A frame of two local players, with the same buffer index.</summary>
+        static void Update(player one, player two)
+        {
+            System.TimeSpan step = System.TimeSpan.FromMilliseconds(16);
+            GameTime time = new GameTime(System.TimeSpan.Zero, step, System.TimeSpan.Zero, step);
+            two.Update(time, 0);
+            one.Update(time, 0);
+        }
+
         static WorldObject Bush(float x, float z)
         {
             WorldObject e = new WorldObject();
