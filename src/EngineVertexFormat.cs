@@ -203,7 +203,7 @@ public struct VertexSkinnedShadow
     public Vector4 blendWeight;
 
     /// <summary>Size of the vertex, in bytes.</summary>
-    public static int SizeInBytes { get { return 25 * 4; } }
+    public static int SizeInBytes { get { return 8 * 4; } }
 
     public static readonly VertexElement[] VertexElements =
     {

@@ -44,10 +44,10 @@ namespace Engine
             format = adapter.CurrentDisplayMode.Format;
             DisplayMode ds = adapter.CurrentDisplayMode;
 
-            // Defaults requesting four samples; the checks below overwrite them only when the
-            // adapter reports support.
-            e.GraphicsDeviceInformation.PresentationParameters.MultiSampleQuality = 1;
-            e.GraphicsDeviceInformation.PresentationParameters.MultiSampleType = MultiSampleType.FourSamples;
+            // Defaults to no multisampling; the checks below raise it only when the adapter
+            // reports support.
+            e.GraphicsDeviceInformation.PresentationParameters.MultiSampleQuality = 0;
+            e.GraphicsDeviceInformation.PresentationParameters.MultiSampleType = MultiSampleType.None;
             e.GraphicsDeviceInformation.PresentationParameters.BackBufferWidth = EngineGame.GameSettings.BackBufferSizeX;
             e.GraphicsDeviceInformation.PresentationParameters.BackBufferHeight = EngineGame.GameSettings.BackBufferSizeY;  
             e.GraphicsDeviceInformation.PresentationParameters.BackBufferFormat = SurfaceFormat.Bgr32;
@@ -62,8 +62,7 @@ namespace Engine
             // samples pass, the defaults above stay in place.
             if (adapter.CheckDeviceMultiSampleType(DeviceType.Hardware, format, false, MultiSampleType.FourSamples, out qualityLevels))
             {
-                // Quality zero is always valid for a supported sample type, while the default of
-                // one may exceed the adapter's quality levels.
+                // Quality zero is always valid for a supported sample type.
                 e.GraphicsDeviceInformation.PresentationParameters.MultiSampleQuality = 0;
                 e.GraphicsDeviceInformation.PresentationParameters.MultiSampleType = MultiSampleType.FourSamples;
             }

@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -33,7 +34,7 @@ namespace Engine
             surface.GetData<uint>(mipLevels[flip]);
 
 			// The stride doubles per level: 1, 2, 4, and so on. Level 2 samples every 4th pixel
-			// starting at offset 2.
+			// starting at offset 2, or at the last pixel of a side shorter than that.
 			int stepSize = 1;
 			int texWidth = surface.Width;
 			int texHeight = surface.Height;
@@ -42,15 +43,15 @@ namespace Engine
 			{					
 				int index = 0;
 				
-				for (int y = stepSize / 2; y < texHeight; y += stepSize)
+				for (int y = Math.Min(stepSize / 2, texHeight - 1); y < texHeight; y += stepSize)
 				{
-					for (int x = stepSize / 2; x < texWidth; x += stepSize)
+					for (int x = Math.Min(stepSize / 2, texWidth - 1); x < texWidth; x += stepSize)
 					{						
 						mipLevels[flop][index] = 0;
 	                    
                         // The blur averages a vertical and a horizontal run of stepSize pixels
                         // through the sample point, per byte channel. At stepSize 4 that is rows
-                        // y-2 to y+1 in column x.
+                        // y-2 to y+1 in column x, kept inside the texture.
                         if (blur && stepSize > 2)
                         {
                             uint samp0 = 0;
@@ -60,7 +61,7 @@ namespace Engine
 
                             for (int sampleY = y - stepSize / 2; sampleY < (y + stepSize / 2); sampleY++)
                             {
-                                int destIndex = x + sampleY * texWidth;
+                                int destIndex = x + Math.Min(Math.Max(sampleY, 0), texHeight - 1) * texWidth;
                                 uint argb = mipLevels[flip][destIndex];
                                 samp0 += (argb >> 24) & 0xFF;
                                 samp1 += (argb >> 16) & 0xFF;
@@ -83,7 +84,7 @@ namespace Engine
 
                             for (int sampleX = x - stepSize / 2; sampleX < (x + stepSize / 2); sampleX++)
                             {
-                                int destIndex = y * texWidth + sampleX;
+                                int destIndex = y * texWidth + Math.Min(Math.Max(sampleX, 0), texWidth - 1);
                                 uint argb = mipLevels[flip][destIndex];
                                 d0 += (argb >> 24) & 0xFF;
                                 d1 += (argb >> 16) & 0xFF;

@@ -151,7 +151,7 @@ namespace Engine
 			// prop using that model.
 			SetMeshTexturePass (obj.GetModel ());
 
-			SetBoundingSphere (obj, propTransforms[currentPropType]);
+			SetBoundingSphere (obj, propTransforms[obj.currentPropType]);
 
             //add world object to physics world 
             AddToPhysicsWorld(obj);
@@ -173,7 +173,7 @@ namespace Engine
 			e.GetModel().CopyAbsoluteBoneTransformsTo(transforms);
 
 			foreach (ModelMesh mesh in e.GetModel().Meshes) {
-				Matrix meshTransform = transforms[e.GetModel().Meshes[0].ParentBone.Index] * e.transform;
+				Matrix meshTransform = transforms[mesh.ParentBone.Index] * e.transform;
 				BoundingSphere transformed = mesh.BoundingSphere.Transform(meshTransform);
 				boundingSphere = BoundingSphere.CreateMerged(boundingSphere, transformed);
 			}

@@ -490,13 +490,15 @@ namespace Engine
                     {
                         flag = true;
                         // Cutout shadows render both faces and bind the diffuse texture, since the
-                        // alpha cutout needs the texture's alpha.
+                        // alpha cutout needs the texture's alpha; the normal map is bound with it,
+                        // as the colour pass skips both once the index is marked.
                         EngineGame.GetDevice().RenderState.CullMode = CullMode.None;
                         EngineGame.GetDevice().VertexDeclaration = vertexDeclarationShadowCutout;
                         if (currentTextureIndex1 != this.textureIndex1)
                         {
                             currentTextureIndex1 = this.textureIndex1;
                             EngineGame.MaterialParams.propDiffuse1.SetValue(propTexDiff[this.textureIndex1]);
+                            EngineGame.MaterialParams.propNormal1.SetValue(propTexNorm[this.textureIndex1]);
                         }
                     }
                     else if (((curPass == 2) && (tmpMeshTagShadow.renderType == MeshRenderType.Cutout)) && (tmpMeshTagShadow.texturePass == MeshTexturePass.TexturePass2))
@@ -508,6 +510,7 @@ namespace Engine
                         {
                             currentTextureIndex2 = this.textureIndex2;
                             EngineGame.MaterialParams.propDiffuse2.SetValue(propTexDiff[this.textureIndex2]);
+                            EngineGame.MaterialParams.propNormal2.SetValue(propTexNorm[this.textureIndex2]);
                         }
                     }
                     if (flag)
