@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -90,13 +91,14 @@ namespace Engine
 			int numVert;
 			short[] indexBuff;
 			VertexFormat[] vertxBuff;
+			List<VertexFormat> allVertx = new List<VertexFormat>();
 
-			// Each mesh overwrites the previous result, so only the last mesh's first part decides
-			// the bounds. The index data is read but not used.
+			// The vertices of every mesh, all parts of its buffer, are gathered and the bounds are
+			// taken once over them all. The index data is read but not used.
 			foreach (ModelMesh mesh in m.Meshes)
 			{
 				cnt = mesh.MeshParts[0].PrimitiveCount;
-				numVert = mesh.MeshParts[0].NumVertices;
+				numVert = mesh.VertexBuffer.SizeInBytes / mesh.MeshParts[0].VertexStride;
 
 				indexBuff = new short[cnt * 3];
 				vertxBuff = new VertexFormat[numVert];
@@ -104,8 +106,10 @@ namespace Engine
 				mesh.IndexBuffer.GetData(indexBuff);
 				mesh.VertexBuffer.GetData(vertxBuff);
 
-				SetFromMesh(ref vertxBuff,numVert);
+				allVertx.AddRange(vertxBuff);
 			}
+			vertxBuff = allVertx.ToArray();
+			SetFromMesh(ref vertxBuff, vertxBuff.Length);
 		}
 
 		public bool CollisionRay(ref Ray e, ref CollisionStruct c)
@@ -149,9 +153,9 @@ namespace Engine
 			
 			Vector3.Transform(ref c.normal, ref matWorldRotation, out c.normal);
 
-			// Squared distance over squared radius, e.g. a gap of 1 with radius 2 gives 0.25, so
-			// depth is 2 - 0.5 = 1.5. The ratio is measured on the rotated normal.
-			float result = c.normal.LengthSquared() / (e.Radius * e.Radius);
+			// Distance over radius, e.g. a gap of 1 with radius 2 gives 0.5, so depth is
+			// 2 - 1 = 1. The ratio is measured on the rotated normal.
+			float result = c.normal.Length() / e.Radius;
 
 			if (result < 1.0f)
 			{
@@ -208,7 +212,7 @@ namespace Engine
 			c.normal = e.Center - closestPoint;
 			Vector3.Transform(ref c.normal, ref matWorldRotation, out c.normal);
 		
-			float result = c.normal.LengthSquared() / (e.Radius * e.Radius);
+			float result = c.normal.Length() / e.Radius;
 
 			if (result < 1.0f)
 			{
@@ -248,9 +252,8 @@ namespace Engine
 		static Vector3 center = Vector3.Zero;
 
 		/// <summary>
-		/// Picks the axis whose extent is closest to the point's absolute coordinate, so the point
-		/// is taken relative to the origin, not the box centre. Ties keep the earlier axis in X, Y,
-		/// Z order.
+		/// Picks the axis whose extent is closest to the point's coordinate relative to the box
+		/// centre. Ties keep the earlier axis in X, Y, Z order.
 		/// </summary>
 		public Vector3 GetNormalFromPoint(Vector3 point)
 		{
@@ -264,6 +267,7 @@ namespace Engine
 			center.X = aabb.Min.X + extents.X;
 			center.Y = aabb.Min.Y + extents.Y;
 			center.Z = aabb.Min.Z + extents.Z;
+			point -= center;
 
 			// back face
 			float boxDist = Math.Abs(extents.X - Math.Abs(point.X));

@@ -308,11 +308,11 @@ namespace Engine
 
             if (Raycast(ref r, heightMapOnly))
             {
-                e.depth = tmpCollision[0].depth;
-                e.hitPoint = tmpCollision[0].hitPoint;
-                e.lineParameter = tmpCollision[0].lineParameter;
-                e.materialType = tmpCollision[0].materialType;
-                e.normal = tmpCollision[0].normal;
+                e.depth = tmpRayCollision.depth;
+                e.hitPoint = tmpRayCollision.hitPoint;
+                e.lineParameter = tmpRayCollision.lineParameter;
+                e.materialType = tmpRayCollision.materialType;
+                e.normal = tmpRayCollision.normal;
             }
         }
         static Ray tmpRay;
@@ -641,6 +641,11 @@ namespace Engine
                     // Gravity builds only while off any floor box and out of fly mode; a 0.16 step
                     // adds 0.256 per frame.
                     p.m_GravityAccel += 32 * (eTime * .05f);
+                }
+                else if (intFl)
+                {
+                    // Standing on a floor box ends the fall.
+                    p.m_GravityAccel = 0;
                 }
                 Vector3 terrianNormal = Vector3.Zero;
                 // The player stands 26 above the height map; landing below that clamps to it and

@@ -358,12 +358,11 @@ namespace Engine
             // add objects to grids
             int cur = 0;
 
-            // Float stepping can give a ninth row or column when rounding leaves xGrid just under
-            // maxPos, which would write past the 64 cells; the range must split into exactly 8
-            // steps per axis.
-            for (float xGrid = minPos.X; xGrid < maxPos.X; xGrid += gridSplitX)
+            // Each loop stops half a cell short of maxPos, so float stepping that leaves xGrid just
+            // under maxPos after eight steps starts no ninth row or column past the 64 cells.
+            for (float xGrid = minPos.X; xGrid < maxPos.X - gridSplitX * 0.5f; xGrid += gridSplitX)
             {
-                for (float zGrid = minPos.Z; zGrid < maxPos.Z; zGrid += gridSplitZ)
+                for (float zGrid = minPos.Z; zGrid < maxPos.Z - gridSplitZ * 0.5f; zGrid += gridSplitZ)
                 {
                     physGrid[cur] = new PhysicsGrid();
                     physGrid[cur].min.X = xGrid;

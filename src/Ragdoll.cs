@@ -207,9 +207,8 @@ namespace Engine
             RevoluteJoint upperRLLowerRLHingeJoint = new RevoluteJoint(upperRL, lowerRL, upperRL.centerPosition + new Vector3(0, -8.5f, 0), Vector3.Right);
             upperRLLowerRLHingeJoint.limit.isActive = true;
             upperRLLowerRLHingeJoint.limit.minimumAngle = 0;
-            // The minimum here is larger than the maximum, unlike the left knee below, which uses
-            // -Pi/2 to 0.
-            upperRLLowerRLHingeJoint.limit.maximumAngle = -MathHelper.PiOver2;
+            // About Right, 0 to Pi/2 is the same bend as the left knee's -Pi/2 to 0 about Left.
+            upperRLLowerRLHingeJoint.limit.maximumAngle = MathHelper.PiOver2;
             
 
             //Create a BallSocketHinge for the left leg.

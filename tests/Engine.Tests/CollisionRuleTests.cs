@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace Engine.Tests
@@ -123,7 +124,7 @@ namespace Engine.Tests
             BoundingSphere sphere = new BoundingSphere(new Vector3(6, 0, 0), 3);
             Assert.True(box.CollisionSphere(ref sphere, ref hit, ref turn));
             Same(new Vector3(4, 0, 0), hit.hitPoint);
-            Near(3 - 3 * 4f / 9f, hit.depth);
+            Near(1, hit.depth);
             Same(new Vector3(0, 0, -2), hit.normal);
 
             sphere.Radius = 1.9f;
@@ -168,6 +169,136 @@ namespace Engine.Tests
             Assert.Equal((float)heightmap.HM_EXTENT_X, heightmap.Intersect(ref up, ref hit));
             Ray away = R(new Vector3(200, 500, 3200), Vector3.Normalize(new Vector3(-1, -0.01f, 0)));
             Assert.Equal(0f, heightmap.Intersect(ref away, ref hit));
+        }
+
+        [Fact]
+        public void ARayOnABoxOffTheOriginTakesTheNormalOfTheFaceItHits()
+        {
+            // A crate's box: its base, not its centre, is at the model's origin.
+            AABB box = new AABB();
+            VertexFormat[] verts = Vertices(Corners(new Vector3(-20, 0, -20), new Vector3(20, 40, 20)));
+            box.SetFromMesh(ref verts, 8);
+            CollisionStruct hit = new CollisionStruct();
+            Ray down = R(new Vector3(5, 100, 5), -Vector3.UnitY);
+            Assert.True(box.CollisionRay(ref down, ref hit));
+            Same(new Vector3(5, 40, 5), hit.hitPoint);
+            Same(Vector3.UnitY, hit.normal);
+        }
+
+        [Fact]
+        public void ASphereMovingIntoABoxIsAsDeepInItAsItOverlaps()
+        {
+            AABB box = new AABB();
+            VertexFormat[] verts = Vertices(Corners(new Vector3(-4, -1, -3), new Vector3(4, 1, 3)));
+            box.SetFromMesh(ref verts, 8);
+            BoundingSphere sphere = new BoundingSphere(new Vector3(6, 0, 0), 3);
+            Vector3 move = -Vector3.UnitX;
+            Matrix identity = Matrix.Identity;
+            CollisionStruct hit = new CollisionStruct();
+            Assert.True(box.CollisionCapsule(ref sphere, ref move, ref hit, ref identity));
+            Same(new Vector3(4, 0, 0), hit.hitPoint);
+            Near(1, hit.depth);
+        }
+
+        [Fact]
+        public void AModelsBoxHoldsEveryMesh()
+        {
+            RuleLevel.MainMenu();
+            // Three meshes side by side along X: -2 to 2, 3 to 7 and 8 to 12.
+            AABB box = new AABB();
+            box.SetFromModel(EngineGame.m_Content.Load<Model>("models\\ui\\ui_holdb"));
+            Same(new Vector3(-2, 0, -0.05f), box.Min);
+            Same(new Vector3(12, 4, 0.05f), box.Max);
+        }
+
+        [Fact]
+        public void APickGivesTheNearestHitNotTheLastOneTested()
+        {
+            RuleLevel.MainMenu();
+            heightmap.Initialize();
+            heightmap.Set(new float[heightmap.HM_SIZE_X * heightmap.HM_SIZE_Z], 1, 0);
+            // A hidden box under the flat ground: the ray meets the ground 100 down, the box top 200 down.
+            Block block = new Block(new Vector3(3200, -200, 3200));
+            block.displayShow = false;
+            PhysicsWorld.AddObjectToWorld(block);
+            try
+            {
+                Vector3 origin = new Vector3(3210, 100, 3210), down = -Vector3.UnitY, at = Vector3.Zero;
+                WorldObject.PickRay(ref origin, ref down, ref at, false);
+                Same(new Vector3(3210, 0, 3210), at);
+            }
+            finally
+            {
+                PhysicsWorld.RemoveObjectFromWorld(block);
+            }
+        }
+
+        [Fact]
+        public void APlayerLandingOnAFloorBoxStopsFallingAndStaysOnIt()
+        {
+            RuleLevel.MainMenu();
+            PhysicsWorld.Initialize();
+            // Box top at 3100: the player's sphere, radius 24 and 12 below it, rests with the player at 3136.
+            Block block = new Block(new Vector3(1000, 3000, 1000));
+            PhysicsWorld.AddObjectToWorld(block);
+            player p = GameHost.Player;
+            p.m_NewPos = p.m_Pos = new Vector3(1010, 3130, 1010);
+            p.m_GravityAccel = 10;
+            PhysicsWorld.AddPlayerToWorld(p);
+            try
+            {
+                GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16), TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+                for (int i = 0; i < 10; i++)
+                    PhysicsWorld.Update(frame);
+                Assert.True(Math.Abs(p.m_Pos.Y - 3136) < 1, "player at " + p.m_Pos.Y);
+            }
+            finally
+            {
+                PhysicsWorld.UnloadWorld();
+                PhysicsWorld.RemoveObjectFromWorld(block);
+            }
+        }
+
+        [Fact]
+        public void PropsWhoseBoundsFloatSteppingEndsJustShortOfSplitIntoEightByEightCells()
+        {
+            RuleLevel.Loaded();
+            XBoxPropObject[] kept = { XBoxPropObject.ObjectList[0], XBoxPropObject.ObjectList[1] };
+            int count = XBoxPropObject.numObjectsList;
+            // Bounds 14275.5 to 24002.1: eight additions of the cell size stop just under the maximum.
+            XBoxPropObject.ObjectList[0] = new XBoxPropObject { PhysicsType = PhysicsObjectType.Static, transform = Matrix.CreateTranslation(new Vector3(15275.5f, 0, 15275.5f)) };
+            XBoxPropObject.ObjectList[1] = new XBoxPropObject { PhysicsType = PhysicsObjectType.Static, transform = Matrix.CreateTranslation(new Vector3(23002.1f, 0, 23002.1f)) };
+            XBoxPropObject.numObjectsList = 2;
+            try
+            {
+                PhysicsWorldXBox.LoadLevel();
+            }
+            finally
+            {
+                XBoxPropObject.ObjectList[0] = kept[0];
+                XBoxPropObject.ObjectList[1] = kept[1];
+                XBoxPropObject.numObjectsList = count;
+            }
+        }
+
+        /// <summary>A world object on the editor's box model (60 wide, 100 high, its base at its origin) that blocks what it touches.</summary>
+        class Block : WorldObject
+        {
+            public Block(Vector3 at)
+            {
+                transform = Matrix.CreateTranslation(at);
+                UpdateTransform();
+            }
+
+            public override Model GetModel()
+            {
+                return EngineGame.m_Content.Load<Model>("editor\\box");
+            }
+
+            public override bool Callback(WorldObject e)
+            {
+                return true;
+            }
         }
 
         static Ray R(Vector3 origin, Vector3 dir)
