@@ -566,7 +566,7 @@ namespace Engine
         {
             // Milliseconds times 0.01: a 16 ms frame gives 0.16 as the step used by the gravity
             // terms.
-            float eTime = gameTime.ElapsedGameTime.Milliseconds * .01f;
+            float eTime = (float)gameTime.ElapsedGameTime.TotalMilliseconds * .01f;
 
             #region Player Physics
 
@@ -1048,7 +1048,7 @@ namespace Engine
             {
                 SetModelPhysics(e.GetModel(), e);
                 ePhysicsObjectList.Add(e);
-                if (e.PhysicsType == PhysicsObjectType.Dynamic)
+                if (e.PhysicsType == PhysicsObjectType.Dynamic && !PhysicsDynamicList.Contains(e))
                 {
                     PhysicsDynamicList.Add(e);
                 }
@@ -1125,8 +1125,8 @@ namespace Engine
                 }
             }
             #endregion
-            // Dynamic objects get their physics here and are added to the dynamic list, which
-            // AddObjectToWorld also does for the same object.
+            // Dynamic objects get their physics here and are added to the dynamic list, once;
+            // AddObjectToWorld does not add them again.
             if (e.PhysicsType == PhysicsObjectType.Dynamic)
             {
                 e.dynamics = new DynamicPhysics(e.GetModel());

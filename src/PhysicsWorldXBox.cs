@@ -516,10 +516,9 @@ namespace Engine
         {
             numCollisionTest = 0;
 
-            // dt is elapsed milliseconds times 0.01, so a 33 ms frame gives 0.33. The Milliseconds
-            // property drops whole seconds, so a frame of one second or more counts only its
-            // sub-second part.
-            float dt = (float)gameTime.ElapsedGameTime.Milliseconds * 0.01f;
+            // dt is elapsed milliseconds times 0.01, so a 33 ms frame gives 0.33, and a frame of
+            // one second or more counts whole.
+            float dt = (float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.01f;
             // do players and bots seperately
 
             for (int i = 0; i < playerList.Count; i++)
@@ -1260,8 +1259,9 @@ namespace Engine
         }
 
         /// <summary>
-        /// Transforms the ray into each body part's local space and returns the first part hit in
-        /// mesh order, not the nearest. hitDstSqr is the squared world distance to that hit.
+        /// Transforms the ray into each body part's local space and returns the first part hit
+        /// within maxDis in mesh order, not the nearest. hitDstSqr is the squared world distance
+        /// to that hit.
         /// </summary>
         public static bool IntersectRaySkinnedAnimationPose(ref Vector3 origin, ref Vector3 direction,float maxDis, Bot b, ref RaycastCollision hit)
         {
@@ -1293,7 +1293,8 @@ namespace Engine
 
                 if (tmpIntersectMesh.BoundingSphere.Intersects(tmpRayCast) != null)
                 {
-                    if (((MeshTag)tmpIntersectMesh.Tag).aabb.CollisionRay(ref tmpRayCast, ref tmpCol))
+                    if (((MeshTag)tmpIntersectMesh.Tag).aabb.CollisionRay(ref tmpRayCast, ref tmpCol) &&
+                        (Vector3.Transform(tmpCol.hitPoint, tmpWorld) - origin).LengthSquared() <= maxDis * maxDis)
                     {
 
                         hit.haveHit = true;

@@ -102,7 +102,7 @@ namespace Engine
         public void Update(GameTime gameTime, Matrix[] boneTransforms)
         {
             //Apply Force
-            float eTime = gameTime.ElapsedGameTime.Milliseconds * 0.1f;
+            float eTime = (float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.1f;
             for (int j = 0; j < springRig.numPoints; ++j)
             {
                 springRig.p[j] -= Vector3.UnitY * eTime;

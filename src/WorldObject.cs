@@ -124,7 +124,7 @@ namespace Engine
              PhysicsObjectType.Static, PhysicsObjectType.Static, PhysicsObjectType.Static,
              PhysicsObjectType.Static, PhysicsObjectType.Static, PhysicsObjectType.Static,
              PhysicsObjectType.Static, PhysicsObjectType.Static,PhysicsObjectType.Static,PhysicsObjectType.Static,
-             PhysicsObjectType.Static, PhysicsObjectType.Static,PhysicsObjectType.Static,PhysicsObjectType.Static,PhysicsObjectType.Static,
+             PhysicsObjectType.Static, PhysicsObjectType.Static,PhysicsObjectType.Static,PhysicsObjectType.Static,
              PhysicsObjectType.Static,
              PhysicsObjectType.Undefined
         };

@@ -162,7 +162,7 @@ namespace Engine
 
                 if (math.IntersectRayTriangle(ref ray.Position, ref ray.Direction, ref p0, ref p1, ref p2, ref lineParam))
                 {
-                    collStruct.normal = Vector3.UnitY;
+                    collStruct.normal = Vector3.Normalize(Vector3.Cross(p2 - p0, p1 - p0));
                     collStruct.lineParameter = lineParam;
                     collStruct.hitPoint = ray.Position + ray.Direction * lineParam;
                     return lineParam;
@@ -174,7 +174,7 @@ namespace Engine
 
                 if (math.IntersectRayTriangle(ref ray.Position, ref ray.Direction, ref p2, ref p1, ref p0, ref lineParam))
                 {
-                    collStruct.normal = Vector3.UnitY;
+                    collStruct.normal = Vector3.Normalize(Vector3.Cross(p1 - p0, p2 - p0));
                     collStruct.lineParameter = lineParam;
                     collStruct.hitPoint = ray.Position + ray.Direction * lineParam;
                     return lineParam;
@@ -211,20 +211,19 @@ namespace Engine
             {
                 for (int j2 = 0; j2 < HM_AABB_SIZE_Z; j2++)
                 {
-                    min.X = (float)(i2 * HM_AABB_SCALE);
-                    min.Z = (float)(j2 * HM_AABB_SCALE);
+                    min.X = (float)(i2 * HM_AABB_SCALE * HM_SCALE);
+                    min.Z = (float)(j2 * HM_AABB_SCALE * HM_SCALE);
 
-                    max.X = min.X + HM_AABB_SCALE;
-                    max.Z = min.Z + HM_AABB_SCALE;
+                    max.X = min.X + HM_AABB_SCALE * HM_SCALE;
+                    max.Z = min.Z + HM_AABB_SCALE * HM_SCALE;
 
                     min.Y = 1000000;
                     max.Y = -1000000;
 
-                    // Box (i2, j2) spans 32 world units but reads samples starting at index i2,
-                    // not i2 * 32.
-                    for (int x = i2; x < i2 + HM_AABB_SCALE; x++)
+                    // Box (i2, j2) spans 32 samples, 1024 world units, from sample i2 * 32.
+                    for (int x = i2 * HM_AABB_SCALE; x < (i2 + 1) * HM_AABB_SCALE; x++)
                     {
-                        for (int y = j2; y < j2 + HM_AABB_SCALE; y++)
+                        for (int y = j2 * HM_AABB_SCALE; y < (j2 + 1) * HM_AABB_SCALE; y++)
                         {
                             if (m_Heightmap[x, y] < min.Y) min.Y = m_Heightmap[x, y];
                             if (m_Heightmap[x, y] > max.Y) max.Y = m_Heightmap[x, y];

@@ -157,7 +157,7 @@ namespace Engine.Tests
             Ray down = R(new Vector3(3210, 500, 3220), -Vector3.UnitY);
             Near(500 - (3210 / 16f - 10), heightmap.Intersect(ref down, ref hit));
             Near(3210 / 16f - 10, hit.hitPoint.Y);
-            Same(Vector3.UnitY, hit.normal);
+            Same(slope, hit.normal);
 
             // Slanting down along X it meets y = X / 16 - 10 where 500 - d = (3200 + d) / 16 - 10.
             Ray slant = R(new Vector3(3200, 500, 3216), Vector3.Normalize(new Vector3(1, -1, 0)));
