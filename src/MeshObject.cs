@@ -95,14 +95,13 @@ namespace Engine
 			math.ClosestPointOnTriangle(ref meshTris[i], ref sphere, ref collision[numCollisions]);
 			collision[numCollisions].normal = sphere.Center - collision[numCollisions].hitPoint;
 			Vector3.Transform(ref collision[numCollisions].normal, ref matWorldRotation, out collision[numCollisions].normal);
-						// Squared distance over squared radius, so below 1 means the closest point
-						// lies inside the sphere.
-						float dist = collision[numCollisions].normal.LengthSquared() / (sphere.Radius * sphere.Radius);  
+						// Distance over radius, so below 1 means the closest point lies inside the
+						// sphere.
+						float dist = collision[numCollisions].normal.Length() / sphere.Radius;  
 			
 			if (dist < 1.0f)
 			{
-				// Depth uses the squared ratio, not the distance: radius 10 and a point 5 away
-				// gives ratio 0.25 and depth 7.5.
+				// Radius 10 and a point 5 away gives ratio 0.5 and depth 5.
 				collision[numCollisions].depth = sphere.Radius - dist * sphere.Radius;
 				numCollisions++;
 				// Stops after the sixth hit, since the scratch buffer holds only six entries.

@@ -86,10 +86,10 @@ namespace Engine.Tests
             Matrix identity = Matrix.Identity;
             CollisionStruct hit = new CollisionStruct();
 
-            // Radius 10 at 5 and 3 above the planes: depths 10 - 10 * (5/10)^2 and 10 - 10 * (3/10)^2.
+            // Radius 10 at 5 and 3 above the planes: depths 10 - 5 and 10 - 3.
             BoundingSphere sphere = new BoundingSphere(new Vector3(2, 5, 2), 10);
             Assert.True(mesh.CollisionSphere(ref sphere, ref hit, ref identity));
-            Near((7.5f + 9.1f) / 2, hit.depth);
+            Near((5f + 7f) / 2, hit.depth);
             Same(new Vector3(0, 8, 0), hit.normal);
 
             sphere = new BoundingSphere(new Vector3(2, 14, 2), 10);
