@@ -263,7 +263,7 @@ namespace Engine
                 // Time in milliseconds is scaled by 0.005, so 200 ms takes away 1.0 of blend time.
                 // A blendTime of 0.50 therefore fades in about 100 ms, and 0.10 fades in about 20
                 // ms.
-                m_AnimationBlendTime -= ((float)gameTime.ElapsedGameTime.Milliseconds * 0.005f);
+                m_AnimationBlendTime -= ((float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.005f);
                 // When the blend runs out, the new clip on player 1 takes over. The players are
                 // swapped so that index 0 always holds the only playing clip, and the old player
                 // is cleared.

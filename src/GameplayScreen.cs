@@ -914,7 +914,7 @@ namespace Engine
 
 
             // Update corner FPS display.
-            updateTime += gameTime.ElapsedGameTime.Milliseconds * 0.001f;
+            updateTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.001f;
 
             if (updateTime > 1)
             {
@@ -923,7 +923,7 @@ namespace Engine
                 updateCount = 0;
             }
 
-            drawTime += gameTime.ElapsedGameTime.Milliseconds * 0.001f;
+            drawTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.001f;
 
             if (drawTime > 1)
             {
@@ -932,7 +932,7 @@ namespace Engine
                 drawCount = 0;
             }            
 
-            physicsTime += gameTime.ElapsedGameTime.Milliseconds * 0.001f;
+            physicsTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.001f;
 
             if (physicsTime > 1)
             {

@@ -140,7 +140,7 @@ namespace Engine
 
                 // Blink cycle: 0.0-0.3 s shows the letter, 0.3-0.4 s shows an underscore at the
                 // edited position, then it repeats.
-                blinkTimer += gameTime.ElapsedGameTime.Milliseconds * 0.001f;
+                blinkTimer += (float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.001f;
 
                 if (blinkTimer > 0.3f)
                 {

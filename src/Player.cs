@@ -175,7 +175,7 @@ namespace Engine
 
                 // Health meter drains with real time, not game time: 1000 ms of real time removes
                 // 0.25, so a full meter of 1.0 empties in four seconds; it is clamped at zero.
-                healthMeter -= gameTime.ElapsedRealTime.Milliseconds * 0.00025f;
+                healthMeter -= (float)gameTime.ElapsedRealTime.TotalMilliseconds * 0.00025f;
                 if (healthMeter < 0) healthMeter = 0;
 
                 if (health <= 0) health = 0;
@@ -224,7 +224,7 @@ namespace Engine
                         soundOutOfBreath.Play();
                     }
 
-                    induranceMeter += EngineGame.m_CurrentGameTime.ElapsedGameTime.Milliseconds * 0.001f;
+                    induranceMeter += (float)EngineGame.m_CurrentGameTime.ElapsedGameTime.TotalMilliseconds * 0.001f;
 
                     if (induranceMeter > 3.5f)
                     {
@@ -233,17 +233,17 @@ namespace Engine
                 }
                 else if (ipRun == true)
                 {
-                    induranceMeter += EngineGame.m_CurrentGameTime.ElapsedGameTime.Milliseconds * 0.001f;
+                    induranceMeter += (float)EngineGame.m_CurrentGameTime.ElapsedGameTime.TotalMilliseconds * 0.001f;
                 }
                 else if (induranceMeter > 0.0f)
                 {
-                    induranceMeter -= EngineGame.m_CurrentGameTime.ElapsedGameTime.Milliseconds * 0.001f;
+                    induranceMeter -= (float)EngineGame.m_CurrentGameTime.ElapsedGameTime.TotalMilliseconds * 0.001f;
                 }
 
                 if (m_Speed < 0.01f) m_Speed = 0.0f;
                 // The jump timer advances 2.0 per second of real time, so the rise phase below
                 // (timer under 1.0) lasts half a second and the jump resets after one second.
-                ipJumpTimer += gameTime.ElapsedRealTime.Milliseconds * 0.002f;
+                ipJumpTimer += (float)gameTime.ElapsedRealTime.TotalMilliseconds * 0.002f;
 
 
                 // Resetting jumpAccel here matters because the arc accumulates speed; a stale
@@ -268,7 +268,7 @@ namespace Engine
 
                 // Footstep timer counts down by speed times elapsed ms times 0.00075, so faster
                 // movement triggers steps sooner and a standing player (speed zero) never steps.
-                soundTimer -= ((m_Speed) * gameTime.ElapsedRealTime.Milliseconds * 0.00075f);
+                soundTimer -= ((m_Speed) * (float)gameTime.ElapsedRealTime.TotalMilliseconds * 0.00075f);
 
 
                 //set time
@@ -302,12 +302,12 @@ namespace Engine
                 {
                     // Head bob: walking advances the phase at 0.01 per ms with amplitude 1;
                     // running advances at 0.0195 per ms with amplitude 2.25.
-                    playerHeadJog += gameTime.ElapsedRealTime.Milliseconds * 0.01f;
+                    playerHeadJog += (float)gameTime.ElapsedRealTime.TotalMilliseconds * 0.01f;
                     playerHeadJogYOffset = (float)Math.Cos(playerHeadJog);
                 }
                 else if (playerStance == PlayerStance.Run)
                 {
-                    playerHeadJog += gameTime.ElapsedRealTime.Milliseconds * 0.0195f;
+                    playerHeadJog += (float)gameTime.ElapsedRealTime.TotalMilliseconds * 0.0195f;
                     playerHeadJogYOffset = (float)Math.Cos(playerHeadJog) * 2.25f;
                 }
 

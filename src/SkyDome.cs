@@ -37,7 +37,7 @@ namespace Engine
         {
             // Turns 5E-06 radians per millisecond, about one full turn every 21 minutes. Only the
             // Milliseconds part of the elapsed time is read.
-            rotateAngle += gameTime.ElapsedRealTime.Milliseconds * 5E-06f;
+            rotateAngle += (float)gameTime.ElapsedRealTime.TotalMilliseconds * 5E-06f;
             Matrix transform = Matrix.CreateRotationY(rotateAngle);
             // Centred on the eye each frame so the camera never reaches the dome.
             transform.Translation = eyePos;

@@ -42,7 +42,7 @@ namespace Engine
             {
                 // Timer begins at 0, so the first bot spawns on the first active frame and then
                 // every 2000 ms. Any time over the interval is dropped instead of carried forward.
-                Timer -= gameTime.ElapsedGameTime.Milliseconds;
+                Timer -= (int)gameTime.ElapsedGameTime.TotalMilliseconds;
                 if (Timer < 0)
                 {
                     Timer = 2000;

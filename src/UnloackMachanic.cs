@@ -366,7 +366,7 @@ namespace Engine
         {
             // Milliseconds is only the 0–999 part of the TimeSpan, so eTime is in seconds only for
             // frames under one second.
-            float eTime = gameTime.ElapsedRealTime.Milliseconds * 0.001f;
+            float eTime = (float)gameTime.ElapsedRealTime.TotalMilliseconds * 0.001f;
             // Calculate Screen Position Of Our Icon
             for (int i = 0; i < UnlockList.Count; i++)
             {
