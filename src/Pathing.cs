@@ -173,7 +173,7 @@ namespace Engine
 					int neighbor = neighborXZ.Index(sizeX);
 
 					// Is this point inside the grid come on?
-					if ((neighbor < 0) || (neighbor >= pData.Length)) continue;
+					if ((neighborXZ.x < 0) || (neighborXZ.x >= sizeX) || (neighborXZ.z < 0) || (neighborXZ.z >= sizeZ)) continue;
 
 					if (pData[neighbor] == FLG_WALKABLE)
 					{
@@ -185,10 +185,10 @@ namespace Engine
 
 						// calcualte F/G/H values
 						int hCost = 0;
-						int nx = Math.Abs(neighborXZ.x - curXZ.x);
-						// The heuristic is measured from the current node to the neighbour, not to
-						// the destination, so it is always 10 or 14.
-						int nz = Math.Abs(neighborXZ.z - curXZ.z);
+						int nx = Math.Abs(neighborXZ.x - destXZ.x);
+						// The heuristic is the diagonal distance from the neighbour to the
+						// destination, in the step costs.
+						int nz = Math.Abs(neighborXZ.z - destXZ.z);
 						if (nx > nz) hCost = ((14 * nz) + (10 * (nx - nz)));	// diag + leftover
 						else hCost = (14 * nx) + (10 * (nz - nx));				// diag + leftover
 

@@ -99,7 +99,7 @@ namespace Engine
             }
 
             // Start from extreme bounds so the first waypoint always replaces them; with no
-            // waypoints the bounds stay inverted and no grid cells are built.
+            // waypoints the bounds stay inverted and the grid cells stay empty.
             Vector3 minDim = new Vector3(64000.0f, 64000.0f, 64000.0f);
             Vector3 maxDim = new Vector3(-64000.0f, -64000.0f, -64000.0f);
             foreach (WayPointObject wpo in waypointList)
@@ -129,12 +129,13 @@ namespace Engine
             zGridSize = (maxDim.Z - minDim.Z) / (float)dimZGrid;
 
             int curGrid = 0;
-            // Float stepping can produce one extra or one fewer column through rounding; curGrid
-            // assumes exactly 64 cells. Cells are stored X-major, as index x*8+z.
-            for (float i = minDim.X; i < maxDim.X; i += xGridSize)
+            // Exactly 64 cells are built, counted rather than stepped in floats, whose rounding
+            // can add or drop a column. Cells are stored X-major, as index x*8+z.
+            for (int x = 0; x < dimXGrid; x++)
             {
-                for (float j = minDim.Z; j < maxDim.Z; j += zGridSize)
+                for (int z = 0; z < dimZGrid; z++)
                 {
+                    float i = minDim.X + x * xGridSize, j = minDim.Z + z * zGridSize;
                     gridList[curGrid] = new GridNode();
                     gridList[curGrid].min.X = i;
                     gridList[curGrid].min.Y = -1000.0f;
@@ -159,7 +160,7 @@ namespace Engine
 
         /// <summary>
         /// Runs A* for every ordered pair of waypoints, which is O(n^2) searches; each search
-        /// records the first hop toward its end in the link tables.
+        /// records the first hop toward its end in the link tables, which are sorted again after.
         /// </summary>
         public static void SetWaypointGraph(bool clearWaypointPathing)
         {
@@ -169,6 +170,8 @@ namespace Engine
                 foreach (WayPointObject wp2 in waypointList)
                     if (wp1 != wp2)
                         PlotRoute(wp1, wp2);
+
+            SetWaypointList(false);
         }
 
         public void Update(GameTime gameTime, int qIndex)
@@ -267,8 +270,8 @@ namespace Engine
                     int dstCount = tmpDstLinks.destId.Count;
 
                     // destId is sorted ascending, so an end id outside first..last cannot be on
-                    // this link. An empty destId would throw here.
-                    if (tmpEnd.Id < tmpDstLinks.destId[0]
+                    // this link, nor on one that lies on no route and holds no ids.
+                    if (dstCount == 0 || tmpEnd.Id < tmpDstLinks.destId[0]
                     || tmpEnd.Id > tmpDstLinks.destId[dstCount - 1])
                         continue;
 

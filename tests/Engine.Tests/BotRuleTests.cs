@@ -6,8 +6,9 @@ using Xunit;
 namespace Engine.Tests
 {
     /// <summary>
-    /// The mutants' damage model (Bot.AddHit) on a bot of the level's pool, and their waypoint
-    /// routes (WaypointPathing) over the level's graph, with the game at the main menu.
+    /// The mutants' damage model (Bot.AddHit) on a bot of the level's pool, their waypoint
+    /// routes (WaypointPathing) over the level's graph and the grid path finder (Pathing), with
+    /// the game at the main menu.
     /// </summary>
     public class BotRuleTests
     {
@@ -78,6 +79,148 @@ namespace Engine.Tests
                 }
                 // Two or three waypoints, the last the player's, then the player itself.
                 Assert.InRange(hops, 2, 3);
+            }
+        }
+
+        [Fact]
+        public void AGraphPlottedAgainLeadsFromEveryWaypointTowardEveryOther()
+        {
+            Waypoints(level =>
+            {
+                // A ring of five, each linked to the next both ways, its ids out of order round it.
+                WorldObject.GroupList ring = new WorldObject.GroupList();
+                int[] ids = { 1, 3, 5, 2, 4 };
+                for (int i = 0; i < 5; i++)
+                {
+                    WayPointObject w = new WayPointObject();
+                    w.Id = ids[i];
+                    w.Type = WorldObject.ObjectType.Waypoint;
+                    w.translation = new Vector3(16600 + 1000 * (float)Math.Sin(i * 1.2566), 0, 16600 + 1000 * (float)Math.Cos(i * 1.2566));
+                    ring.objs.Add(w);
+                }
+                for (int i = 0; i < 5; i++)
+                {
+                    ((WayPointObject)ring.objs[i]).WaypointLinks.Add(new DestinationLinks(ring.objs[(i + 1) % 5]));
+                    ((WayPointObject)ring.objs[i]).WaypointLinks.Add(new DestinationLinks(ring.objs[(i + 4) % 5]));
+                }
+                WorldObject.WorldObjectGroupList.Clear();
+                WorldObject.WorldObjectGroupList.Add(ring);
+                WaypointPathing.SetWaypointGraph(true);
+                foreach (WorldObject start in ring.objs)
+                    foreach (WorldObject end in ring.objs)
+                        if (start != end)
+                            Assert.NotEqual(end.translation, NextHop(start.translation, end.translation));
+            });
+        }
+
+        [Fact]
+        public void WithNoRoutesPlottedTheBotHeadsStraightForItsTarget()
+        {
+            Waypoints(waypoints =>
+            {
+                WaypointPathing.SetWaypointList(true);
+                Assert.Equal(waypoints[5].translation, NextHop(waypoints[0].translation, waypoints[5].translation));
+            });
+        }
+
+        [Fact]
+        public void WaypointsOffWholeUnitsStillMakeEightByEightCells()
+        {
+            Waypoints(waypoints =>
+            {
+                // The corner at 17675, 17675 moved a little east.
+                waypoints.Find(w => w.Id == 15).translation.X = 17680.1f;
+                WaypointPathing.SetWaypointList(false);
+                Assert.NotEqual(waypoints[14].translation, NextHop(waypoints[12].translation, waypoints[14].translation));
+            });
+        }
+
+        [Fact]
+        public void ALevelWithoutWaypointsSendsTheBotStraightForItsTarget()
+        {
+            Waypoints(waypoints =>
+            {
+                WorldObject.WorldObjectGroupList.RemoveAll(group => group.objs.Exists(obj => obj is WayPointObject));
+                // As on the first level loaded: no cells built yet.
+                GameHost.SetField(typeof(WaypointPathing), "gridList", new GridNode[64]);
+                WaypointPathing.SetWaypointList(false);
+                Assert.Equal(waypoints[5].translation, NextHop(waypoints[0].translation, waypoints[5].translation));
+            });
+        }
+
+        [Fact]
+        public void AGridPathReachesADestinationThirtyNodesAway()
+        {
+            RuleLevel.Loaded();
+            Pathing.Initialize();
+            Vector3 start = new Vector3(125 * 128, 0, 125 * 128), dest = new Vector3(155 * 128, 0, 125 * 128);
+            Vector3[] route = new Vector3[1024];
+            Assert.Equal(30, Pathing.GetPath(ref start, ref dest, route));
+            Assert.Equal(dest, route[0]);
+        }
+
+        [Fact]
+        public void AGridPathAroundAWallOnTheEdgeStaysInsideTheGrid()
+        {
+            RuleLevel.Loaded();
+            Pathing.Initialize();
+            // Three unwalkable nodes from the z = 0 edge, between start and destination.
+            byte[] nodes = (byte[])GameHost.Field(typeof(Pathing), "pData");
+            for (int z = 0; z < 3; z++)
+                nodes[6 * 256 + z] = 0;
+            Vector3 start = new Vector3(5 * 128, 0, 0), dest = new Vector3(7 * 128, 0, 0);
+            Vector3[] route = new Vector3[1024];
+            int count = Pathing.GetPath(ref start, ref dest, route);
+            Assert.InRange(count, 1, 1023);
+            for (int i = 0; i < count; i++)
+                Assert.InRange(route[i].Z, 0, 255 * 128);
+        }
+
+        /// <summary>Where GetNextWaypoint sends a bot at the position that heads for the target.</summary>
+        static Vector3 NextHop(Vector3 position, Vector3 target)
+        {
+            Bot bot = new Bot();
+            bot.Position = position;
+            bot.TargetPosition = target;
+            WaypointPathing.GetNextWaypoint(bot);
+            return bot.WaypointPosition;
+        }
+
+        /// <summary>
+        /// The loaded level's waypoints, by id, for the body; their places, their routes and the
+        /// level's groups are put back after and the grid is built again.
+        /// </summary>
+        static void Waypoints(Action<List<WayPointObject>> body)
+        {
+            RuleLevel.Loaded();
+            List<WorldObject.GroupList> groups = new List<WorldObject.GroupList>(WorldObject.WorldObjectGroupList);
+            List<WayPointObject> waypoints = new List<WayPointObject>();
+            foreach (WorldObject.GroupList group in groups)
+                foreach (WorldObject obj in group.objs)
+                    if (obj is WayPointObject)
+                        waypoints.Add((WayPointObject)obj);
+            waypoints.Sort((a, b) => a.Id - b.Id);
+            List<Vector3> places = waypoints.ConvertAll(w => w.translation);
+            List<List<int>> routes = new List<List<int>>();
+            foreach (WayPointObject w in waypoints)
+                foreach (DestinationLinks link in w.WaypointLinks)
+                    routes.Add(new List<int>(link.destId));
+            try
+            {
+                body(waypoints);
+            }
+            finally
+            {
+                WorldObject.WorldObjectGroupList.Clear();
+                WorldObject.WorldObjectGroupList.AddRange(groups);
+                int r = 0;
+                for (int i = 0; i < waypoints.Count; i++)
+                {
+                    waypoints[i].translation = places[i];
+                    foreach (DestinationLinks link in waypoints[i].WaypointLinks)
+                        link.destId = routes[r++];
+                }
+                WaypointPathing.SetWaypointList(false);
             }
         }
 
