@@ -398,13 +398,15 @@ namespace Engine
             if (currentWaveState == WaveStates.Running)
                 return;
 
-            // Each allowed type adds all of its points to the active list.
+            // Each allowed type adds all of its points to the active list, where the points of an
+            // earlier wave may still be.
             if (WavesList[currentWave].spawnCowboy)
             {
                 foreach (SpawnPointObject obj in spawnCowboyPoints)
                 {
                     obj.State = WorldObject.ObjectState.Active;
-                    WorldObject.ActiveWorldObjectList.Add(obj);
+                    if (!WorldObject.ActiveWorldObjectList.Contains(obj))
+                        WorldObject.ActiveWorldObjectList.Add(obj);
                 }
             }
 
@@ -413,7 +415,8 @@ namespace Engine
                 foreach (SpawnPointObject obj in spawnTankPoints)
                 {
                     obj.State = WorldObject.ObjectState.Active;
-                    WorldObject.ActiveWorldObjectList.Add(obj);
+                    if (!WorldObject.ActiveWorldObjectList.Contains(obj))
+                        WorldObject.ActiveWorldObjectList.Add(obj);
                 }
             }
 
@@ -422,7 +425,8 @@ namespace Engine
                 foreach (SpawnPointObject obj in spawnJumperPoints)
                 {
                     obj.State = WorldObject.ObjectState.Active;
-                    WorldObject.ActiveWorldObjectList.Add(obj);
+                    if (!WorldObject.ActiveWorldObjectList.Contains(obj))
+                        WorldObject.ActiveWorldObjectList.Add(obj);
                 }
             }
 
@@ -431,7 +435,8 @@ namespace Engine
                 foreach (SpawnPointObject obj in spawnFlyerPoints)
                 {
                     obj.State = WorldObject.ObjectState.Active;
-                    WorldObject.ActiveWorldObjectList.Add(obj);
+                    if (!WorldObject.ActiveWorldObjectList.Contains(obj))
+                        WorldObject.ActiveWorldObjectList.Add(obj);
                 }
             }
         }

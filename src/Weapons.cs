@@ -986,7 +986,7 @@ namespace Engine
             {
                 weapons[curWeapon].ammoClip = weapons[curWeapon].ammoClipMax;
             }
-            else if (weapons[curWeapon].ammoTotal >= weapons[curWeapon].ammoClipMax)
+            else if (weapons[curWeapon].ammoTotal >= weapons[curWeapon].ammoClipMax - weapons[curWeapon].ammoClip)
             {
                 // Only the rounds missing from the clip come out of reserve. For example, with 12
                 // left in a 30-round clip and 90 in reserve, the result is 30 in the clip and 72
@@ -996,9 +996,8 @@ namespace Engine
             }
             else
             {
-                // When reserve is below a full clip, the rounds still in the clip are replaced by
-                // the reserve, not added to it.
-                weapons[curWeapon].ammoClip = weapons[curWeapon].ammoTotal;
+                // When reserve is below the rounds missing, all of it is added to the clip.
+                weapons[curWeapon].ammoClip += weapons[curWeapon].ammoTotal;
                 weapons[curWeapon].ammoTotal = 0;
             }
 

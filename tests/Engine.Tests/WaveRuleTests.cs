@@ -106,6 +106,24 @@ namespace Engine.Tests
             });
         }
 
+        [Fact]
+        public void TheNextWaveActivatesEachSpawnPointOnce()
+        {
+            Waves(p =>
+            {
+                Begin(5);
+                List<WorldObject> active = new List<WorldObject>(WorldObject.ActiveWorldObjectList);
+                Add(16);
+                for (int alive = 16; alive > 1; alive--)
+                    Assert.False(WaveMachanic.KillBot());
+                Assert.True(WaveMachanic.KillBot());
+
+                // Wave 7 spawns from the same points as wave 6.
+                Begin(6);
+                Assert.Equal(active, WorldObject.ActiveWorldObjectList);
+            });
+        }
+
         static WaveStates State
         {
             get { return (WaveStates)GameHost.Field(typeof(WaveMachanic), "currentWaveState"); }

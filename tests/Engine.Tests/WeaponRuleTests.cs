@@ -37,7 +37,7 @@ namespace Engine.Tests
         }
 
         [Fact]
-        public void AnEmptyClipReloadsOnTheTriggerAndALastPartialReserveReplacesTheClip()
+        public void AnEmptyClipReloadsOnTheTriggerAndALastPartialReserveTopsUpTheClip()
         {
             Armed(w =>
             {
@@ -56,8 +56,14 @@ namespace Engine.Tests
                 Assert.Equal(30, w.clipAmmo);
                 Assert.Equal(25, w.totalAmmo);
 
-                // 20 left in the clip and 25 in reserve: the clip becomes the reserve.
+                // 20 left in the clip and 25 in reserve: the 10 missing come from the reserve.
                 Fire(w, 10);
+                Reload(w);
+                Assert.Equal(30, w.clipAmmo);
+                Assert.Equal(15, w.totalAmmo);
+
+                // 10 left and 15 in reserve: the whole reserve tops the clip up.
+                Fire(w, 20);
                 Reload(w);
                 Assert.Equal(25, w.clipAmmo);
                 Assert.Equal(0, w.totalAmmo);
