@@ -220,9 +220,8 @@ namespace Engine
 
         public void Update(GameTime gameTime, player playerRef, int qIndex)
         {
-            // Uses only the Milliseconds component, so frames of a second or longer lose whole
-            // seconds.
-            float eTime = (float)gameTime.ElapsedGameTime.Milliseconds * 0.001f;
+            // The whole frame time in seconds, so frames of a second or longer keep their seconds.
+            float eTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             if (health > 0)
             {
@@ -328,8 +327,9 @@ namespace Engine
 
             EngineGame.EffectParametersStruct ep = EngineGame.m_EffectParams;
 
-            // Dead or paused bots draw from the physics skeleton instead of the animation.
-            if (health < 1 || pauseAnimation)
+            // Paused bots draw from the physics skeleton; the others, dead ones too, draw the pose
+            // Update made, from their own ragdoll once dead.
+            if (health > 0 && pauseAnimation)
             {
                 PhysicsWorld.UpdatePhysicsModel(0.3f, qIndex, ref tmpMat);
 
@@ -341,7 +341,7 @@ namespace Engine
                 ep.matBones.SetValue(tmpOutSkin);
             }
             else
-                ep.matBones.SetValue(modelAnim[botType].GetTransforms(qIndex));
+                ep.matBones.SetValue(animPose[qIndex]);
 
             ep.Texture1.SetValue(botModels[botType].modelDiffTex);
             ep.Texture2.SetValue(botModels[botType].modelNormTex);

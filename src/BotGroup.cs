@@ -219,9 +219,8 @@ namespace Engine
             float dotProd = 0.0f;
 
             TimeSpan ts = gameTime.ElapsedGameTime;
-            // Milliseconds holds only the millisecond part of the elapsed time, so frames of a
-            // second or more lose their whole seconds.
-            float eTime = (float)(int)ts.Milliseconds * 0.001f;
+            // The whole elapsed time in seconds, so frames of a second or more keep their seconds.
+            float eTime = (float)ts.TotalSeconds;
             growlTimer -= eTime;
 
             BotContactList.Clear();
@@ -432,8 +431,8 @@ namespace Engine
         }
 
         /// <summary>
-        /// Index 0 supplies the mesh for every member, so all bots are drawn with the first bot's
-        /// type, and the group must not be empty.
+        /// Each member is drawn with the mesh of its own type; index 0 supplies the mesh bound
+        /// first, so the group must not be empty.
         /// </summary>
         public void Draw(int qIndex, RenderPass pass)
         {
@@ -478,6 +477,9 @@ namespace Engine
                     if (tmpBotDraw.render)
                     {
                         GameplayScreen.botHits++;
+                        tmpMesh = Bot.botModels[tmpBotDraw.BotType].modelLOD.Meshes[0];
+                        EngineGame.GetDevice().Indices = tmpMesh.IndexBuffer;
+                        EngineGame.GetDevice().Vertices[0].SetSource(tmpMesh.VertexBuffer, 0, tmpMesh.MeshParts[0].VertexStride);
                         EngineGame.MaterialParams.matBones.SetValue(tmpBotDraw.animPose[qIndex]);
                         EngineGame.MaterialEffect.CommitChanges();
                         EngineGame.GetDevice().DrawIndexedPrimitives(PrimitiveType.TriangleList, tmpMesh.MeshParts[0].BaseVertex, 0, tmpMesh.MeshParts[0].NumVertices, tmpMesh.MeshParts[0].StartIndex, tmpMesh.MeshParts[0].PrimitiveCount);
@@ -527,6 +529,10 @@ namespace Engine
                                     (q == 1 && tmpBotDraw.disSqr > (300.0f * 300.0f)))
                                 {
                                     GameplayScreen.botHits++;
+                                    tmpMesh = q == 0 ? Bot.botModels[tmpBotDraw.BotType].model.Meshes[0] : Bot.botModels[tmpBotDraw.BotType].modelLOD.Meshes[0];
+                                    EngineGame.GetDevice().Indices = tmpMesh.IndexBuffer;
+                                    EngineGame.GetDevice().VertexDeclaration = tmpMesh.MeshParts[0].VertexDeclaration;
+                                    EngineGame.GetDevice().Vertices[0].SetSource(tmpMesh.VertexBuffer, 0, tmpMesh.MeshParts[0].VertexStride);
 
                                     EngineGame.MaterialParams.matBones.SetValue(tmpBotDraw.animPose[qIndex]);
                                     EngineGame.MaterialParams.skinnedDiffuse.SetValue((Texture)tmpBotDraw.diffuseTexture);

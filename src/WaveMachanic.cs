@@ -134,10 +134,8 @@ namespace Engine
 
         public static void Update(GameTime gameTime, int qIndex)
         {
-            // ElapsedRealTime.Milliseconds is only the millisecond part of the TimeSpan (0 to
-            // 999), so a frame longer than a second loses its whole seconds. A 16 ms frame gives
-            // 0.016 s.
-            float totalSeconds = gameTime.ElapsedRealTime.Milliseconds * 0.001f;
+            // The whole real time of the frame, seconds included. A 16 ms frame gives 0.016 s.
+            float totalSeconds = (float)gameTime.ElapsedRealTime.TotalSeconds;
             UpdatePlayerDead(totalSeconds);
             if (currentWaveState == WaveStates.Start)
             {

@@ -327,9 +327,8 @@ namespace Engine
                 return;
             }
 
-            // Milliseconds covers only the sub-second part, so a frame longer than one second
-            // gives too small a delta.
-            float deltaTime = ((float)gameTime.ElapsedGameTime.Milliseconds) * 0.001f;
+            // The whole frame time in seconds, so a frame longer than one second keeps its length.
+            float deltaTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
             EngineGame.ShowCursor = false;
 
             base.Update(gameTime);
@@ -542,10 +541,10 @@ namespace Engine
             }
 
             Vector2 stringSize = Menu.MeasureString(waveEndString, 1.0f);
-            // Centers the text across the title-safe width; the height is half the safe area's
-            // height, with no top offset added.
+            // Centers the text across the title-safe width, at half the safe area's height below
+            // its top.
             stringSize.X = titleSafeArea.Left + (titleSafeArea.Width / 2) - (stringSize.X / 2.0f);
-            stringSize.Y = titleSafeArea.Height/2;
+            stringSize.Y = titleSafeArea.Top + titleSafeArea.Height/2;
             Menu.DisplayMessage(waveEndString, stringSize, 1.0f, Color.LightGray, endWaveTextTimer, true);
             PhysicsWorldXBox.RemoveRagdolls();
             UnloackMachanic.UnlockWave(waveNum);

@@ -129,7 +129,7 @@ namespace Engine.Tests
             get { return (WaveStates)GameHost.Field(typeof(WaveMachanic), "currentWaveState"); }
         }
 
-        /// <summary>Frames of 999 ms, the longest one WaveMachanic counts.</summary>
+        /// <summary>Frames of 999 ms.</summary>
         static void Tick(int frames)
         {
             TimeSpan frame = TimeSpan.FromMilliseconds(999);
