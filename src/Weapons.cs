@@ -587,9 +587,9 @@ namespace Engine
                 {
                     if (tmpRaycastResult.hitOnBot)
                     {
-                        // The direction is reversed for the blood effect and stays reversed for
-                        // the next shotgun pellet. The hit vectors below use negative factors to
-                        // make up for it.
+                        // The direction is reversed for the blood effect and turned back after
+                        // the hit vectors, which use negative factors to make up for it, so the
+                        // next shotgun pellet flies forward.
                         tmpPhyE.direction = tmpPhyE.direction * -1.0f;
                         particles.SpawnBulletHitMutant(ref tmpRaycastResult.hitPosition, ref tmpPhyE.direction);
                       
@@ -606,6 +606,7 @@ namespace Engine
                                                    tmpPhyE.direction * (weapons[curWeapon].damage * -75.0f);
                         tmpRaycastResult.hitBot.impalseVector =
                             tmpPhyE.direction * (weapons[curWeapon].damage * -30.0f);
+                        tmpPhyE.direction = tmpPhyE.direction * -1.0f;
 
                         if (weapons[curWeapon].wepType == WeaponTypes.ShotGun)
                         {

@@ -170,6 +170,21 @@ namespace Engine.Tests
             }));
         }
 
+        [Fact]
+        public void ShotgunPelletsAfterOneHitsABotStillFlyForward()
+        {
+            RuleLevel.Loaded();
+            Armed(w => Target(ahead => Target(behind =>
+            {
+                Equip(w, WeaponTypes.ShotGun);
+                Place(w, ahead, 300, PhysicsBoneMap.spine_a);
+                Place(w, behind, -300, PhysicsBoneMap.spine_a);
+                Fire(w, 1);
+                Assert.True(ahead.Health < 100);
+                Assert.Equal(100, behind.Health);
+            }, 1)));
+        }
+
         /// <summary>
         /// Puts the bot the distance along the weapon's line of fire, its hit boxes posed so the
         /// shot crosses the bone's box, fires once and gives the health lost. A neck hit must
@@ -178,6 +193,20 @@ namespace Engine.Tests
         static int Shoot(Weapons w, Bot bot, float distance, PhysicsBoneMap bone)
         {
             player p = EngineGame.m_Players[0];
+            Place(w, bot, distance, bone);
+            bot.setBotRagdoll = false;
+            int score = p.score;
+            Fire(w, 1);
+            Assert.Equal(score + (bone == PhysicsBoneMap.neck ? 5 : 1), p.score);
+            return 100 - bot.Health;
+        }
+
+        /// <summary>
+        /// Puts the bot at full health the distance along the weapon's line of fire (behind it
+        /// when negative), its hit boxes posed so the line crosses the bone's box.
+        /// </summary>
+        static void Place(Weapons w, Bot bot, float distance, PhysicsBoneMap bone)
+        {
             Frames(w, () => false, max: 5);
             Matrix camera;
             w.fpsAnim.GetWorldTransformBlend(2, out camera);
@@ -188,21 +217,17 @@ namespace Engine.Tests
             for (int i = 0; i < bot.animPose[0].Length; i++)
                 bot.animPose[0][i] = pose;
             bot.Health = 100;
-            bot.setBotRagdoll = false;
-            int score = p.score;
-            Fire(w, 1);
-            Assert.Equal(score + (bone == PhysicsBoneMap.neck ? 5 : 1), p.score);
-            return 100 - bot.Health;
         }
 
         /// <summary>
-        /// A live bot of the level's pool as the target, with the player's view held still (no
-        /// weapon sway); the bot, the view and the score are put back after.
+        /// A live bot of the level's pool (the first unless told) as the target, with the
+        /// player's view held still (no weapon sway); the bot, the view and the score are put
+        /// back after.
         /// </summary>
-        static void Target(Action<Bot> body)
+        static void Target(Action<Bot> body, int index = 0)
         {
             player p = EngineGame.m_Players[0];
-            Bot bot = LevelObject.mutantGroup.GetBot(0);
+            Bot bot = LevelObject.mutantGroup.GetBot(index);
             Matrix[] pose = (Matrix[])bot.animPose[0].Clone();
             Vector3 position = bot.Position, lastAngles = p.m_LastAngles;
             int health = bot.Health, score = p.score;
