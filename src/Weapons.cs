@@ -238,10 +238,9 @@ namespace Engine
     {
         TimeSpan timespan = gameTime.ElapsedRealTime;
 
-        // ElapsedRealTime.Milliseconds is only the millisecond part (0–999) of the frame time, so
-        // 0.0005 gives half a second per real second. At 16 ms this adds 0.008, so the 2.0 melee
-        // timeout is about four seconds.
-        float deltaTime = (float)timespan.Milliseconds * 0.0005f;
+        // 0.0005 per millisecond gives half a second per real second, a frame of a second or more
+        // included. At 16 ms this adds 0.008, so the 2.0 melee timeout is about four seconds.
+        float deltaTime = (float)timespan.TotalMilliseconds * 0.0005f;
         weaponSighted = false;
         // When singleFire is false the trigger counts as held from before, which picks the weaker
         // "full" vibration below instead of the single-shot one.
@@ -283,7 +282,7 @@ namespace Engine
         
         // The fire timer counts in seconds: a 16 ms frame adds 0.016, and fireRate values are
         // seconds between shots.
-        wepFireTimer += (float)gameTime.ElapsedRealTime.Milliseconds * 0.001f;
+        wepFireTimer += (float)gameTime.ElapsedRealTime.TotalMilliseconds * 0.001f;
         
         if (!reloading && !shottyPump)
         {
