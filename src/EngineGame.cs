@@ -162,7 +162,7 @@ namespace Engine
         /// <summary>Handles into MaterialEffect.</summary>
         public static EffectParametersStruct MaterialParams;
 
-        /// <summary>The four local player slots, indexed by PlayerIndex.</summary>
+        /// <summary>The player slots: the four local ones, indexed by PlayerIndex, then the remote ones.</summary>
         public static player[] m_Players;
         /// <summary>The pad that plays.</summary>
         public static PlayerIndex controllingPlayer = PlayerIndex.One;
@@ -283,7 +283,8 @@ namespace Engine
             LoadUnlocks();
 
             // Each player builds its pause and options menus, so the content above comes first.
-            m_Players = new player[4];
+            // Slots 0 to 3 are the local players; Network.GamerJoined puts remote gamers after them.
+            m_Players = new player[Network.MaxGamers];
             for (int i = 0; i < m_Players.Length; i++)
             {
                 m_Players[i] = new player(this, i);

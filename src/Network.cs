@@ -328,11 +328,11 @@ namespace Engine
         }
         private void UpdateLocalGamer(LocalNetworkGamer gamer)
         {
-            // Assumes every local gamer's Tag holds a player, set in GamerJoined.
+            // A gamer that found no free slot in GamerJoined has no player, and sends nothing.
             player player = gamer.Tag as player;
 
             // Make sure we are not hoster
-            if (!networkSession.IsHost)
+            if (!networkSession.IsHost && player != null)
             {
                 // Wrap up all the changes into a packet.
                 packetWriter.Write(player.qBuffer[EngineGame.m_DataQueueUpdate].dir);
@@ -353,6 +353,9 @@ namespace Engine
             foreach (NetworkGamer networkGamer in networkSession.AllGamers)
             {
                 player player = networkGamer.Tag as player;
+                // A gamer that found no free slot has no player and no record.
+                if (player == null)
+                    continue;
 
                 // Put the all data related to the player to a packet. In this case we are taking the gamer ID, 
                 packetWriter.Write(networkGamer.Id);
@@ -378,7 +381,8 @@ namespace Engine
                 // A packet from a local gamer is received but ignored.
                 gamer.ReceiveData(packetReader, out sender);
                 // Discard packets sent by the local gamer. We already know their state!
-                if (!sender.IsLocal)
+                // A sender that found no free slot has no player to read into.
+                if (!sender.IsLocal && sender.Tag != null)
                 {
                     // Look up the player associated with whoever sent this packet.
                     player player = sender.Tag as player;
@@ -417,10 +421,10 @@ namespace Engine
                     NetworkGamer remoteGamer = networkSession.FindGamerById(gamerID);
                     
                     // Make sure we don't try to network "ourself"
-                    if (!networkSession.IsHost && remoteGamer != null && !remoteGamer.IsLocal)
+                    if (!networkSession.IsHost && remoteGamer != null && !remoteGamer.IsLocal && remoteGamer.Tag != null)
                     {
-                        // Only remote gamers are applied so local input is not overwritten by its
-                        // echo.
+                        // Only remote gamers with a player are applied so local input is not
+                        // overwritten by its echo.
                         player player = remoteGamer.Tag as player;
                         player.qBuffer[EngineGame.m_DataQueueUpdate].dir = dir;
                         player.qBuffer[EngineGame.m_DataQueueUpdate].pos = pos;
