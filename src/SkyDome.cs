@@ -35,8 +35,7 @@ namespace Engine
 
         public void Draw(GameTime gameTime, Vector3 eyePos, int renderPass)
         {
-            // Turns 5E-06 radians per millisecond, about one full turn every 21 minutes. Only the
-            // Milliseconds part of the elapsed time is read.
+            // Turns 5E-06 radians per millisecond, about one full turn every 21 minutes.
             rotateAngle += (float)gameTime.ElapsedRealTime.TotalMilliseconds * 5E-06f;
             Matrix transform = Matrix.CreateRotationY(rotateAngle);
             // Centred on the eye each frame so the camera never reaches the dome.

@@ -364,8 +364,7 @@ namespace Engine
 
         public static void Update( GameTime gameTime, player playerRef, int qIndex )
         {
-            // Milliseconds is only the 0–999 part of the TimeSpan, so eTime is in seconds only for
-            // frames under one second.
+            // The whole frame time in seconds, a frame of a second or more included.
             float eTime = (float)gameTime.ElapsedRealTime.TotalMilliseconds * 0.001f;
             // Calculate Screen Position Of Our Icon
             for (int i = 0; i < UnlockList.Count; i++)
