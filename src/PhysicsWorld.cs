@@ -73,9 +73,9 @@ namespace Engine
         
             public class PhysicsObject : LevelObject
             {
-                public Matrix[] t; //transform
-                public Matrix[] r; //rotate
-                public List<PhysicsElement> e; //Elements
+                public Matrix[] inverseTransforms;
+                public Matrix[] rotations;
+                public List<PhysicsElement> elements;
 
                 public PhysicsObject()
                 {
@@ -438,16 +438,16 @@ namespace Engine
                 // and props share one closest-hit value.
                 foreach (PhysicsObject o in objectList)
                 {
-                    // Each prop may be placed many times; t holds the inverse and r the rotation
-                    // of every instance, in the same order.
-                    for (j = 0; j < o.t.Length; j++)
+                    // Each prop may be placed many times; inverseTransforms and rotations hold the
+                    // inverse and the rotation of every instance, in the same order.
+                    for (j = 0; j < o.inverseTransforms.Length; j++)
                     {
-                        tmpMatInvrseObject = o.t[j];
+                        tmpMatInvrseObject = o.inverseTransforms[j];
                         tmpMatInvrseObjectNoTrans = tmpMatInvrseObject;
                         tmpMatInvrseObjectNoTrans.Translation = Vector3.Zero;
-                        tmpMatRotateObject = o.r[j];
+                        tmpMatRotateObject = o.rotations[j];
 
-                        foreach (PhysicsElement element in o.e)
+                        foreach (PhysicsElement element in o.elements)
                         {
                             if (element.elementType == CollisionType.Mesh)
                             {
@@ -947,7 +947,7 @@ namespace Engine
             playerList.Clear();
             foreach (PhysicsObject o in objectList)
             {
-                o.e.Clear();
+                o.elements.Clear();
             }
             objectList.Clear();
         }
@@ -1186,7 +1186,7 @@ namespace Engine
 
             Model m = mProp.GetModel;
             PhysicsObject pObject = new PhysicsObject(mProp);
-            pObject.e = new List<PhysicsElement>();
+            pObject.elements = new List<PhysicsElement>();
 
             Matrix[] transforms = new Matrix[m.Bones.Count];
             m.CopyAbsoluteBoneTransformsTo(transforms);
@@ -1244,7 +1244,7 @@ namespace Engine
                     {
                         tElement.aabb.SetFromMesh(ref vertBuff, numVert);
                     }
-                    pObject.e.Add(tElement);
+                    pObject.elements.Add(tElement);
                     cm++;
                 }
             }
@@ -1253,17 +1253,17 @@ namespace Engine
                 mProp.Type = 2;
             }
             #endregion
-            if (pObject.e.Count > 0)
+            if (pObject.elements.Count > 0)
             {
                 // Instance inverses are worked out once here; the ray test only multiplies by
                 // them.
-                pObject.t = new Matrix[t.Length];
-                pObject.r = new Matrix[t.Length];
+                pObject.inverseTransforms = new Matrix[t.Length];
+                pObject.rotations = new Matrix[t.Length];
                 for (int i = 0; i < t.Length; i++)
                 {
-                    pObject.t[i] = Matrix.Invert(t[i]);
-                    pObject.r[i] = t[i];
-                    pObject.r[i].Translation = Vector3.Zero;
+                    pObject.inverseTransforms[i] = Matrix.Invert(t[i]);
+                    pObject.rotations[i] = t[i];
+                    pObject.rotations[i].Translation = Vector3.Zero;
                 }
                 objectList.Add(pObject);
             }
