@@ -363,22 +363,22 @@ namespace Engine
                 #endregion
                 #region Check and do world collision object check
 
-                Matrix[] bT;
+                Matrix[] boneTransforms;
 
                 foreach (WorldObject o in ePhysicsObjectList)
                 {
-                    bT = new Matrix[o.GetModel().Bones.Count];
-                    o.GetModel().CopyAbsoluteBoneTransformsTo(bT);
+                    boneTransforms = new Matrix[o.GetModel().Bones.Count];
+                    o.GetModel().CopyAbsoluteBoneTransformsTo(boneTransforms);
                     foreach (ModelMesh m in o.GetModel().Meshes)
                     {
                         // Built from the object's inverse then the bone's inverse, so a world ray
                         // lands in the mesh's local space before the box or mesh test.
-                        tmpMatInvrseElement = o.inverseTransform * Matrix.Invert(bT[m.ParentBone.Index]);
-                        tmpMatRotateElement = bT[m.ParentBone.Index];
+                        tmpMatInvrseElement = o.inverseTransform * Matrix.Invert(boneTransforms[m.ParentBone.Index]);
+                        tmpMatRotateElement = boneTransforms[m.ParentBone.Index];
                         // This translation clear is overwritten on the next line, so the hit point
                         // below is carried back with the full bone-times-object transform.
                         tmpMatRotateElement.Translation = Vector3.Zero;
-                        tmpMatRotateElement = bT[m.ParentBone.Index] * o.transform;
+                        tmpMatRotateElement = boneTransforms[m.ParentBone.Index] * o.transform;
                         tmpMatInvrseElementNoTrans = tmpMatInvrseElement;
                         tmpMatInvrseElementNoTrans.Translation = Vector3.Zero;
 
@@ -573,7 +573,7 @@ namespace Engine
             foreach (player p in playerList)
             {
                 int numHits = 0;
-                bool intFl = false;
+                bool onGround = false;
                 Vector3 np = p.m_NewPos;
                 // The test sphere is dropped 12 units below the player position and lifted back by
                 // the same 12 at the end, so the two values must change together.
@@ -611,7 +611,7 @@ namespace Engine
                                             // sliding.
                                             if ((Vector3.Dot(tmpCollision[0].normal, Vector3.UnitY) > .8f))
                                             {
-                                                intFl = true;
+                                                onGround = true;
                                                 tmpCollision[0].normal = Vector3.UnitY;
                                             }
                                             // Each contact pushes the position out by its depth
@@ -636,13 +636,13 @@ namespace Engine
                     }
                 }
 
-                if (!intFl && !p.flyMode)
+                if (!onGround && !p.flyMode)
                 {
                     // Gravity builds only while off any floor box and out of fly mode; a 0.16 step
                     // adds 0.256 per frame.
                     p.m_GravityAccel += 32 * (eTime * .05f);
                 }
-                else if (intFl)
+                else if (onGround)
                 {
                     // Standing on a floor box ends the fall.
                     p.m_GravityAccel = 0;
@@ -671,7 +671,7 @@ namespace Engine
                 if (bot.Active)
                 {
                     int numHits = 0;
-                    bool intFl = false;
+                    bool onGround = false;
                     Vector3 np = bot.Position;
                     // The bot sphere is centred 18 above its feet; the same 18 is added to the
                     // ground height and taken off at the end.
@@ -700,7 +700,7 @@ namespace Engine
                                             tmpCollision[0].normal.Normalize();
                                             if ((Vector3.Dot(tmpCollision[0].normal, Vector3.UnitY) > .8f))
                                             {
-                                                intFl = true;
+                                                onGround = true;
                                                 tmpCollision[0].normal = Vector3.UnitY;
                                             }
                                             np.X += tmpCollision[0].normal.X * tmpCollision[0].depth;
@@ -721,7 +721,7 @@ namespace Engine
                             break;
                         }
                     }
-                    if (!intFl)
+                    if (!onGround)
                     {
                         // Bots fall five times slower than players for the same step; standing on
                         // a box resets the fall speed.
@@ -887,12 +887,12 @@ namespace Engine
                     {
                         int best = 0;
                         float minDis = 10000000f;
-                        for (int tmp = 0; tmp < iCollide; tmp++)
+                        for (int hit = 0; hit < iCollide; hit++)
                         {
-                            if (tmpCollision[tmp].depth < minDis)
+                            if (tmpCollision[hit].depth < minDis)
                             {
-                                minDis = tmpCollision[tmp].depth;
-                                best = tmp;
+                                minDis = tmpCollision[hit].depth;
+                                best = hit;
                             }
                         }
 
@@ -1012,10 +1012,10 @@ namespace Engine
 
             foreach (EffectPass pass in EngineGame.m_Effect.CurrentTechnique.Passes)
             {
-                for (int cmi = 0; cmi < physicsModel.numParts; cmi++)
+                for (int part = 0; part < physicsModel.numParts; part++)
                 {
-                    ModelMesh mesh = physicsModel.model.Meshes[cmi];
-                    Matrix tWorld = physicsModel.ragdollParts[cmi].dynamics.physicsObject.transform * m[cmi];
+                    ModelMesh mesh = physicsModel.model.Meshes[part];
+                    Matrix tWorld = physicsModel.ragdollParts[part].dynamics.physicsObject.transform * m[part];
 
                     EngineGame.m_EffectParams.matWorld.SetValue(tWorld);
                     EngineGame.m_EffectParams.matViewProj.SetValue(EngineGame.m_Players[(int)EngineGame.controllingPlayer].qBuffer[0].view *
@@ -1148,7 +1148,7 @@ namespace Engine
             physModel.ragdollParts = new RogdollParts[physModel.numParts];
             Matrix[] transforms = new Matrix[physModel.model.Bones.Count];
             physModel.model.CopyAbsoluteBoneTransformsTo(transforms);
-            int cm = 0;
+            int part = 0;
             foreach (ModelMesh mesh in physModel.model.Meshes)
             {
                 MeshTag tag = new MeshTag();
@@ -1168,11 +1168,11 @@ namespace Engine
                 mesh.VertexBuffer.GetData(vertBuff);
 
                 tag.aabb.SetFromMesh(ref vertBuff, numVert);
-                physModel.ragdollParts[cm] = new RogdollParts();
-                physModel.ragdollParts[cm].transform = new Matrix();
-                physModel.ragdollParts[cm].worldTransform = new Matrix();
-                physModel.ragdollParts[cm].dynamics = new DynamicPhysics(tag);
-                cm++;
+                physModel.ragdollParts[part] = new RogdollParts();
+                physModel.ragdollParts[part].transform = new Matrix();
+                physModel.ragdollParts[part].worldTransform = new Matrix();
+                physModel.ragdollParts[part].dynamics = new DynamicPhysics(tag);
+                part++;
                 mesh.Tag = tag;
             }
             #endregion
@@ -1190,7 +1190,7 @@ namespace Engine
 
             Matrix[] transforms = new Matrix[m.Bones.Count];
             m.CopyAbsoluteBoneTransformsTo(transforms);
-            int cm = 0;
+            int numPhysicsMeshes = 0;
             foreach (ModelMesh mesh in m.Meshes)
             {
                 if (IsPhysicsElement(mesh))
@@ -1245,10 +1245,10 @@ namespace Engine
                         tElement.aabb.SetFromMesh(ref vertBuff, numVert);
                     }
                     pObject.elements.Add(tElement);
-                    cm++;
+                    numPhysicsMeshes++;
                 }
             }
-            if (cm == m.Meshes.Count)
+            if (numPhysicsMeshes == m.Meshes.Count)
             {
                 mProp.Type = 2;
             }
@@ -1282,17 +1282,17 @@ namespace Engine
             int mIndex = 0;
             #endregion
             #region Run through models      Gets the best collision and tell owner
-            Matrix temp;
+            Matrix invBonePose;
             MeshTag tag;
             foreach (ModelMesh mesh in physicsModel.model.Meshes)
             {
                 // Each physics mesh is tested in the space of its mapped bone in the pose, in the
                 // same order as physicsBones.
-                temp = Matrix.Invert(skinnedAnimList[index].pose[physicsBones[mIndex]]);
+                invBonePose = Matrix.Invert(skinnedAnimList[index].pose[physicsBones[mIndex]]);
                
-                r.Position = Vector3.Transform(e.origin, temp);
-                temp.Translation = Vector3.Zero;
-                r.Direction = Vector3.Transform(e.direction, temp);
+                r.Position = Vector3.Transform(e.origin, invBonePose);
+                invBonePose.Translation = Vector3.Zero;
+                r.Direction = Vector3.Transform(e.direction, invBonePose);
 
 
                 tag = mesh.Tag as MeshTag;
