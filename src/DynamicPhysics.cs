@@ -76,14 +76,13 @@ namespace Engine
             // eTime is scaled by 0.1, and then eight integration substeps follow, each of that
             // size.
             eTime *= .1f;
-            Vector3 off = kForceOffset;
             constantForce += kForce;
-            constantTorque += Vector3.Cross(off, kForce);
+            constantTorque += Vector3.Cross(kForceOffset, kForce);
 
 
             //Apply Force
-            Vector3 normalhm;
-            Vector3 pos = translation; pos.Y = heightmap.GetHeight(ref translation, out normalhm);
+            Vector3 terrainNormal;
+            Vector3 pos = translation; pos.Y = heightmap.GetHeight(ref translation, out terrainNormal);
 
             Matrix m = physicsObject.transform * transform;
 
@@ -108,16 +107,16 @@ namespace Engine
             for (int i = 0; i < 8; ++i)
             {
                 pts[i] = Vector3.Transform(pts[i], m);
-                pos.Y = heightmap.GetHeight(ref pts[i], out normalhm);
+                pos.Y = heightmap.GetHeight(ref pts[i], out terrainNormal);
                 if (pts[i].Y < pos.Y)
                 {
                     // Each corner below the terrain pushes along the terrain normal with twice its
                     // depth, and the torque arm is the unit direction from the body's centre.
-                    float c = (pos.Y - pts[i].Y) * 2.0f;
+                    float push = (pos.Y - pts[i].Y) * 2.0f;
                     pts[i] -= translation;
                     pts[i].Normalize();
-                    constantForce += c * normalhm;
-                    constantTorque += Vector3.Cross(pts[i], c * normalhm);
+                    constantForce += push * terrainNormal;
+                    constantTorque += Vector3.Cross(pts[i], push * terrainNormal);
                 }
             }
 
@@ -144,18 +143,18 @@ namespace Engine
         public void Integrate(float eTime, ref Vector3 translation, ref Matrix transform)
         {
             // With mass at zero the acceleration becomes infinite.
-            Vector3 a = (1.0f/mass)*CurrentForce(translation, velocity, rotate, angularVelocity);
+            Vector3 acceleration = (1.0f/mass)*CurrentForce(translation, velocity, rotate, angularVelocity);
             translation += eTime * velocity;
-            velocity += eTime * a;
+            velocity += eTime * acceleration;
 
-            Vector3 t = CurrentTorque(translation, velocity, rotate, angularVelocity);
+            Vector3 torque = CurrentTorque(translation, velocity, rotate, angularVelocity);
             Quaternion spin = new Quaternion(angularVelocity, 1);
             // Integrates the orientation from angular velocity; normalizing keeps the quaternion a
             // valid rotation.
             rotate += Quaternion.Multiply(Quaternion.Multiply(spin, rotate), 0.5f * eTime);
             rotate.Normalize();
 
-            angularMomentum += eTime * t;
+            angularMomentum += eTime * torque;
             Matrix rot = Matrix.CreateFromQuaternion(rotate);
             rot.Translation = Vector3.Zero;
             worldMomentsInverse = rot * momentsInverse * Matrix.Transpose(rot);
@@ -164,17 +163,17 @@ namespace Engine
         }
         public Vector3 CurrentForce(Vector3 p, Vector3 v, Quaternion q, Vector3 a)
         {
-            Vector3 b = constantForce;
+            Vector3 force = constantForce;
             // Linear damping of 2·mass·velocity; angular damping in CurrentTorque is
             // 16·mass·angular velocity.
-            b -= 2.0f * mass * v;
-            return b;
+            force -= 2.0f * mass * v;
+            return force;
         }
         public Vector3 CurrentTorque(Vector3 p, Vector3 v, Quaternion q, Vector3 a)
         {
-            Vector3 b = constantTorque;
-            b -= 16.0f * mass * a;
-            return b;
+            Vector3 torque = constantTorque;
+            torque -= 16.0f * mass * a;
+            return torque;
         }
     }
 }
