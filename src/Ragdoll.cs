@@ -438,8 +438,7 @@ namespace Engine
             {
                 // The inverses are computed once here so that SetBonePose does not need to invert
                 // a matrix every frame.
-                Matrix z = Matrix.Invert(m);
-                inversSkinTransforms.Add(z);
+                inversSkinTransforms.Add(Matrix.Invert(m));
             }
         }
 
@@ -460,16 +459,16 @@ namespace Engine
 
         public void Update(ref Matrix[] m)
         {
-            int m_count = 0; 
+            int skinSlot = 0; 
             for (int i = 0; i < bones.Count; ++i)
             {
                 tmpBone = bones[i];
                 // Skin slots and bodies differ in count: each body uses one slot, and a body with
-                // a makeup bone uses a second one right after it. m_count walks the 17 skin slots
+                // a makeup bone uses a second one right after it. skinSlot walks the 17 skin slots
                 // while i walks the 12 bodies.
-                Matrix skinMatrix = skinTransforms[m_count];
+                Matrix skinMatrix = skinTransforms[skinSlot];
                 tmpOffset = Vector3.Transform(skinMatrix.Translation, tmpBone.orientationMatrix);
-                tmpMat = skinTransforms[m_count] * tmpBone.worldTransform;
+                tmpMat = skinTransforms[skinSlot] * tmpBone.worldTransform;
                 // The body rotation is scaled down to model space here. The translation is
                 // overwritten on the next line, so the scale affects only the basis vectors.
                 tmpMat *= tmpScale;
@@ -477,15 +476,15 @@ namespace Engine
                 // body, which drops any translation from the product above.
                 tmpMat.Translation = tmpBone.worldTransform.Translation + tmpOffset;
                 m[boneMap[i]] = tmpMat;
-                ++m_count;
+                ++skinSlot;
                 if (boneMapMakeup[i] >= 0)
                 {
-                    Matrix skinMatrix1 = skinTransforms[m_count];
+                    Matrix skinMatrix1 = skinTransforms[skinSlot];
                     tmpOffset = Vector3.Transform(skinMatrix1.Translation, tmpBone.orientationMatrix);
-                    tmpMat = skinTransforms[m_count] * tmpBone.worldTransform;
+                    tmpMat = skinTransforms[skinSlot] * tmpBone.worldTransform;
                     tmpMat *= tmpScale;
                     tmpMat.Translation = tmpBone.worldTransform.Translation + tmpOffset;
-                    ++m_count;
+                    ++skinSlot;
                     m[boneMapMakeup[i]] = tmpMat;
                 }
             }
@@ -524,7 +523,7 @@ namespace Engine
             {
                 Add();
             }
-            int m_count = 0;
+            int skinSlot = 0;
             for (int i = 0; i < bones.Count; ++i)
             {
                 tmpBone = bones[i];
@@ -535,22 +534,22 @@ namespace Engine
                 // This undoes the bind offset before the body transform is taken. It is the
                 // inverse of the Update path, so skinTransforms and inversSkinTransforms must stay
                 // index-aligned.
-                tmpMat = inversSkinTransforms[m_count] * tmpMat;
+                tmpMat = inversSkinTransforms[skinSlot] * tmpMat;
                 tmpMat.Translation = Vector3.Zero;
-                tmpOffset = Vector3.Transform(skinTransforms[m_count].Translation, tmpMat);
+                tmpOffset = Vector3.Transform(skinTransforms[skinSlot].Translation, tmpMat);
                 tmpMat.Translation = m[boneMap[i]].Translation - tmpOffset;
                 tmpBone.worldTransform = tmpMat;
 
                 // teleportTo is called after the world transform is set so the body's position is
                 // updated through the physics entity as well.
                 tmpBone.teleportTo(tmpMat.Translation);
-                ++m_count;
-                // This skips the makeup slot so that m_count stays aligned with skinTransforms.
+                ++skinSlot;
+                // This skips the makeup slot so that skinSlot stays aligned with skinTransforms.
                 // The index list has to agree with boneMapMakeup and with the bind-pose loop in
                 // the constructor.
                 if (i == 3 || i == 5 || i == 7 || i == 9 || i == 11)
                 {
-                    ++m_count;
+                    ++skinSlot;
                 }
                 // Every body is given the same velocity, so the ragdoll carries the motion it had
                 // when it was posed.
