@@ -184,9 +184,9 @@ namespace Engine
 
 
             //Create a BallSocketHinge for the left arm.
-            BallSocketJoint bottomSpineBallJoint = new BallSocketJoint(spine2, upperL, spine2.centerPosition + new Vector3(5 + 2.5f, 2.5f, 0));
+            BallSocketJoint upperLBallJoint = new BallSocketJoint(spine2, upperL, spine2.centerPosition + new Vector3(5 + 2.5f, 2.5f, 0));
             EllipseSwingLimit upperLBallJointSwingLimit = new EllipseSwingLimit(spine2, upperL, Vector3.Left, MathHelper.PiOver4, MathHelper.PiOver2);
-            TwistLimit upperTwisLimit = new TwistLimit(spine2, upperL, Vector3.Left, Vector3.Left, -MathHelper.PiOver4, MathHelper.PiOver4);
+            TwistLimit upperLTwisLimit = new TwistLimit(spine2, upperL, Vector3.Left, Vector3.Left, -MathHelper.PiOver4, MathHelper.PiOver4);
             SwivelHingeJoint upperLLowerLHingeJoint = new SwivelHingeJoint(upperL, lowerL, upperL.centerPosition + new Vector3(7, 0, 0), Vector3.Up);
             upperLLowerLHingeJoint.hingeLimit.isActive = true;
             upperLLowerLHingeJoint.twistLimit.isActive = true;
@@ -238,9 +238,9 @@ namespace Engine
             joints.Add(upperRTwisLimit);
             joints.Add(upperRLowerRHingeJoint);
 
-            joints.Add(bottomSpineBallJoint);
+            joints.Add(upperLBallJoint);
             joints.Add(upperLBallJointSwingLimit);
-            joints.Add(upperTwisLimit);
+            joints.Add(upperLTwisLimit);
             joints.Add(upperLLowerLHingeJoint);
             
             
