@@ -376,11 +376,8 @@ namespace Engine
             sumBS.Radius = 1.0f;
             sumBS.Center = e.transform.Translation;
 
-            ModelMesh meshDataRef;
-            foreach (ModelMesh m0 in e.GetModel().Meshes)
+            foreach (ModelMesh meshDataRef in e.GetModel().Meshes)
             {
-                meshDataRef = m0;
-
                 foreach (ModelMeshPart mPart in meshDataRef.MeshParts)
                 {
                     // Size and vertex count come from the first mesh part and the whole shared
@@ -429,10 +426,10 @@ namespace Engine
             }
             
             // new group
-            GroupList g1 = new GroupList();
-            g1.Id = e.GroupId;
-            g1.objs.Add(e);
-            WorldObjectGroupList.Add(g1);
+            GroupList newGroup = new GroupList();
+            newGroup.Id = e.GroupId;
+            newGroup.objs.Add(e);
+            WorldObjectGroupList.Add(newGroup);
         }
 
         /// <summary>
