@@ -17,16 +17,16 @@ namespace Engine{
         {
             // A direct cast, so a non-null argument of another type throws here; only null falls
             // through to a fresh TriggerObject.
-            TriggerObject tmpMo = (TriggerObject) e;
-            if (tmpMo == null)
+            TriggerObject trigger = (TriggerObject) e;
+            if (trigger == null)
             {
-                tmpMo = new TriggerObject();
+                trigger = new TriggerObject();
             }
-            base.CreatObject(tmpMo);
-            tmpMo.State = WorldObject.ObjectState.Ready;
-            AddToPhysicsWorld(tmpMo);
-            SetBoundingSphere(tmpMo, modelTransforms);
-            return tmpMo;
+            base.CreatObject(trigger);
+            trigger.State = WorldObject.ObjectState.Ready;
+            AddToPhysicsWorld(trigger);
+            SetBoundingSphere(trigger, modelTransforms);
+            return trigger;
         }
 
         public override void AddToPhysicsWorld(WorldObject e)
