@@ -106,9 +106,9 @@ namespace Engine
             for (int j = 0; j < springRig.numPoints; ++j)
             {
                 springRig.p[j] -= Vector3.UnitY * eTime;
-                Vector3 ground;
+                Vector3 groundNormal;
                 // Points are kept 8 units above the terrain height.
-                float height = heightmap.GetHeight(ref springRig.p[j], out ground) + 8.0f;
+                float height = heightmap.GetHeight(ref springRig.p[j], out groundNormal) + 8.0f;
                 if (springRig.p[j].Y < height)
                 {
                     springRig.p[j].Y = height;
