@@ -48,8 +48,8 @@ namespace Engine
                     
             int x, y;
             // Each cell is 32 units wide; X = 100 lands in cell 3 with fraction 0.125.
-            x = (int)position.X / 32;
-            y = (int)position.Z / 32;
+            x = (int)position.X / HM_SCALE;
+            y = (int)position.Z / HM_SCALE;
             x = (x < 0 ? 0 : x);
             y = (y < 0 ? 0 : y);
             // Clamped to 1022 so that x + 1 still indexes inside the grid.
@@ -120,14 +120,13 @@ namespace Engine
             }
             
             Vector3 origin = ray.Position;
-            float retVal = (float)HM_EXTENT_X;
 
             collStruct.lineParameter = 10.56f;
             while (collStruct.lineParameter < 16000.0f)
             {
                 pos = origin + ray.Direction * collStruct.lineParameter;
-                int x = (int)pos.X / 32;
-                int y = (int)pos.Z / 32;
+                int x = (int)pos.X / HM_SCALE;
+                int y = (int)pos.Z / HM_SCALE;
                 // Leaving the grid, or coming within two cells of its edge, gives 0, the same
                 // value as for an unset map.
                 if (x < 2 || y < 2 || x > HM_SIZE_X - 2 || y > HM_SIZE_Z - 2)
@@ -185,7 +184,7 @@ namespace Engine
             }
 
             // With no hit within range, the world extent of 32768 is returned.
-            return retVal;
+            return HM_EXTENT_X;
         }
 
         /// <summary>
@@ -200,7 +199,7 @@ namespace Engine
                 for (j = 0; j < HM_SIZE_Z; j++)
                 {
                 	index = i + j * HM_SIZE_X;
-                    m_Heightmap[i,j] = (float)(hdata[index] * (float)heightScale) - (float)seaDepth;
+                    m_Heightmap[i,j] = hdata[index] * heightScale - seaDepth;
                 }
             }
 
