@@ -352,8 +352,8 @@ namespace Engine
             Vector3 levelDim = maxPos - minPos;
             // Each cell is one eighth of the padded level width; e.g. a 16000-unit span gives
             // 2000-unit cells.
-            float gridSplitX = levelDim.X / (float)PhysicsWorldXBox.gridDimX;
-            float gridSplitZ = levelDim.Z / (float)PhysicsWorldXBox.gridDimZ;
+            float gridSplitX = levelDim.X / PhysicsWorldXBox.gridDimX;
+            float gridSplitZ = levelDim.Z / PhysicsWorldXBox.gridDimZ;
 
             // add objects to grids
             int cur = 0;
@@ -456,7 +456,7 @@ namespace Engine
                 // Ragdolls are spawned in a row 150 units apart along Z at a fixed spot before
                 // being used.
                 ragdoll[i] = new Ragdoll(PhysicsWorldXBox.space,
-                                               Matrix.CreateTranslation(new Vector3(16668f, 200f, (15000f + (float)i * 150f))), false, PhysicsWorldXBox.collisionGroup[i]);
+                                               Matrix.CreateTranslation(new Vector3(16668f, 200f, (15000f + i * 150f))), false, PhysicsWorldXBox.collisionGroup[i]);
             }
 
             
