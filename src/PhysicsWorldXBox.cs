@@ -465,15 +465,15 @@ namespace Engine
             // ragdolls never collide with one another. This loop costs O(n^2) bone pairs.
             for (int i = 0; i < numRagdolls; i++)
             {
-                foreach (Entity r in ragdoll[i].bones)
+                foreach (Entity bone in ragdoll[i].bones)
                 {
-                    for (int o = 0; o < numRagdolls; o++)
+                    for (int other = 0; other < numRagdolls; other++)
                     {
-                        if (i != o)
+                        if (i != other)
                         {
-                            foreach (Entity r2 in ragdoll[o].bones)
+                            foreach (Entity otherBone in ragdoll[other].bones)
                             {
-                                r.collisionRules.specificEntities.Add(r2, CollisionRule.NoPair);
+                                bone.collisionRules.specificEntities.Add(otherBone, CollisionRule.NoPair);
                             }
                         }
                     }
@@ -1177,8 +1177,8 @@ namespace Engine
                         }
                         
 
-                        TriangleMesh m2 = new TriangleMesh(vertices, indices);
-                        TriangleGroup tmpTri = new TriangleGroup(m2,((MeshTag)m.Tag).materialType);
+                        TriangleMesh triMesh = new TriangleMesh(vertices, indices);
+                        TriangleGroup tmpTri = new TriangleGroup(triMesh,((MeshTag)m.Tag).materialType);
                         tmpTri.worldMatrix = e.transform;
                         tmpTri.allowedPenetration = 0.01f;
                         e.physicsMesh.Add(tmpTri);
