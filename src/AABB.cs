@@ -77,17 +77,17 @@ namespace Engine
 			Extents = (max - min) * 0.5f;
 		}
 
-		static Vector3 vect2 = Vector3.Zero;
+		static Vector3 centerOffset = Vector3.Zero;
 		static Vector3 closestPoint = Vector3.Zero;
 
 		static Ray		tmpSweptSphere = new Ray();
 		static AABB		tmpExpandedAABB = new AABB();
-		static Vector3	pnt = Vector3.Zero;
+		static Vector3	radiusExtents = Vector3.Zero;
 
 		
 		public void SetFromModel(Model m)
 		{
-			int	cnt;
+			int	numPrim;
 			int numVert;
 			short[] indexBuff;
 			VertexFormat[] vertxBuff;
@@ -97,10 +97,10 @@ namespace Engine
 			// taken once over them all. The index data is read but not used.
 			foreach (ModelMesh mesh in m.Meshes)
 			{
-				cnt = mesh.MeshParts[0].PrimitiveCount;
+				numPrim = mesh.MeshParts[0].PrimitiveCount;
 				numVert = mesh.VertexBuffer.SizeInBytes / mesh.MeshParts[0].VertexStride;
 
-				indexBuff = new short[cnt * 3];
+				indexBuff = new short[numPrim * 3];
 				vertxBuff = new VertexFormat[numVert];
 
 				mesh.IndexBuffer.GetData(indexBuff);
@@ -135,15 +135,15 @@ namespace Engine
 		/// </summary>
 		public bool CollisionSphere(ref BoundingSphere e, ref CollisionStruct c, ref Matrix matWorldRotation)
 		{
-			float dist01 = 0;
-			vect2.X = boundingSphere.Center.X - e.Center.X;
-			vect2.Y = boundingSphere.Center.Y - e.Center.Y;
-			vect2.Z = boundingSphere.Center.Z - e.Center.Z;
-			Vector3.Dot(ref vect2, ref vect2, out dist01);
+			float distSq = 0;
+			centerOffset.X = boundingSphere.Center.X - e.Center.X;
+			centerOffset.Y = boundingSphere.Center.Y - e.Center.Y;
+			centerOffset.Z = boundingSphere.Center.Z - e.Center.Z;
+			Vector3.Dot(ref centerOffset, ref centerOffset, out distSq);
 			float maxDist = boundingSphere.Radius + e.Radius;
 
 			// Touching spheres, at exactly the summed radius, count as a miss here.
-			if (dist01 >= (maxDist * maxDist)) return false;
+			if (distSq >= (maxDist * maxDist)) return false;
 
 			ClosestPoint(ref e, out closestPoint);
 
@@ -173,11 +173,11 @@ namespace Engine
 		public bool CollisionCapsule(ref BoundingSphere e, ref Vector3 d, ref CollisionStruct c, ref Matrix matWorldRotation)
 		{
 			// Get where the 2 extremities of the capsule might collide with the box
-			pnt.X = e.Radius; pnt.Y = e.Radius; pnt.Z = e.Radius;
+			radiusExtents.X = e.Radius; radiusExtents.Y = e.Radius; radiusExtents.Z = e.Radius;
 			// Growing the box by the radius on every side lets a ray from the sphere centre stand
 			// in for the moving sphere.
-			tmpExpandedAABB.Min = aabb.Min - pnt;
-			tmpExpandedAABB.Max = aabb.Max + pnt;
+			tmpExpandedAABB.Min = aabb.Min - radiusExtents;
+			tmpExpandedAABB.Max = aabb.Max + radiusExtents;
 			tmpSweptSphere.Position = e.Center;
 			tmpSweptSphere.Direction = d;
 
@@ -200,13 +200,13 @@ namespace Engine
 
 			// The order is important here !!! AABB must be tested fist!!!
 
-			float dist01 = 0;
-			vect2 = boundingSphere.Center - e.Center;
-			Vector3.Dot(ref vect2, ref vect2, out dist01);
+			float distSq = 0;
+			centerOffset = boundingSphere.Center - e.Center;
+			Vector3.Dot(ref centerOffset, ref centerOffset, out distSq);
 			float maxDist = boundingSphere.Radius + e.Radius;
 
 			// Unlike CollisionSphere, exact contact at the summed radius still passes this test.
-			if (dist01 > (maxDist * maxDist)) return false;
+			if (distSq > (maxDist * maxDist)) return false;
 
 			ClosestPoint(ref e, out closestPoint);
 			c.normal = e.Center - closestPoint;
