@@ -14,7 +14,7 @@ namespace Engine
         /// <summary>
         /// The props whose region falls within min and max.
         /// </summary>
-        public List<XBoxPropObject> grid = new List<XBoxPropObject>();
+        public List<XBoxPropObject> props = new List<XBoxPropObject>();
         public PhysicsGrid() { }
     }
 }

@@ -375,7 +375,7 @@ namespace Engine
                     physGrid[cur].max.Y = 64000;
                     physGrid[cur].max.Z = zGrid + gridSplitZ;
 
-                    physGrid[cur].grid = new List<XBoxPropObject>();
+                    physGrid[cur].props = new List<XBoxPropObject>();
                     bool gridIntersects = false;
                     BoundingBox gridBox = new BoundingBox(physGrid[cur].min, physGrid[cur].max);
                     for (int i = 0; i < XBoxPropObject.numObjectsList; i++)
@@ -392,7 +392,7 @@ namespace Engine
                                 gridBox.Intersects(ref e.boundingSphere, out gridIntersects); 
                                 if (gridIntersects)
                                 {
-                                    physGrid[cur].grid.Add(e);
+                                    physGrid[cur].props.Add(e);
                                 }
                             }
 
@@ -567,9 +567,9 @@ namespace Engine
                             tmpNewPos.Z >= PhysicsWorldXBox.physGrid[objGrid].min.Z &&
                             tmpNewPos.Z <= PhysicsWorldXBox.physGrid[objGrid].max.Z)
                         {
-                            for (int objI = 0; objI < PhysicsWorldXBox.physGrid[objGrid].grid.Count; objI++)
+                            for (int objI = 0; objI < PhysicsWorldXBox.physGrid[objGrid].props.Count; objI++)
                             {
-                                tmpPhyObj = PhysicsWorldXBox.physGrid[objGrid].grid[objI];
+                                tmpPhyObj = PhysicsWorldXBox.physGrid[objGrid].props[objI];
 
                                 Vector3 boundSphereDist = (tmpPhyObj.boundingSphere.Center - tmpNewPos);
                                 float tmpDis = boundSphereDist.LengthSquared();
@@ -751,9 +751,9 @@ namespace Engine
                             tmpNewPos.Z >= PhysicsWorldXBox.physGrid[objGrid].min.Z &&
                             tmpNewPos.Z <= PhysicsWorldXBox.physGrid[objGrid].max.Z)
                         {
-                            for (int objI = 0; objI < PhysicsWorldXBox.physGrid[objGrid].grid.Count; objI++)
+                            for (int objI = 0; objI < PhysicsWorldXBox.physGrid[objGrid].props.Count; objI++)
                             {
-                                tmpPhyObj = PhysicsWorldXBox.physGrid[objGrid].grid[objI];
+                                tmpPhyObj = PhysicsWorldXBox.physGrid[objGrid].props[objI];
 
                                 Vector3 boundSphereDist = (tmpPhyObj.boundingSphere.Center - tmpNewPos);
                                 float tmpDis = boundSphereDist.LengthSquared();
