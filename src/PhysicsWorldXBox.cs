@@ -229,7 +229,7 @@ namespace Engine
 
         static public void SetPhysicsFlags(ref PhysicsWorldXBox.PhysicsElement e)
         {
-            e.flags = 0;
+            e.flags = FLAG_CLEAR;
         }
 
         // bone index to physics index
