@@ -1708,7 +1708,7 @@ namespace Engine
             // DrawPrimitives count in DrawReticle.
             reticleVertices = new VERT_POS_TEX_INDEX[22];
             // The second constructor argument, 0 to 3, selects which entry of reticlePosition
-            // (tmpC) offsets this arm in the shader.
+            // (reticleArmPosition) offsets this arm in the shader.
             reticleVertices[0] = new VERT_POS_TEX_INDEX(topLeftPosition, 0, zuvprime);
             reticleVertices[1] = new VERT_POS_TEX_INDEX(topRightPosition, 0, ouvprime);
             reticleVertices[2] = new VERT_POS_TEX_INDEX(bottomLeftPosition, 0, tuvprime);
@@ -1765,13 +1765,13 @@ namespace Engine
             }
 
 
-            // Each arm sits at its base offset (tmpA) pushed outward along its direction (tmpB) by
+            // Each arm sits at its base offset pushed outward along its spread direction by
             // movement and inaccuracy. With speed 0, accuracy 0.2 and stance 0.5, accExpan = 0.8,
             // so arm 0 moves to -2 + (-6 × 0.8) = -6.8.
-            tmpC[0] = tmpA[0] + tmpB[0] * walkExpan + tmpB[0] * accExpan; 
-            tmpC[1] = tmpA[1] + tmpB[1] * walkExpan + tmpB[1] * accExpan; 
-            tmpC[2] = tmpA[2] + tmpB[2] * walkExpan + tmpB[2] * accExpan; 
-            tmpC[3] = tmpA[3] + tmpB[3] * walkExpan + tmpB[3] * accExpan; 
+            reticleArmPosition[0] = reticleArmBase[0] + reticleArmSpread[0] * walkExpan + reticleArmSpread[0] * accExpan; 
+            reticleArmPosition[1] = reticleArmBase[1] + reticleArmSpread[1] * walkExpan + reticleArmSpread[1] * accExpan; 
+            reticleArmPosition[2] = reticleArmBase[2] + reticleArmSpread[2] * walkExpan + reticleArmSpread[2] * accExpan; 
+            reticleArmPosition[3] = reticleArmBase[3] + reticleArmSpread[3] * walkExpan + reticleArmSpread[3] * accExpan; 
 
 
             tmpDrawDevice.RenderState.CullMode = CullMode.None;
@@ -1780,7 +1780,7 @@ namespace Engine
 
             EngineGame.MaterialEffect.CurrentTechnique = EngineGame.MaterialParams.T_DrawReticle;
             EngineGame.MaterialParams.matWorld.SetValue(reticleMat);
-			EngineGame.MaterialParams.reticlePosition.SetValue(tmpC);
+			EngineGame.MaterialParams.reticlePosition.SetValue(reticleArmPosition);
             EngineGame.MaterialEffect.Begin();
             for (int pass2 = 0; pass2 < EngineGame.MaterialParams.T_DrawReticle.Passes.Count; pass2++)
             {
@@ -1909,7 +1909,7 @@ namespace Engine
         private static Vector3 tmpVector = Vector3.Zero;
 
         private static Matrix reticleMat = Matrix.CreateScale(0.015f, 0.015f, 0.015f);
-		static Vector2[] tmpA = new Vector2[] 
+		static Vector2[] reticleArmBase = new Vector2[] 
 		{
 			new Vector2( -2.0f,  0.0f),
 			new Vector2(  2.0f,  0.0f),
@@ -1917,7 +1917,7 @@ namespace Engine
 			new Vector2(  0.0f,  2.0f)
 		};
 
-		static Vector2[] tmpB = new Vector2[]
+		static Vector2[] reticleArmSpread = new Vector2[]
 		{
 			new Vector2( -6.0f,  0.0f),
 			new Vector2(  6.0f,  0.0f),
@@ -1925,7 +1925,7 @@ namespace Engine
 			new Vector2(  0.0f,  6.0f)
 		};
 
-        static Vector2[] tmpC = new Vector2[4];
+        static Vector2[] reticleArmPosition = new Vector2[4];
 
         static Matrix gamerTagMat = Matrix.CreateScale(0.100f, 0.100f, 0.100f);
 
