@@ -1478,16 +1478,16 @@ namespace Engine
             tmpUVOffset.Z = 0.0f;
             tmpUVOffset.W = 0.75f;
 
-            int bonesTmp = playerRef.score;
+            int number = playerRef.score;
 
             // Splits the score into four digits that index a strip of glyphs 0.05 wide in UV
             // space. For 1234, the digits are 1, 2, 3, 4 and the U offsets are 0.05, 0.10, 0.15,
             // 0.20. Anything of 10000 or more stays in the first digit, giving an offset past
             // 0.45.
-            scoreDigits[0] = bonesTmp / 1000; bonesTmp %= 1000;     // Thousands
-            scoreDigits[1]  = bonesTmp / 100; bonesTmp %= 100;      // Hundreds
-            scoreDigits[2] = bonesTmp / 10; bonesTmp %= 10;         // Tens
-            scoreDigits[3] = bonesTmp;                              // Base
+            scoreDigits[0] = number / 1000; number %= 1000;     // Thousands
+            scoreDigits[1]  = number / 100; number %= 100;      // Hundreds
+            scoreDigits[2] = number / 10; number %= 10;         // Tens
+            scoreDigits[3] = number;                              // Base
 
             tmpMapMat = Matrix.CreateScale(0.030f, 0.0568864f, 0.0f);
 
@@ -1521,20 +1521,20 @@ namespace Engine
 
             // The high score shown is the larger of the stored best and the controlling player's
             // current score. It therefore climbs live once the player passes the stored value.
-            bonesTmp = HighScoreMenu.GetScoreFromString(EngineGame.highScoreNum[0]);
+            number = HighScoreMenu.GetScoreFromString(EngineGame.highScoreNum[0]);
 
-            if (EngineGame.m_Players[(int)EngineGame.controllingPlayer].score > bonesTmp)
+            if (EngineGame.m_Players[(int)EngineGame.controllingPlayer].score > number)
             {
-                bonesTmp = EngineGame.m_Players[(int)EngineGame.controllingPlayer].score;
+                number = EngineGame.m_Players[(int)EngineGame.controllingPlayer].score;
             }
             
-            scoreDigits[0] = bonesTmp / 1000;
-            bonesTmp %= 1000;     // Thousands
-            scoreDigits[1] = bonesTmp / 100;
-            bonesTmp %= 100;      // Hundreds
-            scoreDigits[2] = bonesTmp / 10;
-            bonesTmp %= 10;         // Tens
-            scoreDigits[3] = bonesTmp;                              // Base
+            scoreDigits[0] = number / 1000;
+            number %= 1000;     // Thousands
+            scoreDigits[1] = number / 100;
+            number %= 100;      // Hundreds
+            scoreDigits[2] = number / 10;
+            number %= 10;         // Tens
+            scoreDigits[3] = number;                              // Base
 
             tmpMapMat = Matrix.CreateScale(0.030f, 0.0568864f, 0.0f);
 
@@ -1609,12 +1609,12 @@ namespace Engine
 
             // Uses the same four-digit split as the score, so amounts of 10000 or more share the
             // first glyph slot.
-            int bonesTmp = ammount;
+            int number = ammount;
 
-            scoreDigits[0] = bonesTmp / 1000; bonesTmp %= 1000;     // Thousands
-            scoreDigits[1] = bonesTmp / 100; bonesTmp %= 100;      // Hundreds
-            scoreDigits[2] = bonesTmp / 10; bonesTmp %= 10;         // Tens
-            scoreDigits[3] = bonesTmp;                              // Base
+            scoreDigits[0] = number / 1000; number %= 1000;     // Thousands
+            scoreDigits[1] = number / 100; number %= 100;      // Hundreds
+            scoreDigits[2] = number / 10; number %= 10;         // Tens
+            scoreDigits[3] = number;                              // Base
 
             tmpMapMat = Matrix.CreateScale(0.030f, 0.0568864f, 0.0f);
 
