@@ -415,8 +415,8 @@ namespace Engine
             // nothing.
             if (currentLevel == null)
             {
-                Thread thrdDSTest = new Thread(ThreadLoadLevel);
-                thrdDSTest.Start();
+                Thread thrdDSLoad = new Thread(ThreadLoadLevel);
+                thrdDSLoad.Start();
                 Thread.Sleep(1);
             }
         }
