@@ -249,7 +249,6 @@ namespace Engine
             Vector3 topRightPosition = new Vector3(1.0f, 1.0f, 0.0f);
             Vector3 bottomLeftPosition = new Vector3(-1.0f, -1.0f, 0.0f);
             Vector3 bottomRightPosition = new Vector3(1.0f, -1.0f, 0.0f);
-            Color color = new Color(255, 255, 255, 255);
 
             postVertices = new VERT_POS_TEX[4];
             // Corner order TL, TR, BL, BR suits a two-triangle strip. The UVs put texture origin
@@ -1176,7 +1175,6 @@ namespace Engine
         public void PlayerDrawShadow(player playerRef, GameTime gameTime, int qIndex, RenderPass pass)
         {
             tmpDrawDevice = EngineGame.m_Graphics.GraphicsDevice;
-            int pIndex = (int)playerRef.m_PlayerIndex;
             tmpDrawDevice.Viewport = playerRef.m_Viewport;
 
             // The shadow pass draws to the full shadow map size at origin, replacing the player
@@ -1445,7 +1443,6 @@ namespace Engine
             tmpUVOffset.Z = 0.0f;
             tmpUVOffset.W = 0.0f;
 
-            float texWidth = (float)EngineGame.gamerPictureWidth;
 
 
             tmpMapMat = Matrix.CreateScale(0.030f, 0.106662f, 0.0f);
@@ -1596,7 +1593,6 @@ namespace Engine
             EngineGame.m_EffectParams.matWorld.SetValue(tmpMapMat);
             EngineGame.m_EffectParams.Texture1.SetValue(mapMarkerTex);
 
-            float texWidth = (float)EngineGame.gamerPictureWidth;
 
             tmpMapMat = Matrix.CreateScale(0.030f, 0.106662f, 0.0f);
 
