@@ -185,9 +185,8 @@ namespace Engine
 			skydome.Initialize();			
 
             // Shadow texture matrix
-            float sr = 0.5f + (0.5f / (float)shadowTextureSize);
-            float sc = 0.5f + (0.5f / (float)shadowTextureSize);
-            float dots = 0.5f / (float)shadowTextureSize;
+            float sr = 0.5f + (0.5f / shadowTextureSize);
+            float sc = 0.5f + (0.5f / shadowTextureSize);
 
             matTextureProj.M11 = 0.5f;
             matTextureProj.M12 = 0f;
@@ -1051,8 +1050,8 @@ namespace Engine
 
             // Blur step is 1.25 texels of the bloom texture. For a 256 bloom size, that is
             // 0.0048828125.
-            EngineGame.m_EffectParams.hGaussianScale.SetValue(1.25f / (float)BloomTextureSize);
-            EngineGame.m_EffectParams.vGaussianScale.SetValue(1.25f / (float)BloomTextureSize);
+            EngineGame.m_EffectParams.hGaussianScale.SetValue(1.25f / BloomTextureSize);
+            EngineGame.m_EffectParams.vGaussianScale.SetValue(1.25f / BloomTextureSize);
             EngineGame.m_EffectParams.fBloomThresh.SetValue(0.75f);
             EngineGame.m_EffectParams.fBloomIntensity.SetValue(0.4f);
             EngineGame.m_EffectParams.fBaseIntensity.SetValue(1.0f);
