@@ -681,7 +681,7 @@ namespace Engine
             EngineGame.m_CurrentGameTime = gameTime;
 
             // LeveLoaded values 0 and 1 skip the whole frame, including the present step.
-            if (currentLevel.LeveLoaded == 0 || currentLevel.LeveLoaded == 1)
+            if (currentLevel.LeveLoaded == LevelObject.READY || currentLevel.LeveLoaded == LevelObject.LOADING)
             {
                 return;
             }

@@ -88,7 +88,7 @@ namespace Engine
                     if (EngineGame.Terrain.TerrainLoaded)
                     {
                         // Both values 2 and 3 are treated as a finished level load.
-                        if (GameplayScreen.currentLevel.LeveLoaded == 2 || GameplayScreen.currentLevel.LeveLoaded == 3)
+                        if (GameplayScreen.currentLevel.LeveLoaded == LevelObject.LOADED || GameplayScreen.currentLevel.LeveLoaded == LevelObject.LOADED_READY)
                         {
                             // once the load has finished, we use ResetElapsedTime to tell the game's
                             // timing mechanism that we have just finished a very long frame, and that
