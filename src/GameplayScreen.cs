@@ -311,7 +311,7 @@ namespace Engine
             {
                 // The first pass counts players, because the layout chosen in the second pass
                 // depends on the final count.
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < Network.MaxLocalGamers; i++)
                 {
                     if (EngineGame.m_Players[i].m_IsConnected)
                     {
@@ -322,7 +322,7 @@ namespace Engine
                 }
 
                 int viewPortIndex = 0;
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < Network.MaxLocalGamers; i++)
                 {
                     if (EngineGame.m_Players[i].m_IsConnected)
                     {
@@ -485,7 +485,7 @@ namespace Engine
                 }
                 else
                 {
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < Network.MaxLocalGamers; i++)
                     {
                         if (EngineGame.m_Players[i].m_IsConnected)
                         {
@@ -515,7 +515,7 @@ namespace Engine
                     }
                     else
                     {
-                        for (int i = 0; i < 4; i++)
+                        for (int i = 0; i < Network.MaxLocalGamers; i++)
                         {
                             if (EngineGame.m_Players[i].m_IsConnected)
                             {
@@ -643,7 +643,7 @@ namespace Engine
             }
             else
             {
-                for (int i = 0; i < 4; i++) // 4 is max local players
+                for (int i = 0; i < Network.MaxLocalGamers; i++)
                 {
                     if (EngineGame.m_Players[i].m_IsConnected)
                     {
@@ -765,7 +765,7 @@ namespace Engine
                 }
                 else
                 {
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < Network.MaxLocalGamers; i++)
                     {
                         if (EngineGame.m_Players[i].m_IsConnected)
                         {
@@ -777,7 +777,7 @@ namespace Engine
 
                 if (!UnloackMachanic.IsDrawUnlockMode())
                 {
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < Network.MaxLocalGamers; i++)
                     {
                         if (EngineGame.m_Players[i].m_IsConnected)
                         {
@@ -805,7 +805,7 @@ namespace Engine
                 if (!UnloackMachanic.IsDrawUnlockMode())
                 {
                     // Draw Ui for each local player on screen
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < Network.MaxLocalGamers; i++)
                     {
                         if (EngineGame.m_Players[i].m_IsConnected)
                         {
@@ -999,7 +999,7 @@ namespace Engine
             }
             else
             {
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < Network.MaxLocalGamers; i++)
                 {
                     if (EngineGame.m_Players[i].m_IsConnected)
                     {
