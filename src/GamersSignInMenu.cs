@@ -74,7 +74,7 @@ namespace Engine
 
             // The loop bound of four must match the size of EngineGame.m_Players and the four
             // corner positions in Draw.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < Network.MaxLocalGamers; i++)
             {
                 if (EngineGame.m_Players[i].m_IsConnected == true)
                 {
@@ -238,7 +238,7 @@ namespace Engine
         public override void MakeActive()
         {
             base.MakeActive();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < Network.MaxLocalGamers; i++)
             {
                 EngineGame.m_Players[i].selectionJoin = 0;
                 EngineGame.m_Players[i].selectionContinue = 0;
@@ -276,7 +276,7 @@ namespace Engine
         /// </summary>
         private void OnCancel(object sender, PlayerIndexEventArgs e)
         {
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < Network.MaxLocalGamers; i++)
             {
                 if (EngineGame.m_Players[i].m_IsConnected == true)
                     return;
