@@ -265,7 +265,7 @@ namespace Engine
         /// </summary>
         public static void DisplayPopupBox(string message, PlayerIndex? playerIndex, EventHandler<PlayerIndexEventArgs> acceptMethod, uint flags)
         {
-            MessageBoxMenu mb = (MessageBoxMenu)(menuList[(int)Menus.MessageBox] as MessageBoxMenu);
+            MessageBoxMenu mb = menuList[(int)Menus.MessageBox] as MessageBoxMenu;
             mb.MakeActive();
             mb.Popup(message, playerIndex, acceptMethod, flags);
         }
