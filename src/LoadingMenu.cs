@@ -161,7 +161,7 @@ namespace Engine
 
             // The dark copy, offset by 3 pixels, is drawn first so the main text lands over it as
             // a shadow.
-            spriteBatch.DrawString(font, message, textPosition + new Vector2(3, 3), new Color((byte)20, (byte)20, (byte)20, (byte)255));
+            spriteBatch.DrawString(font, message, textPosition + new Vector2(3, 3), new Color(20, 20, 20, 255));
             spriteBatch.DrawString(font, message, textPosition, color);
 
             spriteBatch.End();

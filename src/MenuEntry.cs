@@ -123,7 +123,7 @@ namespace Engine
         public void Draw(Menu screen, Vector2 position, float scale, bool isSelected, GameTime gameTime)
         {
             byte alpha = screen.TransitionAlpha;
-            Color color = isGrayedOut ? new Color((byte)128, (byte)128, (byte)128, alpha) : new Color((byte)255, (byte)255, (byte)255, alpha);
+            Color color = isGrayedOut ? new Color(128, 128, 128, alpha) : new Color(255, 255, 255, alpha);
             bool highlight = isSelected && !isGrayedOut;
 
             if (highlight)

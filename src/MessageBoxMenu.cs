@@ -116,8 +116,8 @@ namespace Engine
                                             (int)messageSize.X + 48, (int)(messageSize.Y + entriesHeight) + 32);
 
             spriteBatch.Begin();
-            spriteBatch.Draw(textArea, frame, new Color((byte)0, (byte)0, (byte)0, TransitionAlpha));
-            PrintMsg(message, position, textScale, new Color((byte)255, (byte)255, (byte)255, TransitionAlpha), false);
+            spriteBatch.Draw(textArea, frame, new Color(0, 0, 0, TransitionAlpha));
+            PrintMsg(message, position, textScale, new Color(255, 255, 255, TransitionAlpha), false);
 
             position.Y += messageSize.Y;
             for (int i = 0; i < MenuEntries.Count; i++)
