@@ -25,9 +25,9 @@ namespace Engine
             TransitionOnTime = TimeSpan.FromSeconds(0.5);
             TransitionOffTime = TimeSpan.FromSeconds(0.5);
 
-            MenuEntry BackToConrolsMenu = new MenuEntry(Resources.Back);
-            BackToConrolsMenu.Selected += BackToParent;
-            MenuEntries.Add(BackToConrolsMenu);
+            MenuEntry backMenuEntry = new MenuEntry(Resources.Back);
+            backMenuEntry.Selected += BackToParent;
+            MenuEntries.Add(backMenuEntry);
         }
 
         public override void LoadContent()
