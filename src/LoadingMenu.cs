@@ -40,7 +40,7 @@ namespace Engine
             set { isLoading = value; }
         }
 
-        StroyShow tmpStory = new StroyShow(); 
+        StroyShow story = new StroyShow(); 
 
         public LoadingMenu(Game game, string menuTitle) : base(game, menuTitle)
         {
@@ -66,7 +66,7 @@ namespace Engine
             loadingScreen = Menu.content.Load<Texture2D>(@"textures\ui_loading");
 
          
-            tmpStory.Initialize();
+            story.Initialize();
 
             // Kick off playing of the loading song.
             if (playLoadingSong)
@@ -80,7 +80,7 @@ namespace Engine
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);
-            tmpStory.Update(gameTime);
+            story.Update(gameTime);
 
             if (otherScreensAreGone)
             {
@@ -152,7 +152,7 @@ namespace Engine
             // Draw the text.
             spriteBatch.Begin();
 
-            tmpStory.Draw(gameTime);
+            story.Draw(gameTime);
 
             textPosition.X += 42f;
             // Vertical centring is replaced. The text's top sits at the safe area's height, and it
