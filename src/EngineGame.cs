@@ -216,7 +216,7 @@ namespace Engine
         /// <summary>Ten three-letter initials matching highScoreNum.</summary>
         public static string[] highScoreTag = new string[10];
         /// <summary>Unlock records "Name_true"/"Name_false" in unlock order (M4, AK47, SW50, Mac10, Shotgun).</summary>
-        public static string[] tmpUnlocksInFile = new string[NumWeaponUnlocks];
+        public static string[] unlocksInFile = new string[NumWeaponUnlocks];
         /// <summary>Weapons unlocked by the last wave end.</summary>
         public static string[] currentUnlockNames = new string[NumWeaponUnlocks];
         /// <summary>Count in currentUnlockNames.</summary>
@@ -489,7 +489,7 @@ namespace Engine
         static void LoadUnlocks()
         {
             for (int i = 0; i < NumWeaponUnlocks; i++)
-                tmpUnlocksInFile[i] = UnloackMachanic.unlockSaveNames[i] + (i == (int)UnlockTypes.SW50 ? "_true" : "_false");
+                unlocksInFile[i] = UnloackMachanic.unlockSaveNames[i] + (i == (int)UnlockTypes.SW50 ? "_true" : "_false");
 
             UnlockSave save = ReadFile<UnlockSave>(UnlockFileName);
             if (save != null && save.Unlocks != null && save.Unlocks.Length == NumWeaponUnlocks)
@@ -498,7 +498,7 @@ namespace Engine
                 {
                     // A record of another weapon or without '_' keeps the default.
                     if (save.Unlocks[i] != null && save.Unlocks[i].StartsWith(UnloackMachanic.unlockSaveNames[i] + "_"))
-                        tmpUnlocksInFile[i] = save.Unlocks[i];
+                        unlocksInFile[i] = save.Unlocks[i];
                 }
             }
         }
@@ -523,13 +523,13 @@ namespace Engine
             {
                 for (int j = 0; j < NumWeaponUnlocks; j++)
                 {
-                    if (tmpUnlocksInFile[j].StartsWith(currentUnlockNames[i] + "_"))
-                        tmpUnlocksInFile[j] = currentUnlockNames[i] + "_true";
+                    if (unlocksInFile[j].StartsWith(currentUnlockNames[i] + "_"))
+                        unlocksInFile[j] = currentUnlockNames[i] + "_true";
                 }
             }
 
             UnlockSave save = new UnlockSave();
-            save.Unlocks = (string[])tmpUnlocksInFile.Clone();
+            save.Unlocks = (string[])unlocksInFile.Clone();
             StartSave(UnlockFileName, save);
         }
 

@@ -51,11 +51,11 @@ namespace Engine
                 {
                     // Each unlock record must contain '_'; the display name is the text before it.
                     // IndexOf returns -1 without one, and Substring then throws.
-                    int idx = EngineGame.tmpUnlocksInFile[indexMap[i]].IndexOf('_');
-                    tmpMenuEntry[i] = new MenuEntry(EngineGame.tmpUnlocksInFile[indexMap[i]].Substring(0, idx));
+                    int idx = EngineGame.unlocksInFile[indexMap[i]].IndexOf('_');
+                    tmpMenuEntry[i] = new MenuEntry(EngineGame.unlocksInFile[indexMap[i]].Substring(0, idx));
                     tmpMenuEntry[i].Selected += PlayerSelectLevelSelected;
                     // A record holding "false" anywhere is treated as locked.
-                    if (EngineGame.tmpUnlocksInFile[indexMap[i]].Contains("false"))
+                    if (EngineGame.unlocksInFile[indexMap[i]].Contains("false"))
                     {
                         tmpMenuEntry[i].IsGrayedOut = true;
                     }

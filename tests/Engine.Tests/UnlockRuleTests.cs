@@ -30,7 +30,7 @@ namespace Engine.Tests
                 Assert.False(UnloackMachanic.IsUnlocked(UnlockTypes.Ammo));
                 Assert.Equal(1, EngineGame.numUnlockNames);
                 Assert.Equal("Shotgun", EngineGame.currentUnlockNames[0]);
-                Assert.Contains("Shotgun_true", EngineGame.tmpUnlocksInFile);
+                Assert.Contains("Shotgun_true", EngineGame.unlocksInFile);
                 // Its door is shown opening.
                 Assert.Equal(UnlockCameraParameters.UnlockCameraState.MoveToDoor, UnloackMachanic.unlockCamera.state);
                 Assert.Equal((int)UnlockTypes.ShotGun, UnloackMachanic.unlockCamera.unlockIndex);
@@ -144,7 +144,7 @@ namespace Engine.Tests
             bool[] open = Array.ConvertAll(Types, UnloackMachanic.IsUnlocked);
             UnlockCameraParameters.UnlockCameraState camera = UnloackMachanic.unlockCamera.state;
             bool[] prompts = { UnloackMachanic.renderMessageButton, UnloackMachanic.renderAmmoButton, UnloackMachanic.renderHealthButton, UnloackMachanic.renderWeaponButton };
-            string[] records = (string[])EngineGame.tmpUnlocksInFile.Clone();
+            string[] records = (string[])EngineGame.unlocksInFile.Clone();
             string[] names = (string[])EngineGame.currentUnlockNames.Clone();
             int nameCount = EngineGame.numUnlockNames;
             string file = EngineGame.m_Container == null ? null : Path.Combine(EngineGame.m_Container.Path, "unlocks.xml");
@@ -168,7 +168,7 @@ namespace Engine.Tests
                 UnloackMachanic.renderAmmoButton = prompts[1];
                 UnloackMachanic.renderHealthButton = prompts[2];
                 UnloackMachanic.renderWeaponButton = prompts[3];
-                records.CopyTo(EngineGame.tmpUnlocksInFile, 0);
+                records.CopyTo(EngineGame.unlocksInFile, 0);
                 names.CopyTo(EngineGame.currentUnlockNames, 0);
                 EngineGame.numUnlockNames = nameCount;
                 if (file != null)
