@@ -173,9 +173,9 @@ namespace Engine
                                                       viewport.TitleSafeArea.Top);
             Vector2 size = new Vector2(viewport.TitleSafeArea.Width,
                                        viewport.TitleSafeArea.Height);
-            Color color = new Color(200, 20, 20, TransitionAlpha);
-            Color color2 = new Color(220, 220, 220, TransitionAlpha);
-            Color color3 = new Color(20, 20, 20, TransitionAlpha);
+            Color rankColor = new Color(200, 20, 20, TransitionAlpha);
+            Color textColor = new Color(220, 220, 220, TransitionAlpha);
+            Color shadowColor = new Color(20, 20, 20, TransitionAlpha);
 
             spriteBatch.Begin();
 
@@ -208,11 +208,11 @@ namespace Engine
 
             // Draw Title "High Scores"
             spriteBatch.DrawString(font, "High Scores",
-                offset - textSizeTitle, color3, 0,
+                offset - textSizeTitle, shadowColor, 0,
                 shadowTextOffset, 1,
                 SpriteEffects.None, 0);
             spriteBatch.DrawString(font, "High Scores",
-                offset - textSizeTitle, color2, 0,
+                offset - textSizeTitle, textColor, 0,
                 Vector2.Zero, 1,
                 SpriteEffects.None, 0);
 
@@ -222,29 +222,29 @@ namespace Engine
             for (int i = 0; i < 10; i++)
             {
                 spriteBatch.DrawString(font, (i + 1).ToString(),
-                    offset - textSizeScore, color3, 0,
+                    offset - textSizeScore, shadowColor, 0,
                     shadowTextOffset, 0.55f,
                     SpriteEffects.None, 0);
                 spriteBatch.DrawString(font, (i + 1).ToString(),
-                    offset - textSizeScore, color, 0,
+                    offset - textSizeScore, rankColor, 0,
                     Vector2.Zero, 0.55f,
                     SpriteEffects.None, 0);
 
                 spriteBatch.DrawString(font, "      " + EngineGame.highScoreTag[i],
-                    offset - textSizeScore, color3, 0,
+                    offset - textSizeScore, shadowColor, 0,
                     shadowTextOffset, 0.55f,
                     SpriteEffects.None, 0);
                 spriteBatch.DrawString(font, "      " + EngineGame.highScoreTag[i],
-                    offset - textSizeScore, color2, 0,
+                    offset - textSizeScore, textColor, 0,
                     Vector2.Zero, 0.55f,
                     SpriteEffects.None, 0);
 
                 spriteBatch.DrawString(font, "             " + EngineGame.highScoreNum[i],
-                    offset - textSizeScore, color3, 0,
+                    offset - textSizeScore, shadowColor, 0,
                     shadowTextOffset, 0.55f,
                     SpriteEffects.None, 0);
                 spriteBatch.DrawString(font, "             " + EngineGame.highScoreNum[i], 
-                    offset - textSizeScore, color2, 0,
+                    offset - textSizeScore, textColor, 0,
                     Vector2.Zero, 0.55f,
                     SpriteEffects.None, 0);
 
@@ -262,11 +262,11 @@ namespace Engine
             scale += pulsate * 0.05f;
 
             spriteBatch.DrawString(font, entry.Text,
-                offset - textSizeBack, color3, 0,
+                offset - textSizeBack, shadowColor, 0,
                 shadowTextOffset, scale,
                 SpriteEffects.None, 0);
             spriteBatch.DrawString(font, entry.Text,
-                offset - textSizeBack, color2, 0,
+                offset - textSizeBack, textColor, 0,
                 Vector2.Zero, scale,
                 SpriteEffects.None, 0);
 
