@@ -443,17 +443,17 @@ namespace Engine
             // find an open player slot 
             int freePlayerSlot = -1;
             // Local gamers search slots 0 to 3, remote gamers 4 to 15.
-            int readIndex = 0;          // read player data from the index
+            int firstSlot = 0;
             int maxPlayerInList = MaxLocalGamers;
             // Skip over the reserved/local players and only listen to the single players
             if (!e.Gamer.IsLocal)
             {
                 // Remote players start after the local slots, giving 16 - 4 = 12 remote slots.
-                readIndex = MaxLocalGamers;
+                firstSlot = MaxLocalGamers;
                 // Everyone else should filled in the other 12 slots
                 maxPlayerInList = MaxGamers;
             }
-            for (int i = readIndex; i < maxPlayerInList; i++)
+            for (int i = firstSlot; i < maxPlayerInList; i++)
             {
                 if (!EngineGame.m_Players[i].m_IsConnected)
                 {
