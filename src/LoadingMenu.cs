@@ -419,7 +419,7 @@ namespace Engine
             if (currentState.IsConnected == false)
                 return;
 
-            float curStickValueY_Left, x, y, speed, rX, rY;
+            float moveSpeed, x, y, speed, rX, rY;
 
             //LS ie movement of player
             stickInputLeft = currentState.ThumbSticks.Left;
@@ -499,7 +499,7 @@ namespace Engine
 
             p.ipRun = false;
             p.ipWalk = false;
-            curStickValueY_Left = 2.0f;//walk
+            moveSpeed = 2.0f;//walk
             // Running needs no scope, no melee, a clicked left stick and induranceMeter below 2.5.
             // It raises the base speed from 2.0 to 3.1.
             if (p.m_Scope == false && p.playerStance != PlayerStance.Malee && currentState.IsButtonDown(Buttons.LeftStick))
@@ -507,7 +507,7 @@ namespace Engine
                 {
                     p.ipRun = true;
                     p.ipInduranceFlag = true;
-                    curStickValueY_Left = 3.1f;
+                    moveSpeed = 3.1f;
                 }
 
             tmpDir = p.m_Dir;
@@ -530,8 +530,8 @@ namespace Engine
             y = y > 1.0f ? 1.0f : y;
 
             //Change speed
-            curStickValueY_Left *= y;
-            p.m_Speed = curStickValueY_Left;
+            moveSpeed *= y;
+            p.m_Speed = moveSpeed;
 
             p.m_NewPos += tmpDir * eTime * p.m_Speed * tmpMove.Y;
             
