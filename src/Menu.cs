@@ -501,25 +501,25 @@ namespace Engine
         }
         public static Vector2 GetAssetWindowTextPos()
         {
-            Rectangle VPTSA = EngineGame.m_DefaultViewport.TitleSafeArea;
+            Rectangle safeArea = EngineGame.m_DefaultViewport.TitleSafeArea;
             // Positions are fractions of the safe area's right and bottom edges, not of its width
             // and height, so the safe area's offset is scaled as well.
-            return new Vector2(VPTSA.Right * 0.825f, VPTSA.Bottom * 0.05f);
+            return new Vector2(safeArea.Right * 0.825f, safeArea.Bottom * 0.05f);
         }
         public static Vector2 GetPropertiesWindowTextPos()
         {
-            Rectangle VPTSA = EngineGame.m_DefaultViewport.TitleSafeArea;
-            return new Vector2(VPTSA.Right * 0.825f, VPTSA.Bottom * 0.4f);
+            Rectangle safeArea = EngineGame.m_DefaultViewport.TitleSafeArea;
+            return new Vector2(safeArea.Right * 0.825f, safeArea.Bottom * 0.4f);
         }
         public static Vector2 GetDisplayWindowTextPos()
         {
-            Rectangle VPTSA = EngineGame.m_DefaultViewport.TitleSafeArea;
-            return new Vector2(VPTSA.Right * 0.825f, VPTSA.Bottom * 0.75f);
+            Rectangle safeArea = EngineGame.m_DefaultViewport.TitleSafeArea;
+            return new Vector2(safeArea.Right * 0.825f, safeArea.Bottom * 0.75f);
         }
         public static Vector2 GetPropertiesWindowPos()
         {
-            Rectangle VPTSA = EngineGame.m_DefaultViewport.TitleSafeArea;
-            return new Vector2(VPTSA.Right * 0.800f, VPTSA.Bottom * 0.4f);
+            Rectangle safeArea = EngineGame.m_DefaultViewport.TitleSafeArea;
+            return new Vector2(safeArea.Right * 0.800f, safeArea.Bottom * 0.4f);
         }
         #endregion
         #endregion
