@@ -1229,7 +1229,7 @@ namespace Engine
         public void PlayerDraw(player playerRef, GameTime gameTime, int qIndex)
         {
             tmpDrawDevice = EngineGame.m_Graphics.GraphicsDevice;
-            int pIndex = (int)playerRef.m_PlayerIndex;
+            int pIndex = playerRef.m_PlayerIndex;
             tmpDrawDevice.Viewport = playerRef.m_Viewport;
             
             tmpDrawDevice.Clear(tmpClearBlack);
