@@ -1380,7 +1380,7 @@ namespace Engine
                 EngineGame.m_Effect.Begin();
                 // Only the first 20 bots are checked, and only active bots with health above zero
                 // get a marker.
-                for (int i = 0; i < 20; i++)
+                for (int i = 0; i < BotGroup.MAXBOT_IN_GROUP; i++)
                 {
                     tmpBot = LevelObject.mutantGroup.GetBot(i);
                     if (tmpBot.Active && tmpBot.Health > 0)
