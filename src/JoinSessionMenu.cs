@@ -86,7 +86,7 @@ namespace Engine
                     MenuEntries.Add(sessionNameEntry);
                     // The cap of 16 is checked after adding, so at most 16 sessions are listed,
                     // plus the Back entry.
-                    if(MenuEntries.Count >= 16)
+                    if(MenuEntries.Count >= Network.MaxSessionResults)
                         break;
                 }
                 // Add entries to the menu.
