@@ -13,7 +13,7 @@ namespace Engine
         /// </summary>
         const int numSlideShow = 5; //Num loaded slides
 
-        Texture2D[] slideShow = new Texture2D[5];
+        Texture2D[] slideShow = new Texture2D[numSlideShow];
         int slideShowIndex;
         bool slideShowFadeOut;
         float slideShowTimer;
