@@ -1684,10 +1684,10 @@ namespace Engine
             Vector3 left2Position = new Vector3(-0.1f, -0.5f, 0.0f) * 2;
             Vector3 right2Position = new Vector3(0.1f, -0.5f, 0.0f) * 2;
 
-            Vector2 zuvprime = new Vector2(0.0f, 0.0f);
-            Vector2 ouvprime = new Vector2(1.0f, 0.0f);
-            Vector2 tuvprime = new Vector2(0.0f, 1.0f);
-            Vector2 truvprime = new Vector2(1.0f, 1.0f);
+            Vector2 uvTopLeft = new Vector2(0.0f, 0.0f);
+            Vector2 uvTopRight = new Vector2(1.0f, 0.0f);
+            Vector2 uvBottomLeft = new Vector2(0.0f, 1.0f);
+            Vector2 uvBottomRight = new Vector2(1.0f, 1.0f);
 
             // This overwrites the shared full-screen quad array with reticle-sized corners.
             // postVertexBuff was already filled in LoadContent, so the GPU buffer keeps the
@@ -1704,32 +1704,32 @@ namespace Engine
             reticleVertices = new VERT_POS_TEX_INDEX[22];
             // The second constructor argument, 0 to 3, selects which entry of reticlePosition
             // (reticleArmPosition) offsets this arm in the shader.
-            reticleVertices[0] = new VERT_POS_TEX_INDEX(topLeftPosition, 0, zuvprime);
-            reticleVertices[1] = new VERT_POS_TEX_INDEX(topRightPosition, 0, ouvprime);
-            reticleVertices[2] = new VERT_POS_TEX_INDEX(bottomLeftPosition, 0, tuvprime);
-            reticleVertices[3] = new VERT_POS_TEX_INDEX(bottomRightPosition, 0, truvprime);
-            reticleVertices[4] = new VERT_POS_TEX_INDEX(bottomRightPosition, 0, truvprime);		// degenerate vertices 
+            reticleVertices[0] = new VERT_POS_TEX_INDEX(topLeftPosition, 0, uvTopLeft);
+            reticleVertices[1] = new VERT_POS_TEX_INDEX(topRightPosition, 0, uvTopRight);
+            reticleVertices[2] = new VERT_POS_TEX_INDEX(bottomLeftPosition, 0, uvBottomLeft);
+            reticleVertices[3] = new VERT_POS_TEX_INDEX(bottomRightPosition, 0, uvBottomRight);
+            reticleVertices[4] = new VERT_POS_TEX_INDEX(bottomRightPosition, 0, uvBottomRight);		// degenerate vertices 
 
-            reticleVertices[5] = new VERT_POS_TEX_INDEX(topLeftPosition, 1, zuvprime);			//degenerate
-            reticleVertices[6] = new VERT_POS_TEX_INDEX(topLeftPosition, 1, zuvprime);
-            reticleVertices[7] = new VERT_POS_TEX_INDEX(topRightPosition, 1, ouvprime);
-            reticleVertices[8] = new VERT_POS_TEX_INDEX(bottomLeftPosition, 1, tuvprime);
-            reticleVertices[9] = new VERT_POS_TEX_INDEX(bottomRightPosition, 1, truvprime);
-            reticleVertices[10] = new VERT_POS_TEX_INDEX(bottomRightPosition, 1, truvprime);		// degenerate triangle
+            reticleVertices[5] = new VERT_POS_TEX_INDEX(topLeftPosition, 1, uvTopLeft);			//degenerate
+            reticleVertices[6] = new VERT_POS_TEX_INDEX(topLeftPosition, 1, uvTopLeft);
+            reticleVertices[7] = new VERT_POS_TEX_INDEX(topRightPosition, 1, uvTopRight);
+            reticleVertices[8] = new VERT_POS_TEX_INDEX(bottomLeftPosition, 1, uvBottomLeft);
+            reticleVertices[9] = new VERT_POS_TEX_INDEX(bottomRightPosition, 1, uvBottomRight);
+            reticleVertices[10] = new VERT_POS_TEX_INDEX(bottomRightPosition, 1, uvBottomRight);		// degenerate triangle
 
 
-            reticleVertices[11] = new VERT_POS_TEX_INDEX(left1Position, 2, zuvprime);			//degenerate
-            reticleVertices[12] = new VERT_POS_TEX_INDEX(left1Position, 2, zuvprime);
-            reticleVertices[13] = new VERT_POS_TEX_INDEX(right1Position, 2, ouvprime);
-            reticleVertices[14] = new VERT_POS_TEX_INDEX(left2Position, 2, tuvprime);
-            reticleVertices[15] = new VERT_POS_TEX_INDEX(right2Position, 2, truvprime);
-            reticleVertices[16] = new VERT_POS_TEX_INDEX(right2Position, 2, truvprime);		// degenerate triangle
+            reticleVertices[11] = new VERT_POS_TEX_INDEX(left1Position, 2, uvTopLeft);			//degenerate
+            reticleVertices[12] = new VERT_POS_TEX_INDEX(left1Position, 2, uvTopLeft);
+            reticleVertices[13] = new VERT_POS_TEX_INDEX(right1Position, 2, uvTopRight);
+            reticleVertices[14] = new VERT_POS_TEX_INDEX(left2Position, 2, uvBottomLeft);
+            reticleVertices[15] = new VERT_POS_TEX_INDEX(right2Position, 2, uvBottomRight);
+            reticleVertices[16] = new VERT_POS_TEX_INDEX(right2Position, 2, uvBottomRight);		// degenerate triangle
 
-            reticleVertices[17] = new VERT_POS_TEX_INDEX(left1Position, 3, zuvprime);			//degenerate
-            reticleVertices[18] = new VERT_POS_TEX_INDEX(left1Position, 3, zuvprime);
-            reticleVertices[19] = new VERT_POS_TEX_INDEX(right1Position, 3, ouvprime);
-            reticleVertices[20] = new VERT_POS_TEX_INDEX(left2Position, 3, tuvprime);
-            reticleVertices[21] = new VERT_POS_TEX_INDEX(right2Position, 3, truvprime);
+            reticleVertices[17] = new VERT_POS_TEX_INDEX(left1Position, 3, uvTopLeft);			//degenerate
+            reticleVertices[18] = new VERT_POS_TEX_INDEX(left1Position, 3, uvTopLeft);
+            reticleVertices[19] = new VERT_POS_TEX_INDEX(right1Position, 3, uvTopRight);
+            reticleVertices[20] = new VERT_POS_TEX_INDEX(left2Position, 3, uvBottomLeft);
+            reticleVertices[21] = new VERT_POS_TEX_INDEX(right2Position, 3, uvBottomRight);
 
 
             reticleVertexBuff = new VertexBuffer(device, reticleVertices.Length * VERT_POS_TEX_INDEX.SizeInBytes, BufferUsage.None);
@@ -1799,16 +1799,16 @@ namespace Engine
             Vector3 bottomLeftPosition = new Vector3(-1.0f, -1.0f, 0.0f);
             Vector3 bottomRightPosition = new Vector3(1.0f, -1.0f, 0.0f);
 
-            Vector2 zuvprime = new Vector2(0.0f, 0.0f);
-            Vector2 ouvprime = new Vector2(1.0f, 0.0f);
-            Vector2 tuvprime = new Vector2(0.0f, 1.0f);
-            Vector2 truvprime = new Vector2(1.0f, 1.0f);
+            Vector2 uvTopLeft = new Vector2(0.0f, 0.0f);
+            Vector2 uvTopRight = new Vector2(1.0f, 0.0f);
+            Vector2 uvBottomLeft = new Vector2(0.0f, 1.0f);
+            Vector2 uvBottomRight = new Vector2(1.0f, 1.0f);
 
             gamerTagVertices = new VERT_POS_TEX_INDEX[4];
-            gamerTagVertices[0] = new VERT_POS_TEX_INDEX(topLeftPosition, 0, zuvprime);
-            gamerTagVertices[1] = new VERT_POS_TEX_INDEX(topRightPosition, 0, ouvprime);
-            gamerTagVertices[2] = new VERT_POS_TEX_INDEX(bottomLeftPosition, 0, tuvprime);
-            gamerTagVertices[3] = new VERT_POS_TEX_INDEX(bottomRightPosition, 0, truvprime);
+            gamerTagVertices[0] = new VERT_POS_TEX_INDEX(topLeftPosition, 0, uvTopLeft);
+            gamerTagVertices[1] = new VERT_POS_TEX_INDEX(topRightPosition, 0, uvTopRight);
+            gamerTagVertices[2] = new VERT_POS_TEX_INDEX(bottomLeftPosition, 0, uvBottomLeft);
+            gamerTagVertices[3] = new VERT_POS_TEX_INDEX(bottomRightPosition, 0, uvBottomRight);
 
             gamerTagVertexBuff = new VertexBuffer(device, gamerTagVertices.Length * VERT_POS_TEX_INDEX.SizeInBytes, BufferUsage.None);
             gamerTagVertexBuff.SetData(gamerTagVertices);
