@@ -11,11 +11,11 @@ namespace Engine
         public string soundName;
         public TransformObject emitter;
 
-        public AudioCue(string s, TransformObject e, bool a)
+        public AudioCue(string cueName, TransformObject source, bool is3D)
         {
-            soundName = s;
-            emitter = e;
-            Is3DSound = a;
+            soundName = cueName;
+            emitter = source;
+            Is3DSound = is3D;
         }
 
         public void Play()
