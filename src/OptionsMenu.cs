@@ -212,13 +212,13 @@ namespace Engine
         /// <summary>
         /// set the controller stick sensitivity
         /// </summary>
-        private void SetSensitivity(ControllerSensitivity e)
+        private void SetSensitivity(ControllerSensitivity sensitivity)
         {
             // Stores the setting and sets the matching stick multiplier: low .550, medium .725,
             // high .815. Any value besides High or Medium is treated as Low.
-            input.sensitivitySetting = e;
+            input.sensitivitySetting = sensitivity;
 
-            if (e == ControllerSensitivity.High)
+            if (sensitivity == ControllerSensitivity.High)
             {
                 controllerLow.IsEnabled = false;
                 controllerMed.IsEnabled = false;
@@ -229,7 +229,7 @@ namespace Engine
                 SelectedEntry = 2;
 
             }
-            else if (e == ControllerSensitivity.Medium)
+            else if (sensitivity == ControllerSensitivity.Medium)
             {
                 controllerLow.IsEnabled = false;
                 controllerMed.IsEnabled = true;
