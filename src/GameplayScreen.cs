@@ -185,9 +185,8 @@ namespace Engine
 			skydome.Initialize();			
 
             // Shadow texture matrix
-            float sr = 0.5f + (0.5f / (float)shadowTextureSize);
-            float sc = 0.5f + (0.5f / (float)shadowTextureSize);
-            float dots = 0.5f / (float)shadowTextureSize;
+            float sr = 0.5f + (0.5f / shadowTextureSize);
+            float sc = 0.5f + (0.5f / shadowTextureSize);
 
             matTextureProj.M11 = 0.5f;
             matTextureProj.M12 = 0f;
@@ -249,7 +248,6 @@ namespace Engine
             Vector3 topRightPosition = new Vector3(1.0f, 1.0f, 0.0f);
             Vector3 bottomLeftPosition = new Vector3(-1.0f, -1.0f, 0.0f);
             Vector3 bottomRightPosition = new Vector3(1.0f, -1.0f, 0.0f);
-            Color color = new Color(255, 255, 255, 255);
 
             postVertices = new VERT_POS_TEX[4];
             // Corner order TL, TR, BL, BR suits a two-triangle strip. The UVs put texture origin
@@ -313,7 +311,7 @@ namespace Engine
             {
                 // The first pass counts players, because the layout chosen in the second pass
                 // depends on the final count.
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < Network.MaxLocalGamers; i++)
                 {
                     if (EngineGame.m_Players[i].m_IsConnected)
                     {
@@ -324,7 +322,7 @@ namespace Engine
                 }
 
                 int viewPortIndex = 0;
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < Network.MaxLocalGamers; i++)
                 {
                     if (EngineGame.m_Players[i].m_IsConnected)
                     {
@@ -415,8 +413,8 @@ namespace Engine
             // nothing.
             if (currentLevel == null)
             {
-                Thread thrdDSTest = new Thread(ThreadLoadLevel);
-                thrdDSTest.Start();
+                Thread thrdDSLoad = new Thread(ThreadLoadLevel);
+                thrdDSLoad.Start();
                 Thread.Sleep(1);
             }
         }
@@ -487,7 +485,7 @@ namespace Engine
                 }
                 else
                 {
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < Network.MaxLocalGamers; i++)
                     {
                         if (EngineGame.m_Players[i].m_IsConnected)
                         {
@@ -517,7 +515,7 @@ namespace Engine
                     }
                     else
                     {
-                        for (int i = 0; i < 4; i++)
+                        for (int i = 0; i < Network.MaxLocalGamers; i++)
                         {
                             if (EngineGame.m_Players[i].m_IsConnected)
                             {
@@ -645,7 +643,7 @@ namespace Engine
             }
             else
             {
-                for (int i = 0; i < 4; i++) // 4 is max local players
+                for (int i = 0; i < Network.MaxLocalGamers; i++)
                 {
                     if (EngineGame.m_Players[i].m_IsConnected)
                     {
@@ -683,7 +681,7 @@ namespace Engine
             EngineGame.m_CurrentGameTime = gameTime;
 
             // LeveLoaded values 0 and 1 skip the whole frame, including the present step.
-            if (currentLevel.LeveLoaded == 0 || currentLevel.LeveLoaded == 1)
+            if (currentLevel.LeveLoaded == LevelObject.READY || currentLevel.LeveLoaded == LevelObject.LOADING)
             {
                 return;
             }
@@ -767,7 +765,7 @@ namespace Engine
                 }
                 else
                 {
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < Network.MaxLocalGamers; i++)
                     {
                         if (EngineGame.m_Players[i].m_IsConnected)
                         {
@@ -779,7 +777,7 @@ namespace Engine
 
                 if (!UnloackMachanic.IsDrawUnlockMode())
                 {
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < Network.MaxLocalGamers; i++)
                     {
                         if (EngineGame.m_Players[i].m_IsConnected)
                         {
@@ -807,7 +805,7 @@ namespace Engine
                 if (!UnloackMachanic.IsDrawUnlockMode())
                 {
                     // Draw Ui for each local player on screen
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < Network.MaxLocalGamers; i++)
                     {
                         if (EngineGame.m_Players[i].m_IsConnected)
                         {
@@ -1001,7 +999,7 @@ namespace Engine
             }
             else
             {
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < Network.MaxLocalGamers; i++)
                 {
                     if (EngineGame.m_Players[i].m_IsConnected)
                     {
@@ -1052,8 +1050,8 @@ namespace Engine
 
             // Blur step is 1.25 texels of the bloom texture. For a 256 bloom size, that is
             // 0.0048828125.
-            EngineGame.m_EffectParams.hGaussianScale.SetValue(1.25f / (float)BloomTextureSize);
-            EngineGame.m_EffectParams.vGaussianScale.SetValue(1.25f / (float)BloomTextureSize);
+            EngineGame.m_EffectParams.hGaussianScale.SetValue(1.25f / BloomTextureSize);
+            EngineGame.m_EffectParams.vGaussianScale.SetValue(1.25f / BloomTextureSize);
             EngineGame.m_EffectParams.fBloomThresh.SetValue(0.75f);
             EngineGame.m_EffectParams.fBloomIntensity.SetValue(0.4f);
             EngineGame.m_EffectParams.fBaseIntensity.SetValue(1.0f);
@@ -1176,7 +1174,6 @@ namespace Engine
         public void PlayerDrawShadow(player playerRef, GameTime gameTime, int qIndex, RenderPass pass)
         {
             tmpDrawDevice = EngineGame.m_Graphics.GraphicsDevice;
-            int pIndex = (int)playerRef.m_PlayerIndex;
             tmpDrawDevice.Viewport = playerRef.m_Viewport;
 
             // The shadow pass draws to the full shadow map size at origin, replacing the player
@@ -1232,7 +1229,7 @@ namespace Engine
         public void PlayerDraw(player playerRef, GameTime gameTime, int qIndex)
         {
             tmpDrawDevice = EngineGame.m_Graphics.GraphicsDevice;
-            int pIndex = (int)playerRef.m_PlayerIndex;
+            int pIndex = playerRef.m_PlayerIndex;
             tmpDrawDevice.Viewport = playerRef.m_Viewport;
             
             tmpDrawDevice.Clear(tmpClearBlack);
@@ -1383,7 +1380,7 @@ namespace Engine
                 EngineGame.m_Effect.Begin();
                 // Only the first 20 bots are checked, and only active bots with health above zero
                 // get a marker.
-                for (int i = 0; i < 20; i++)
+                for (int i = 0; i < BotGroup.MAXBOT_IN_GROUP; i++)
                 {
                     tmpBot = LevelObject.mutantGroup.GetBot(i);
                     if (tmpBot.Active && tmpBot.Health > 0)
@@ -1445,7 +1442,6 @@ namespace Engine
             tmpUVOffset.Z = 0.0f;
             tmpUVOffset.W = 0.0f;
 
-            float texWidth = (float)EngineGame.gamerPictureWidth;
 
 
             tmpMapMat = Matrix.CreateScale(0.030f, 0.106662f, 0.0f);
@@ -1478,16 +1474,16 @@ namespace Engine
             tmpUVOffset.Z = 0.0f;
             tmpUVOffset.W = 0.75f;
 
-            int bonesTmp = playerRef.score;
+            int number = playerRef.score;
 
             // Splits the score into four digits that index a strip of glyphs 0.05 wide in UV
             // space. For 1234, the digits are 1, 2, 3, 4 and the U offsets are 0.05, 0.10, 0.15,
             // 0.20. Anything of 10000 or more stays in the first digit, giving an offset past
             // 0.45.
-            scoreDigits[0] = bonesTmp / 1000; bonesTmp %= 1000;     // Thousands
-            scoreDigits[1]  = bonesTmp / 100; bonesTmp %= 100;      // Hundreds
-            scoreDigits[2] = bonesTmp / 10; bonesTmp %= 10;         // Tens
-            scoreDigits[3] = bonesTmp;                              // Base
+            scoreDigits[0] = number / 1000; number %= 1000;     // Thousands
+            scoreDigits[1]  = number / 100; number %= 100;      // Hundreds
+            scoreDigits[2] = number / 10; number %= 10;         // Tens
+            scoreDigits[3] = number;                              // Base
 
             tmpMapMat = Matrix.CreateScale(0.030f, 0.0568864f, 0.0f);
 
@@ -1521,20 +1517,20 @@ namespace Engine
 
             // The high score shown is the larger of the stored best and the controlling player's
             // current score. It therefore climbs live once the player passes the stored value.
-            bonesTmp = HighScoreMenu.GetScoreFromString(EngineGame.highScoreNum[0]);
+            number = HighScoreMenu.GetScoreFromString(EngineGame.highScoreNum[0]);
 
-            if (EngineGame.m_Players[(int)EngineGame.controllingPlayer].score > bonesTmp)
+            if (EngineGame.m_Players[(int)EngineGame.controllingPlayer].score > number)
             {
-                bonesTmp = EngineGame.m_Players[(int)EngineGame.controllingPlayer].score;
+                number = EngineGame.m_Players[(int)EngineGame.controllingPlayer].score;
             }
             
-            scoreDigits[0] = bonesTmp / 1000;
-            bonesTmp %= 1000;     // Thousands
-            scoreDigits[1] = bonesTmp / 100;
-            bonesTmp %= 100;      // Hundreds
-            scoreDigits[2] = bonesTmp / 10;
-            bonesTmp %= 10;         // Tens
-            scoreDigits[3] = bonesTmp;                              // Base
+            scoreDigits[0] = number / 1000;
+            number %= 1000;     // Thousands
+            scoreDigits[1] = number / 100;
+            number %= 100;      // Hundreds
+            scoreDigits[2] = number / 10;
+            number %= 10;         // Tens
+            scoreDigits[3] = number;                              // Base
 
             tmpMapMat = Matrix.CreateScale(0.030f, 0.0568864f, 0.0f);
 
@@ -1596,7 +1592,6 @@ namespace Engine
             EngineGame.m_EffectParams.matWorld.SetValue(tmpMapMat);
             EngineGame.m_EffectParams.Texture1.SetValue(mapMarkerTex);
 
-            float texWidth = (float)EngineGame.gamerPictureWidth;
 
             tmpMapMat = Matrix.CreateScale(0.030f, 0.106662f, 0.0f);
 
@@ -1609,12 +1604,12 @@ namespace Engine
 
             // Uses the same four-digit split as the score, so amounts of 10000 or more share the
             // first glyph slot.
-            int bonesTmp = ammount;
+            int number = ammount;
 
-            scoreDigits[0] = bonesTmp / 1000; bonesTmp %= 1000;     // Thousands
-            scoreDigits[1] = bonesTmp / 100; bonesTmp %= 100;      // Hundreds
-            scoreDigits[2] = bonesTmp / 10; bonesTmp %= 10;         // Tens
-            scoreDigits[3] = bonesTmp;                              // Base
+            scoreDigits[0] = number / 1000; number %= 1000;     // Thousands
+            scoreDigits[1] = number / 100; number %= 100;      // Hundreds
+            scoreDigits[2] = number / 10; number %= 10;         // Tens
+            scoreDigits[3] = number;                              // Base
 
             tmpMapMat = Matrix.CreateScale(0.030f, 0.0568864f, 0.0f);
 
@@ -1689,10 +1684,10 @@ namespace Engine
             Vector3 left2Position = new Vector3(-0.1f, -0.5f, 0.0f) * 2;
             Vector3 right2Position = new Vector3(0.1f, -0.5f, 0.0f) * 2;
 
-            Vector2 zuvprime = new Vector2(0.0f, 0.0f);
-            Vector2 ouvprime = new Vector2(1.0f, 0.0f);
-            Vector2 tuvprime = new Vector2(0.0f, 1.0f);
-            Vector2 truvprime = new Vector2(1.0f, 1.0f);
+            Vector2 uvTopLeft = new Vector2(0.0f, 0.0f);
+            Vector2 uvTopRight = new Vector2(1.0f, 0.0f);
+            Vector2 uvBottomLeft = new Vector2(0.0f, 1.0f);
+            Vector2 uvBottomRight = new Vector2(1.0f, 1.0f);
 
             // This overwrites the shared full-screen quad array with reticle-sized corners.
             // postVertexBuff was already filled in LoadContent, so the GPU buffer keeps the
@@ -1708,33 +1703,33 @@ namespace Engine
             // DrawPrimitives count in DrawReticle.
             reticleVertices = new VERT_POS_TEX_INDEX[22];
             // The second constructor argument, 0 to 3, selects which entry of reticlePosition
-            // (tmpC) offsets this arm in the shader.
-            reticleVertices[0] = new VERT_POS_TEX_INDEX(topLeftPosition, 0, zuvprime);
-            reticleVertices[1] = new VERT_POS_TEX_INDEX(topRightPosition, 0, ouvprime);
-            reticleVertices[2] = new VERT_POS_TEX_INDEX(bottomLeftPosition, 0, tuvprime);
-            reticleVertices[3] = new VERT_POS_TEX_INDEX(bottomRightPosition, 0, truvprime);
-            reticleVertices[4] = new VERT_POS_TEX_INDEX(bottomRightPosition, 0, truvprime);		// degenerate vertices 
+            // (reticleArmPosition) offsets this arm in the shader.
+            reticleVertices[0] = new VERT_POS_TEX_INDEX(topLeftPosition, 0, uvTopLeft);
+            reticleVertices[1] = new VERT_POS_TEX_INDEX(topRightPosition, 0, uvTopRight);
+            reticleVertices[2] = new VERT_POS_TEX_INDEX(bottomLeftPosition, 0, uvBottomLeft);
+            reticleVertices[3] = new VERT_POS_TEX_INDEX(bottomRightPosition, 0, uvBottomRight);
+            reticleVertices[4] = new VERT_POS_TEX_INDEX(bottomRightPosition, 0, uvBottomRight);		// degenerate vertices 
 
-            reticleVertices[5] = new VERT_POS_TEX_INDEX(topLeftPosition, 1, zuvprime);			//degenerate
-            reticleVertices[6] = new VERT_POS_TEX_INDEX(topLeftPosition, 1, zuvprime);
-            reticleVertices[7] = new VERT_POS_TEX_INDEX(topRightPosition, 1, ouvprime);
-            reticleVertices[8] = new VERT_POS_TEX_INDEX(bottomLeftPosition, 1, tuvprime);
-            reticleVertices[9] = new VERT_POS_TEX_INDEX(bottomRightPosition, 1, truvprime);
-            reticleVertices[10] = new VERT_POS_TEX_INDEX(bottomRightPosition, 1, truvprime);		// degenerate triangle
+            reticleVertices[5] = new VERT_POS_TEX_INDEX(topLeftPosition, 1, uvTopLeft);			//degenerate
+            reticleVertices[6] = new VERT_POS_TEX_INDEX(topLeftPosition, 1, uvTopLeft);
+            reticleVertices[7] = new VERT_POS_TEX_INDEX(topRightPosition, 1, uvTopRight);
+            reticleVertices[8] = new VERT_POS_TEX_INDEX(bottomLeftPosition, 1, uvBottomLeft);
+            reticleVertices[9] = new VERT_POS_TEX_INDEX(bottomRightPosition, 1, uvBottomRight);
+            reticleVertices[10] = new VERT_POS_TEX_INDEX(bottomRightPosition, 1, uvBottomRight);		// degenerate triangle
 
 
-            reticleVertices[11] = new VERT_POS_TEX_INDEX(left1Position, 2, zuvprime);			//degenerate
-            reticleVertices[12] = new VERT_POS_TEX_INDEX(left1Position, 2, zuvprime);
-            reticleVertices[13] = new VERT_POS_TEX_INDEX(right1Position, 2, ouvprime);
-            reticleVertices[14] = new VERT_POS_TEX_INDEX(left2Position, 2, tuvprime);
-            reticleVertices[15] = new VERT_POS_TEX_INDEX(right2Position, 2, truvprime);
-            reticleVertices[16] = new VERT_POS_TEX_INDEX(right2Position, 2, truvprime);		// degenerate triangle
+            reticleVertices[11] = new VERT_POS_TEX_INDEX(left1Position, 2, uvTopLeft);			//degenerate
+            reticleVertices[12] = new VERT_POS_TEX_INDEX(left1Position, 2, uvTopLeft);
+            reticleVertices[13] = new VERT_POS_TEX_INDEX(right1Position, 2, uvTopRight);
+            reticleVertices[14] = new VERT_POS_TEX_INDEX(left2Position, 2, uvBottomLeft);
+            reticleVertices[15] = new VERT_POS_TEX_INDEX(right2Position, 2, uvBottomRight);
+            reticleVertices[16] = new VERT_POS_TEX_INDEX(right2Position, 2, uvBottomRight);		// degenerate triangle
 
-            reticleVertices[17] = new VERT_POS_TEX_INDEX(left1Position, 3, zuvprime);			//degenerate
-            reticleVertices[18] = new VERT_POS_TEX_INDEX(left1Position, 3, zuvprime);
-            reticleVertices[19] = new VERT_POS_TEX_INDEX(right1Position, 3, ouvprime);
-            reticleVertices[20] = new VERT_POS_TEX_INDEX(left2Position, 3, tuvprime);
-            reticleVertices[21] = new VERT_POS_TEX_INDEX(right2Position, 3, truvprime);
+            reticleVertices[17] = new VERT_POS_TEX_INDEX(left1Position, 3, uvTopLeft);			//degenerate
+            reticleVertices[18] = new VERT_POS_TEX_INDEX(left1Position, 3, uvTopLeft);
+            reticleVertices[19] = new VERT_POS_TEX_INDEX(right1Position, 3, uvTopRight);
+            reticleVertices[20] = new VERT_POS_TEX_INDEX(left2Position, 3, uvBottomLeft);
+            reticleVertices[21] = new VERT_POS_TEX_INDEX(right2Position, 3, uvBottomRight);
 
 
             reticleVertexBuff = new VertexBuffer(device, reticleVertices.Length * VERT_POS_TEX_INDEX.SizeInBytes, BufferUsage.None);
@@ -1765,13 +1760,13 @@ namespace Engine
             }
 
 
-            // Each arm sits at its base offset (tmpA) pushed outward along its direction (tmpB) by
+            // Each arm sits at its base offset pushed outward along its spread direction by
             // movement and inaccuracy. With speed 0, accuracy 0.2 and stance 0.5, accExpan = 0.8,
             // so arm 0 moves to -2 + (-6 × 0.8) = -6.8.
-            tmpC[0] = tmpA[0] + tmpB[0] * walkExpan + tmpB[0] * accExpan; 
-            tmpC[1] = tmpA[1] + tmpB[1] * walkExpan + tmpB[1] * accExpan; 
-            tmpC[2] = tmpA[2] + tmpB[2] * walkExpan + tmpB[2] * accExpan; 
-            tmpC[3] = tmpA[3] + tmpB[3] * walkExpan + tmpB[3] * accExpan; 
+            reticleArmPosition[0] = reticleArmBase[0] + reticleArmSpread[0] * walkExpan + reticleArmSpread[0] * accExpan; 
+            reticleArmPosition[1] = reticleArmBase[1] + reticleArmSpread[1] * walkExpan + reticleArmSpread[1] * accExpan; 
+            reticleArmPosition[2] = reticleArmBase[2] + reticleArmSpread[2] * walkExpan + reticleArmSpread[2] * accExpan; 
+            reticleArmPosition[3] = reticleArmBase[3] + reticleArmSpread[3] * walkExpan + reticleArmSpread[3] * accExpan; 
 
 
             tmpDrawDevice.RenderState.CullMode = CullMode.None;
@@ -1780,7 +1775,7 @@ namespace Engine
 
             EngineGame.MaterialEffect.CurrentTechnique = EngineGame.MaterialParams.T_DrawReticle;
             EngineGame.MaterialParams.matWorld.SetValue(reticleMat);
-			EngineGame.MaterialParams.reticlePosition.SetValue(tmpC);
+			EngineGame.MaterialParams.reticlePosition.SetValue(reticleArmPosition);
             EngineGame.MaterialEffect.Begin();
             for (int pass2 = 0; pass2 < EngineGame.MaterialParams.T_DrawReticle.Passes.Count; pass2++)
             {
@@ -1804,16 +1799,16 @@ namespace Engine
             Vector3 bottomLeftPosition = new Vector3(-1.0f, -1.0f, 0.0f);
             Vector3 bottomRightPosition = new Vector3(1.0f, -1.0f, 0.0f);
 
-            Vector2 zuvprime = new Vector2(0.0f, 0.0f);
-            Vector2 ouvprime = new Vector2(1.0f, 0.0f);
-            Vector2 tuvprime = new Vector2(0.0f, 1.0f);
-            Vector2 truvprime = new Vector2(1.0f, 1.0f);
+            Vector2 uvTopLeft = new Vector2(0.0f, 0.0f);
+            Vector2 uvTopRight = new Vector2(1.0f, 0.0f);
+            Vector2 uvBottomLeft = new Vector2(0.0f, 1.0f);
+            Vector2 uvBottomRight = new Vector2(1.0f, 1.0f);
 
             gamerTagVertices = new VERT_POS_TEX_INDEX[4];
-            gamerTagVertices[0] = new VERT_POS_TEX_INDEX(topLeftPosition, 0, zuvprime);
-            gamerTagVertices[1] = new VERT_POS_TEX_INDEX(topRightPosition, 0, ouvprime);
-            gamerTagVertices[2] = new VERT_POS_TEX_INDEX(bottomLeftPosition, 0, tuvprime);
-            gamerTagVertices[3] = new VERT_POS_TEX_INDEX(bottomRightPosition, 0, truvprime);
+            gamerTagVertices[0] = new VERT_POS_TEX_INDEX(topLeftPosition, 0, uvTopLeft);
+            gamerTagVertices[1] = new VERT_POS_TEX_INDEX(topRightPosition, 0, uvTopRight);
+            gamerTagVertices[2] = new VERT_POS_TEX_INDEX(bottomLeftPosition, 0, uvBottomLeft);
+            gamerTagVertices[3] = new VERT_POS_TEX_INDEX(bottomRightPosition, 0, uvBottomRight);
 
             gamerTagVertexBuff = new VertexBuffer(device, gamerTagVertices.Length * VERT_POS_TEX_INDEX.SizeInBytes, BufferUsage.None);
             gamerTagVertexBuff.SetData(gamerTagVertices);
@@ -1909,7 +1904,7 @@ namespace Engine
         private static Vector3 tmpVector = Vector3.Zero;
 
         private static Matrix reticleMat = Matrix.CreateScale(0.015f, 0.015f, 0.015f);
-		static Vector2[] tmpA = new Vector2[] 
+		static Vector2[] reticleArmBase = new Vector2[] 
 		{
 			new Vector2( -2.0f,  0.0f),
 			new Vector2(  2.0f,  0.0f),
@@ -1917,7 +1912,7 @@ namespace Engine
 			new Vector2(  0.0f,  2.0f)
 		};
 
-		static Vector2[] tmpB = new Vector2[]
+		static Vector2[] reticleArmSpread = new Vector2[]
 		{
 			new Vector2( -6.0f,  0.0f),
 			new Vector2(  6.0f,  0.0f),
@@ -1925,7 +1920,7 @@ namespace Engine
 			new Vector2(  0.0f,  6.0f)
 		};
 
-        static Vector2[] tmpC = new Vector2[4];
+        static Vector2[] reticleArmPosition = new Vector2[4];
 
         static Matrix gamerTagMat = Matrix.CreateScale(0.100f, 0.100f, 0.100f);
 

@@ -40,7 +40,7 @@ namespace Engine
             set { isLoading = value; }
         }
 
-        StroyShow tmpStory = new StroyShow(); 
+        StroyShow story = new StroyShow(); 
 
         public LoadingMenu(Game game, string menuTitle) : base(game, menuTitle)
         {
@@ -66,7 +66,7 @@ namespace Engine
             loadingScreen = Menu.content.Load<Texture2D>(@"textures\ui_loading");
 
          
-            tmpStory.Initialize();
+            story.Initialize();
 
             // Kick off playing of the loading song.
             if (playLoadingSong)
@@ -80,7 +80,7 @@ namespace Engine
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);
-            tmpStory.Update(gameTime);
+            story.Update(gameTime);
 
             if (otherScreensAreGone)
             {
@@ -88,7 +88,7 @@ namespace Engine
                     if (EngineGame.Terrain.TerrainLoaded)
                     {
                         // Both values 2 and 3 are treated as a finished level load.
-                        if (GameplayScreen.currentLevel.LeveLoaded == 2 || GameplayScreen.currentLevel.LeveLoaded == 3)
+                        if (GameplayScreen.currentLevel.LeveLoaded == LevelObject.LOADED || GameplayScreen.currentLevel.LeveLoaded == LevelObject.LOADED_READY)
                         {
                             // once the load has finished, we use ResetElapsedTime to tell the game's
                             // timing mechanism that we have just finished a very long frame, and that
@@ -152,7 +152,7 @@ namespace Engine
             // Draw the text.
             spriteBatch.Begin();
 
-            tmpStory.Draw(gameTime);
+            story.Draw(gameTime);
 
             textPosition.X += 42f;
             // Vertical centring is replaced. The text's top sits at the safe area's height, and it
@@ -161,7 +161,7 @@ namespace Engine
 
             // The dark copy, offset by 3 pixels, is drawn first so the main text lands over it as
             // a shadow.
-            spriteBatch.DrawString(font, message, textPosition + new Vector2(3, 3), new Color((byte)20, (byte)20, (byte)20, (byte)255));
+            spriteBatch.DrawString(font, message, textPosition + new Vector2(3, 3), new Color(20, 20, 20, 255));
             spriteBatch.DrawString(font, message, textPosition, color);
 
             spriteBatch.End();
@@ -419,7 +419,7 @@ namespace Engine
             if (currentState.IsConnected == false)
                 return;
 
-            float curStickValueY_Left, x, y, speed, rX, rY;
+            float moveSpeed, x, y, speed, rX, rY;
 
             //LS ie movement of player
             stickInputLeft = currentState.ThumbSticks.Left;
@@ -499,7 +499,7 @@ namespace Engine
 
             p.ipRun = false;
             p.ipWalk = false;
-            curStickValueY_Left = 2.0f;//walk
+            moveSpeed = 2.0f;//walk
             // Running needs no scope, no melee, a clicked left stick and induranceMeter below 2.5.
             // It raises the base speed from 2.0 to 3.1.
             if (p.m_Scope == false && p.playerStance != PlayerStance.Malee && currentState.IsButtonDown(Buttons.LeftStick))
@@ -507,7 +507,7 @@ namespace Engine
                 {
                     p.ipRun = true;
                     p.ipInduranceFlag = true;
-                    curStickValueY_Left = 3.1f;
+                    moveSpeed = 3.1f;
                 }
 
             tmpDir = p.m_Dir;
@@ -530,8 +530,8 @@ namespace Engine
             y = y > 1.0f ? 1.0f : y;
 
             //Change speed
-            curStickValueY_Left *= y;
-            p.m_Speed = curStickValueY_Left;
+            moveSpeed *= y;
+            p.m_Speed = moveSpeed;
 
             p.m_NewPos += tmpDir * eTime * p.m_Speed * tmpMove.Y;
             
