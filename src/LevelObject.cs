@@ -39,7 +39,7 @@ namespace Engine
         /// <summary>
         /// Holds one of READY, LOADING, LOADED or LOADED_READY.
         /// </summary>
-        int levelLoade3d = READY;
+        int levelLoaded = READY;
 
         public int Type
         {
@@ -78,8 +78,8 @@ namespace Engine
 
         public int LeveLoaded
         {
-            get { return levelLoade3d; }
-            set {levelLoade3d = value; }
+            get { return levelLoaded; }
+            set {levelLoaded = value; }
         }
 
         public int currentBotCount;
