@@ -56,9 +56,9 @@ namespace Engine
 
         public override void LoadLevel()
         {
-            // LeveLoaded 3 means already loaded, so only play is reset; Update sets 3 once loading
+            // LOADED_READY means already loaded, so only play is reset; Update sets it once loading
             // finishes and FPS setup is done.
-            if (LeveLoaded == 3)
+            if (LeveLoaded == LOADED_READY)
             {                
                 input.gotoFPSMode = true;
 
@@ -265,13 +265,13 @@ namespace Engine
 
             Thread.Sleep(1000);
 
-            // Setting 2 lets Update and UpdatePlayer run; 0 and 1 make them return at once.
-            LeveLoaded = 2;
+            // LOADED lets Update and UpdatePlayer run; READY and LOADING make them return at once.
+            LeveLoaded = LOADED;
         }
 
         public override void UpdatePlayer(GameTime gameTime, player playerRef, int qIndex)
         {
-            if ((LeveLoaded == 0) || (LeveLoaded == 1))
+            if ((LeveLoaded == READY) || (LeveLoaded == LOADING))
             {
                 return;
             }
@@ -322,7 +322,7 @@ namespace Engine
 
         public override void Update(GameTime gameTime, int qIndex)
         {
-            if ((LeveLoaded == 0) || (LeveLoaded == 1))
+            if ((LeveLoaded == READY) || (LeveLoaded == LOADING))
             {
                 return;
             }
@@ -387,7 +387,7 @@ namespace Engine
             else
             {
                 // Marks the level as fully loaded from the first frame after the FPS setup.
-                LeveLoaded = 3;
+                LeveLoaded = LOADED_READY;
             }
 
             WaveMachanic.Update(gameTime, qIndex);
