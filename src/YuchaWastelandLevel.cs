@@ -144,48 +144,48 @@ namespace Engine
             Vector3 minPt = new Vector3(100000.0f, 100000.0f, 100000.0f);
             Vector3 maxPt = new Vector3(0.0f, 0.0f, 0.0f);
 
-            XBoxPropObject tmpObj2 = null;
+            XBoxPropObject prop = null;
             for (int i = 0; i < XBoxPropObject.numObjectsList; i++)
             {
-                tmpObj2 = XBoxPropObject.ObjectList[i];
+                prop = XBoxPropObject.ObjectList[i];
 
-                if (tmpObj2.GetModel() == null)
+                if (prop.GetModel() == null)
                 {
                     continue;
                 }
 
                 // Only object types from Barrel to PhysicsProp count for the bounds and the grid.
-                if ((tmpObj2.ObjType < WorldObject.ObjectType.Barrel) || (tmpObj2.ObjType > WorldObject.ObjectType.PhysicsProp))
+                if ((prop.ObjType < WorldObject.ObjectType.Barrel) || (prop.ObjType > WorldObject.ObjectType.PhysicsProp))
                     continue;
 
-                if (minPt.X > tmpObj2.transform.Translation.X)
+                if (minPt.X > prop.transform.Translation.X)
                 {
-                    minPt.X = tmpObj2.transform.Translation.X;
+                    minPt.X = prop.transform.Translation.X;
                 }
 
-                if (minPt.Y > tmpObj2.transform.Translation.Y)
+                if (minPt.Y > prop.transform.Translation.Y)
                 {
-                    minPt.Y = tmpObj2.transform.Translation.Y;
+                    minPt.Y = prop.transform.Translation.Y;
                 }
 
-                if (minPt.Z > tmpObj2.transform.Translation.Z)
+                if (minPt.Z > prop.transform.Translation.Z)
                 {
-                    minPt.Z = tmpObj2.transform.Translation.Z;
+                    minPt.Z = prop.transform.Translation.Z;
                 }
 
-                if (maxPt.X < tmpObj2.transform.Translation.X)
+                if (maxPt.X < prop.transform.Translation.X)
                 {
-                    maxPt.X = tmpObj2.transform.Translation.X;
+                    maxPt.X = prop.transform.Translation.X;
                 }
 
-                if (maxPt.Y < tmpObj2.transform.Translation.Y)
+                if (maxPt.Y < prop.transform.Translation.Y)
                 {
-                    maxPt.Y = tmpObj2.transform.Translation.Y;
+                    maxPt.Y = prop.transform.Translation.Y;
                 }
 
-                if (maxPt.Z < tmpObj2.transform.Translation.Z)
+                if (maxPt.Z < prop.transform.Translation.Z)
                 {
-                    maxPt.Z = tmpObj2.transform.Translation.Z;
+                    maxPt.Z = prop.transform.Translation.Z;
                 }
             }
 
@@ -197,7 +197,7 @@ namespace Engine
 
             float objectStepSizeX = objectSize.X / gridDimX;
             float objectStepSizeZ = objectSize.Z / gridDimZ;
-            BoundingSphere tmpBoundingSphereX;
+            BoundingSphere propSphere;
             int tmpObjIndex = 0;
             // Float stepping fills 4 by 4 cells; rounding that made one extra step would write
             // past the end of objectGrid.
@@ -215,27 +215,27 @@ namespace Engine
                     objectGrid[tmpObjIndex].bBox.Max.Y = 1000.0f;
                     objectGrid[tmpObjIndex].bBox.Max.Z = z + objectStepSizeZ;
 
-                    bool intesectTypeTmpX = false; 
+                    bool inCell = false; 
                     
                     for (int i = 0; i < XBoxPropObject.numObjectsList; i++)
                     {
-                        tmpObj2 = XBoxPropObject.ObjectList[i];
+                        prop = XBoxPropObject.ObjectList[i];
 
-                        if (tmpObj2.GetModel() == null)
+                        if (prop.GetModel() == null)
                         {
                             continue;
                         }
 
-                        if ((tmpObj2.ObjType < WorldObject.ObjectType.Barrel) || (tmpObj2.ObjType > WorldObject.ObjectType.PhysicsProp))
+                        if ((prop.ObjType < WorldObject.ObjectType.Barrel) || (prop.ObjType > WorldObject.ObjectType.PhysicsProp))
                             continue;
 
-                        tmpBoundingSphereX.Radius = 100.0f;
-                        tmpBoundingSphereX.Center = tmpObj2.transform.Translation;
-                        objectGrid[tmpObjIndex].bBox.Intersects(ref tmpBoundingSphereX, out intesectTypeTmpX);
+                        propSphere.Radius = 100.0f;
+                        propSphere.Center = prop.transform.Translation;
+                        objectGrid[tmpObjIndex].bBox.Intersects(ref propSphere, out inCell);
                         
-                        if (intesectTypeTmpX)
+                        if (inCell)
                         {
-                            objectGrid[tmpObjIndex].props.Add(tmpObj2);
+                            objectGrid[tmpObjIndex].props.Add(prop);
                         }
                     }
                     tmpObjIndex++;
