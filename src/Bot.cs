@@ -34,7 +34,7 @@ namespace Engine
         /// <summary>
         /// Indexed by botType; only one entry exists, so botType must stay 0.
         /// </summary>
-        public static BotModelTypes[] botModels = new BotModelTypes[1];
+        public static BotModelTypes[] botModels = new BotModelTypes[MaxModelTypes];
         public static OptimizedModel[] optBotModels = new OptimizedModel[MaxModelTypes];
 
         private static string[] modelNames = new string[MaxModelTypes] {
@@ -76,7 +76,7 @@ namespace Engine
         public float disSqr = 0.0f;
         private static Matrix[] tmpOutSkin = new Matrix[17];
         private static Matrix tmpMatUpdate = Matrix.Identity;
-        private int pathingType = 0;
+        private int pathingType = PT_ASTAR;
         private bool pauseAnimation = false;
         private static EffectPass tmpPass = null;
         private static ModelMesh tmpMesh = null;

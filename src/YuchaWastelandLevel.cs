@@ -73,7 +73,7 @@ namespace Engine
             mutantGroup.Initialize();
 
             // A pool of 20 inactive bots that spawning later takes from.
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < BotGroup.MAXBOT_IN_GROUP; i++)
             {
                 Bot mutant = new Bot();
                 mutant.Active = false;
@@ -81,7 +81,7 @@ namespace Engine
                 mutant.Position = Vector3.Zero; 
                 mutant.Direction = Vector3.UnitZ;
                 mutant.TargetPosition = EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_Pos;
-                mutant.Initialize("mutant01", "mutants\\mutant00", 1);
+                mutant.Initialize("mutant01", "mutants\\mutant00", Bot.PT_FLOCKING);
                 mutantGroup.Add(mutant);
             }
 
