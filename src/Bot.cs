@@ -469,9 +469,9 @@ namespace Engine
 
             float dis = tmpVecToDest.LengthSquared();
 
-            // 48400 is 220 squared: pick a new waypoint within 220 units, or after 6 seconds if
-            // the bot seems stuck.
-            if (dis < 48400.0f || WayPointTimer > 6.0f)
+            // WAYPOINT_RADIUS is 220 squared: pick a new waypoint within 220 units, or after 6
+            // seconds if the bot seems stuck.
+            if (dis < BotGroup.WAYPOINT_RADIUS || WayPointTimer > 6.0f)
             {
                 WayPointTimer = 0.0f;
 
