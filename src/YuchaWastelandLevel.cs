@@ -358,7 +358,7 @@ namespace Engine
                             EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_NewPos = tmpObj.translation + new Vector3(0.0f, 64.0f, 0.0f);
                             EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_Pos = tmpObj.translation + new Vector3(0.0f, 64.0f, 0.0f);
                             EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_Dir = tmpObj.transform.Forward;
-                            EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_Angles.X = MathHelper.ToDegrees((float)math.AngleBetweenVectors(tmpObj.transform.Forward, Vector3.UnitX));
+                            EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_Angles.X = MathHelper.ToDegrees(math.AngleBetweenVectors(tmpObj.transform.Forward, Vector3.UnitX));
                             EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_Angles.Y = 0.0f;
 
                             EngineGame.m_Players[(int)EngineGame.controllingPlayer].fpsWeapon.RefillAmmo();
