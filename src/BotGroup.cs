@@ -32,9 +32,9 @@ namespace Engine
             set
             {
                 groupTargetPos = value;
-                foreach (IBotGroup I in iBotGroupList)
+                foreach (IBotGroup bot in iBotGroupList)
                 {
-                    I.TargetPosition = groupTargetPos;
+                    bot.TargetPosition = groupTargetPos;
                 }
             }
         }
@@ -218,9 +218,8 @@ namespace Engine
 
             float dotProd = 0.0f;
 
-            TimeSpan ts = gameTime.ElapsedGameTime;
             // The whole elapsed time in seconds, so frames of a second or more keep their seconds.
-            float eTime = (float)ts.TotalSeconds;
+            float eTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
             growlTimer -= eTime;
 
             BotContactList.Clear();
@@ -535,7 +534,7 @@ namespace Engine
                                     EngineGame.GetDevice().Vertices[0].SetSource(tmpMesh.VertexBuffer, 0, tmpMesh.MeshParts[0].VertexStride);
 
                                     EngineGame.MaterialParams.matBones.SetValue(tmpBotDraw.animPose[qIndex]);
-                                    EngineGame.MaterialParams.skinnedDiffuse.SetValue((Texture)tmpBotDraw.diffuseTexture);
+                                    EngineGame.MaterialParams.skinnedDiffuse.SetValue(tmpBotDraw.diffuseTexture);
 
                                     EngineGame.MaterialEffect.CommitChanges();
                                     
