@@ -102,19 +102,19 @@ namespace Engine
 
 			// Load the pathing mask
 			// mark anything that is flat as walkable
-			for (int n1 = 0; n1 < sizeX; n1++)
-				for (int n2 = 0; n2 < sizeZ; n2++)
+			for (int x = 0; x < sizeX; x++)
+				for (int z = 0; z < sizeZ; z++)
 				{
-					pnt.X = n1 * nodeSize;
+					pnt.X = x * nodeSize;
 					pnt.Y = 0.0f;
-					pnt.Z = n2 * nodeSize;
+					pnt.Z = z * nodeSize;
 					// Only the returned normal is used; a node counts as walkable when its slope
 					// is under roughly 26 degrees from vertical.
 					heightmap.GetHeight(ref pnt, out normal);
 
 					if (Vector3.Dot(normal, Vector3.UnitY) > 0.9f)
 					{
-						int pos = n1 * sizeX + n2;
+						int pos = x * sizeX + z;
 						pData[pos] = FLG_WALKABLE;
 					}
 				}
