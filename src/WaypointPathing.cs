@@ -80,18 +80,18 @@ namespace Engine
 
                     tmpDstLinks = wpo.WaypointLinks[j];
 
-                    for (int j2 = 0; j2 < tmpDstLinks.destId.Count; j2++)
+                    for (int k = 0; k < tmpDstLinks.destId.Count; k++)
                     {
-                        int t1 = tmpDstLinks.destId[j2];
+                        int lowest = tmpDstLinks.destId[k];
 
-                        for (int j3 = j2 + 1; j3 < tmpDstLinks.destId.Count; j3++)
+                        for (int m = k + 1; m < tmpDstLinks.destId.Count; m++)
                         {
-                            if (tmpDstLinks.destId[j3] < t1)
+                            if (tmpDstLinks.destId[m] < lowest)
                             {
-                                tmpDstLinks.destId[j2] = tmpDstLinks.destId[j3];
-                                tmpDstLinks.destId[j3] = t1;
+                                tmpDstLinks.destId[k] = tmpDstLinks.destId[m];
+                                tmpDstLinks.destId[m] = lowest;
 
-                                t1 = tmpDstLinks.destId[j2];
+                                lowest = tmpDstLinks.destId[k];
                             }
                         }
                     }
@@ -135,14 +135,14 @@ namespace Engine
             {
                 for (int z = 0; z < dimZGrid; z++)
                 {
-                    float i = minDim.X + x * xGridSize, j = minDim.Z + z * zGridSize;
+                    float cellMinX = minDim.X + x * xGridSize, cellMinZ = minDim.Z + z * zGridSize;
                     gridList[curGrid] = new GridNode();
-                    gridList[curGrid].min.X = i;
+                    gridList[curGrid].min.X = cellMinX;
                     gridList[curGrid].min.Y = -1000.0f;
-                    gridList[curGrid].min.Z = j;
-                    gridList[curGrid].max.X = i + xGridSize;
+                    gridList[curGrid].min.Z = cellMinZ;
+                    gridList[curGrid].max.X = cellMinX + xGridSize;
                     gridList[curGrid].max.Y = 32000.0f;
-                    gridList[curGrid].max.Z = j + zGridSize;
+                    gridList[curGrid].max.Z = cellMinZ + zGridSize;
 
                     foreach (WayPointObject wpo in waypointList)
                     {
@@ -287,9 +287,9 @@ namespace Engine
 
                     for (int j = rs; j < re; j++)
                     {
-                        int v = tmpDstLinks.destId[j];
+                        int id = tmpDstLinks.destId[j];
 
-                        if (v == tmpEnd.Id)
+                        if (id == tmpEnd.Id)
                         {
                             tmpWaypoint = tmpDstLinks.next.translation;
 
