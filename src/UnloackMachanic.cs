@@ -174,7 +174,7 @@ namespace Engine
             foreach (UnlockParameters up in UnlockList)
             {
                 float     dist = float.MaxValue;
-                XBoxPropObject obj  = null;
+                XBoxPropObject door  = null;
                 for (int i = 0; i < XBoxPropObject.ObjectList.Length; i++)
                 {
                     XBoxPropObject trigger = XBoxPropObject.ObjectList[i];
@@ -204,44 +204,44 @@ namespace Engine
                 // and no door swings for this entry.
                 for (int i = 0; i < XBoxPropObject.ObjectList.Length; i++)
                 {
-                    XBoxPropObject obj2 = XBoxPropObject.ObjectList[i];
-                    if (obj2 != null)
+                    XBoxPropObject prop = XBoxPropObject.ObjectList[i];
+                    if (prop != null)
                     {
-                        if (obj2.ObjType == WorldObject.ObjectType.Door)
+                        if (prop.ObjType == WorldObject.ObjectType.Door)
                         {
-                            float dist2 = (up.pos - obj2.transform.Translation).LengthSquared();
-                            if (dist2 < dist)
+                            float propDist = (up.pos - prop.transform.Translation).LengthSquared();
+                            if (propDist < dist)
                             {
-                                dist = dist2;
-                                obj = obj2;
+                                dist = propDist;
+                                door = prop;
                             }
                         }
                     }
                 }   
 
-                up.renderObject = obj;
+                up.renderObject = door;
 
                 // The closed pose is kept so Reset can restore the door.
-                if (obj != null)
-                    up.transformSave = obj.transform;
+                if (door != null)
+                    up.transformSave = door.transform;
 
                 // Entries already unlocked at load get their door opened at once: turned 90
                 // degrees about Y, then moved by (30, 0, 30) in the turned frame.
-                if (up.locked == false && obj != null)
+                if (up.locked == false && door != null)
                 {
-                    Matrix m1 = Matrix.CreateFromAxisAngle( Vector3.UnitY, MathHelper.Pi / 2.0f);
-                    Vector3 trans = obj.transform.Translation;
+                    Matrix turn = Matrix.CreateFromAxisAngle( Vector3.UnitY, MathHelper.Pi / 2.0f);
+                    Vector3 trans = door.transform.Translation;
                     // Translation is cleared first so the rotation turns the door in place instead
                     // of swinging its position about the origin.
-                    obj.transform.Translation = Vector3.Zero;
-                    obj.transform = m1 * obj.transform;
-                    obj.transform.Translation = trans + Vector3.Transform(new Vector3(30.0f, 0.0f, 30.0f), obj.transform);
+                    door.transform.Translation = Vector3.Zero;
+                    door.transform = turn * door.transform;
+                    door.transform.Translation = trans + Vector3.Transform(new Vector3(30.0f, 0.0f, 30.0f), door.transform);
                     // The inverse, the rotation-only copy and the physics mesh must be kept in
                     // step with transform, or they stay at the closed pose.
-                    obj.inverseTransform = Matrix.Invert(obj.transform);
-                    obj.rotateTransform = obj.transform;
-                    obj.rotateTransform.Translation = Vector3.Zero;
-                    obj.physicsMesh[0].worldMatrix  = obj.transform;
+                    door.inverseTransform = Matrix.Invert(door.transform);
+                    door.rotateTransform = door.transform;
+                    door.rotateTransform.Translation = Vector3.Zero;
+                    door.physicsMesh[0].worldMatrix  = door.transform;
                 }
             }
             
@@ -302,12 +302,12 @@ namespace Engine
         /// of these calls returns true. Other types spend a use at once. Returns false when no
         /// entry matches or the uses for this wave are spent.
         /// </summary>
-        public static bool UseUnlockObject( UnlockTypes t, int id )
+        public static bool UseUnlockObject( UnlockTypes uType, int id )
         {
             for( int i = 0; i < UnlockList.Count; i++ )
             {
                 tmpParams = UnlockList[i];
-                if (tmpParams.type == t && tmpParams.Id == id)
+                if (tmpParams.type == uType && tmpParams.Id == id)
                 {
                     if(tmpParams.curUseThisWave < tmpParams.numUsesPerWave )
                     {
