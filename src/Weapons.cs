@@ -112,35 +112,35 @@ namespace Engine
 
                 if(weaponNames[x] == "fpshands_ak47\\ak47")
                 {
-                    weapons[x].fireMode = 2;
+                    weapons[x].fireMode = WeaponParams.FIRE_MODE_AUTO;
                     weapons[x].fFOV = 0.5983986f;
                     weapons[x].fsightedFOV = (float)Math.PI / 12.0f;
                     weapons[x].fsightedOffset = new Vector3(0.0f, 0.0f, 0.0f);
                 }
                 if (weaponNames[x] == "fpshands_m4\\m4")
                 {
-                    weapons[x].fireMode = 2;
+                    weapons[x].fireMode = WeaponParams.FIRE_MODE_AUTO;
                     weapons[x].fFOV = (float)Math.PI / 6.0f;
                     weapons[x].fsightedFOV = (float)Math.PI * 0.05f;
                     weapons[x].fsightedOffset = new Vector3(-10.0f, 0.0f, 0.0f);
                 }
                 if (weaponNames[x] == "fpshands_sw50\\sw50")
                 {
-                    weapons[x].fireMode = 0;
+                    weapons[x].fireMode = WeaponParams.FIRE_MODE_SINGLE;
                     weapons[x].fFOV = (float)Math.PI * 0.25f;
                     weapons[x].fsightedFOV = (float)Math.PI * 0.25f;
                     weapons[x].fsightedOffset = new Vector3(0.0f, -100.0f, 0.0f);
                 }
                 if(weaponNames[x] == "fpshands_mac10\\mac10")
                 {
-                    weapons[x].fireMode = 2;
+                    weapons[x].fireMode = WeaponParams.FIRE_MODE_AUTO;
                     weapons[x].fFOV = (float)Math.PI * 0.25f;
                     weapons[x].fsightedFOV = (float)Math.PI * 0.25f;
                     weapons[x].fsightedOffset = new Vector3(0.0f, 0.0f, 0.0f);
                 }
                 if(weaponNames[x] == "fpshands_shotgun\\shotgun")
                 {
-                    weapons[x].fireMode = 0;
+                    weapons[x].fireMode = WeaponParams.FIRE_MODE_SINGLE;
                     weapons[x].fFOV = (float)Math.PI * 0.25f;
                     weapons[x].fsightedFOV = (float)Math.PI * 0.25f;
                     weapons[x].fsightedOffset = new Vector3(0.0f, 0.0f, 0.0f);
@@ -312,15 +312,15 @@ namespace Engine
                     {
                         // fireMode 0 and 1 only respond to singleFire, and fireMode 2 only to
                         // autoFire. Any other fireMode never fires.
-                        if (singleFire && weapons[curWeapon].fireMode == 0)
+                        if (singleFire && weapons[curWeapon].fireMode == WeaponParams.FIRE_MODE_SINGLE)
                         {
                             wepFired = true;
                         }
-                        else if (singleFire && weapons[curWeapon].fireMode == 1)
+                        else if (singleFire && weapons[curWeapon].fireMode == WeaponParams.FIRE_MODE_BURST)
                         {
                             wepFired = true;
                         }
-                        else if (autoFire && weapons[curWeapon].fireMode == 2)
+                        else if (autoFire && weapons[curWeapon].fireMode == WeaponParams.FIRE_MODE_AUTO)
                         {
                             wepFired = true;
                         }
@@ -524,7 +524,7 @@ namespace Engine
 
             tmpPhyE.active = true;
             tmpPhyE.velocity = 1.0f;
-            tmpPhyE.type = 1;
+            tmpPhyE.type = PhysicsWorld.RayCastStruct.RCT_BULLET;
             tmpPhyE.origin = camera.Translation;
             tmpPhyE.direction = camera.Left * 50.0f;
 
