@@ -236,11 +236,9 @@ namespace Engine
 
     public void Update(GameTime gameTime, int qIndex, bool autoFire, bool singleFire, PlayerStance playerStance, ref Matrix trans, out Matrix camera, player playerRef)
     {
-        TimeSpan timespan = gameTime.ElapsedRealTime;
-
         // 0.0005 per millisecond gives half a second per real second, a frame of a second or more
         // included. At 16 ms this adds 0.008, so the 2.0 melee timeout is about four seconds.
-        float deltaTime = (float)timespan.TotalMilliseconds * 0.0005f;
+        float deltaTime = (float)gameTime.ElapsedRealTime.TotalMilliseconds * 0.0005f;
         weaponSighted = false;
         // When singleFire is false the trigger counts as held from before, which picks the weaker
         // "full" vibration below instead of the single-shot one.
@@ -560,14 +558,14 @@ namespace Engine
             }
             
             tmpRaycastResult.haveHit = false;
-            int tmpWeaponLoop=1;
+            int rayCount=1;
             // The shotgun casts four rays. After each ray the direction is scaled by 15 and
             // shifted by up to ±1 per axis, so each later pellet strays a little further.
             if (weapons[curWeapon].wepType == WeaponTypes.ShotGun)
             {
-                tmpWeaponLoop = 4;
+                rayCount = 4;
             }
-            for (int x = 0; x < tmpWeaponLoop; x++)
+            for (int x = 0; x < rayCount; x++)
             {
                 // On the automatic weapons one tracer is drawn every four shots: the count runs up
                 // to 3, spawns a tracer, and resets after 4.
@@ -595,11 +593,11 @@ namespace Engine
                         // Base damage is 500 and drops in proportion beyond the weapon's range. At
                         // twice the range it becomes 250, and then it is scaled by weapon damage
                         // and cut to an int.
-                        float dis = 500.0f;
+                        float hitDamage = 500.0f;
                         float dist = (tmpRaycastResult.hitBot.Position - tmpPhyE.origin).Length();
                         if (dist > weapons[curWeapon].range)
                         {
-                            dis *= weapons[curWeapon].range / dist;
+                            hitDamage *= weapons[curWeapon].range / dist;
                         }
                         tmpRaycastResult.hitBot.hitVector =
                                                    tmpPhyE.direction * (weapons[curWeapon].damage * -75.0f);
@@ -613,13 +611,13 @@ namespace Engine
                             // base, so a pellet to the body hits harder than one to the neck.
                             if (tmpRaycastResult.hitBone != PhysicsBoneMap.neck)
                             {
-                                dis *= 4.0f;
+                                hitDamage *= 4.0f;
                             }
-                            tmpRaycastResult.hitBot.AddHit(ref tmpHitAxis, 0.0f, tmpRaycastResult.hitBone, (int)(weapons[curWeapon].damage * dis));
+                            tmpRaycastResult.hitBot.AddHit(ref tmpHitAxis, 0.0f, tmpRaycastResult.hitBone, (int)(weapons[curWeapon].damage * hitDamage));
                         }
                         else
                         {
-                            tmpRaycastResult.hitBot.AddHit(ref tmpHitAxis, 0.0f, tmpRaycastResult.hitBone, (int)(weapons[curWeapon].damage * dis));
+                            tmpRaycastResult.hitBot.AddHit(ref tmpHitAxis, 0.0f, tmpRaycastResult.hitBone, (int)(weapons[curWeapon].damage * hitDamage));
                         }
 
                         // Score goes up on every pellet that hits a bot, so one shotgun blast can
@@ -680,18 +678,18 @@ namespace Engine
             // Recoil kicks along X with the recoil Y strength, then sideways in a random
             // direction. The sideways strength is scaled by the same random number, so it is
             // weaker on the left half of the roll.
-            Vector3 tmpAdda = Vector3.UnitX;
-            fpsAnim.AddForce(ref tmpAdda, tmpRecoil.Y, tmpRecoil.Z, 0);
+            Vector3 recoilAxis = Vector3.UnitX;
+            fpsAnim.AddForce(ref recoilAxis, tmpRecoil.Y, tmpRecoil.Z, 0);
             float tmpRX = (float)EngineGame.randNum.NextDouble();
             if (tmpRX < 0.5f)
             {
-                tmpAdda = -Vector3.UnitY;
+                recoilAxis = -Vector3.UnitY;
             }
             else
             {
-                tmpAdda = Vector3.UnitY;
+                recoilAxis = Vector3.UnitY;
             }
-            fpsAnim.AddForce(ref tmpAdda, tmpRX * tmpRecoil.X, tmpRecoil.Z, 1);
+            fpsAnim.AddForce(ref recoilAxis, tmpRX * tmpRecoil.X, tmpRecoil.Z, 1);
             // No ammo check is needed here: wepFired is only set when the clip was above zero.
             weapons[curWeapon].ammoClip--;
         }
@@ -740,9 +738,9 @@ namespace Engine
         EngineGame.MaterialParams.fReflectiveness.SetValue(weapons[curWeapon].reflectEnv);
         EngineGame.MaterialEffect.Begin();
         
-        for (int tmpPass = 0; tmpPass < EngineGame.MaterialParams.T_FPSWeapon.Passes.Count; tmpPass++)
+        for (int passIndex = 0; passIndex < EngineGame.MaterialParams.T_FPSWeapon.Passes.Count; passIndex++)
         {
-            EffectPass pass = EngineGame.MaterialParams.T_FPSWeapon.Passes[tmpPass];
+            EffectPass pass = EngineGame.MaterialParams.T_FPSWeapon.Passes[passIndex];
             pass.Begin();
 
             for (int x = 0; x < weapons[curWeapon].model.Meshes.Count; x++)
@@ -751,7 +749,7 @@ namespace Engine
 
                 // Each mesh is drawn only in the pass its WeaponsMesh tag picked. The M4 lens mesh
                 // is drawn only while sighted and not reloading.
-                if (((WeaponsMesh)mesh.Tag).effectPass == tmpPass)
+                if (((WeaponsMesh)mesh.Tag).effectPass == passIndex)
                 {
                     if ((weapons[curWeapon].wepType != WeaponTypes.M4 ||
                         ((WeaponsMesh)mesh.Tag).renderType != WeaponMeshType.AmbientLens) ||
@@ -786,9 +784,9 @@ namespace Engine
         EngineGame.m_Effect.CurrentTechnique = EngineGame.m_EffectParams.T_DrawWeaponUI;
         EngineGame.m_Effect.Begin();
 
-        for (int tmpPass = 0; tmpPass < EngineGame.m_EffectParams.T_DrawWeaponUI.Passes.Count; tmpPass++)
+        for (int passIndex = 0; passIndex < EngineGame.m_EffectParams.T_DrawWeaponUI.Passes.Count; passIndex++)
         {
-            EffectPass pass = EngineGame.m_EffectParams.T_DrawWeaponUI.Passes[tmpPass];
+            EffectPass pass = EngineGame.m_EffectParams.T_DrawWeaponUI.Passes[passIndex];
             pass.Begin();
 
             foreach (ModelMesh mesh in weapons[curWeapon].modelUI.Meshes)
