@@ -16,17 +16,17 @@ namespace Engine
         public override WorldObject CreatObject(WorldObject e)
         {
             // A cast of a non-spawn-point object throws here; only null makes a new instance.
-            SpawnPointObject w = (SpawnPointObject)e;
-            if (w == null)
+            SpawnPointObject spawnPoint = (SpawnPointObject)e;
+            if (spawnPoint == null)
             {
-                w = new SpawnPointObject();
+                spawnPoint = new SpawnPointObject();
             }
-            base.CreatObject(w);
+            base.CreatObject(spawnPoint);
             // Set after the base call, which only resets the physics kind, so each new spawn point
             // starts Ready for a trigger.
-            w.State = WorldObject.ObjectState.Ready;
-            AddToPhysicsWorld(w);
-            return w;
+            spawnPoint.State = WorldObject.ObjectState.Ready;
+            AddToPhysicsWorld(spawnPoint);
+            return spawnPoint;
         }
 
         public override void AddToPhysicsWorld(WorldObject e)
