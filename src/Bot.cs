@@ -456,9 +456,9 @@ namespace Engine
             }
         }
 
-        public bool PlayAnimation(Anim a, bool f)
+        public bool PlayAnimation(Anim animClip, bool force)
         {
-            return modelAnim[botType].PlayAnimation(a, f);
+            return modelAnim[botType].PlayAnimation(animClip, force);
         }
 
         private void UpdateFlocking()

@@ -830,7 +830,7 @@ namespace Engine
         }
         EngineGame.m_Effect.End();
     }
-    public bool PlayAnim(Anim a, bool f)
+    public bool PlayAnim(Anim animClip, bool force)
     {
         // While the shotgun is being pumped every request is refused, so firing, scoping and
         // reloading can't cut the pump or shell sequence short.
@@ -840,7 +840,7 @@ namespace Engine
         }
         else
         {
-            return fpsAnim.PlayAnimation(a, f);
+            return fpsAnim.PlayAnimation(animClip, force);
         }
     }
     public void Reload()
