@@ -27,7 +27,7 @@ namespace Engine
 
             // Defaults the level to the first terrain, so at least one terrain level must exist
             // when this screen is built.
-            GameplayScreen.LevelName = Terrains[0].kname;
+            GameplayScreen.LevelName = Terrains[0].name;
 
             MenuEntry continueMenuEntry = new MenuEntry(Resources.Continue);
 

@@ -6,6 +6,6 @@ namespace Engine
     public struct TerainLevelPacket
     {
         /// <summary>The level's name, as GameplayScreen.LevelName takes it.</summary>
-        public string kname;
+        public string name;
     }
 }

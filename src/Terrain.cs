@@ -87,7 +87,7 @@ namespace Engine
             for (int i = 0; i < m_LevelNames.Length; i++)
             {
                 TerainLevelPacket packet = new TerainLevelPacket();
-                packet.kname = m_LevelNames[i];
+                packet.name = m_LevelNames[i];
                 levels[i] = packet;
             }
         }
