@@ -104,9 +104,9 @@ namespace Engine
 
         }
 
-        public LevelObject(int t)
+        public LevelObject(int levelType)
         {
-            type = t;
+            type = levelType;
         }
 
         public virtual void LoadLevel()
