@@ -130,9 +130,9 @@ namespace Engine
                         {
                             tmpObj.displayShow = true;
                         }
-                        XBoxPropObject _xBoxObjInstance = new XBoxPropObject();
-                        _xBoxObjInstance.CreatObject(tmpObj);
-                        XBoxPropObject.ObjectList[newObjIndex++] = _xBoxObjInstance;
+                        XBoxPropObject newProp = new XBoxPropObject();
+                        newProp.CreatObject(tmpObj);
+                        XBoxPropObject.ObjectList[newObjIndex++] = newProp;
                     }
                 }
             }
