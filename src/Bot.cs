@@ -34,7 +34,7 @@ namespace Engine
         /// <summary>
         /// Indexed by botType; only one entry exists, so botType must stay 0.
         /// </summary>
-        public static BotModelTypes[] botModels = new BotModelTypes[1];
+        public static BotModelTypes[] botModels = new BotModelTypes[MaxModelTypes];
         public static OptimizedModel[] optBotModels = new OptimizedModel[MaxModelTypes];
 
         private static string[] modelNames = new string[MaxModelTypes] {
@@ -76,7 +76,7 @@ namespace Engine
         public float disSqr = 0.0f;
         private static Matrix[] tmpOutSkin = new Matrix[17];
         private static Matrix tmpMatUpdate = Matrix.Identity;
-        private int pathingType = 0;
+        private int pathingType = PT_ASTAR;
         private bool pauseAnimation = false;
         private static EffectPass tmpPass = null;
         private static ModelMesh tmpMesh = null;
@@ -456,9 +456,9 @@ namespace Engine
             }
         }
 
-        public bool PlayAnimation(Anim a, bool f)
+        public bool PlayAnimation(Anim animClip, bool force)
         {
-            return modelAnim[botType].PlayAnimation(a, f);
+            return modelAnim[botType].PlayAnimation(animClip, force);
         }
 
         private void UpdateFlocking()
@@ -469,9 +469,9 @@ namespace Engine
 
             float dis = tmpVecToDest.LengthSquared();
 
-            // 48400 is 220 squared: pick a new waypoint within 220 units, or after 6 seconds if
-            // the bot seems stuck.
-            if (dis < 48400.0f || WayPointTimer > 6.0f)
+            // WAYPOINT_RADIUS is 220 squared: pick a new waypoint within 220 units, or after 6
+            // seconds if the bot seems stuck.
+            if (dis < BotGroup.WAYPOINT_RADIUS || WayPointTimer > 6.0f)
             {
                 WayPointTimer = 0.0f;
 

@@ -56,9 +56,9 @@ namespace Engine
 
         public override void LoadLevel()
         {
-            // LeveLoaded 3 means already loaded, so only play is reset; Update sets 3 once loading
+            // LOADED_READY means already loaded, so only play is reset; Update sets it once loading
             // finishes and FPS setup is done.
-            if (LeveLoaded == 3)
+            if (LeveLoaded == LOADED_READY)
             {                
                 input.gotoFPSMode = true;
 
@@ -73,7 +73,7 @@ namespace Engine
             mutantGroup.Initialize();
 
             // A pool of 20 inactive bots that spawning later takes from.
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < BotGroup.MAXBOT_IN_GROUP; i++)
             {
                 Bot mutant = new Bot();
                 mutant.Active = false;
@@ -81,7 +81,7 @@ namespace Engine
                 mutant.Position = Vector3.Zero; 
                 mutant.Direction = Vector3.UnitZ;
                 mutant.TargetPosition = EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_Pos;
-                mutant.Initialize("mutant01", "mutants\\mutant00", 1);
+                mutant.Initialize("mutant01", "mutants\\mutant00", Bot.PT_FLOCKING);
                 mutantGroup.Add(mutant);
             }
 
@@ -130,9 +130,9 @@ namespace Engine
                         {
                             tmpObj.displayShow = true;
                         }
-                        XBoxPropObject _xBoxObjInstance = new XBoxPropObject();
-                        _xBoxObjInstance.CreatObject(tmpObj);
-                        XBoxPropObject.ObjectList[newObjIndex++] = _xBoxObjInstance;
+                        XBoxPropObject newProp = new XBoxPropObject();
+                        newProp.CreatObject(tmpObj);
+                        XBoxPropObject.ObjectList[newObjIndex++] = newProp;
                     }
                 }
             }
@@ -144,48 +144,48 @@ namespace Engine
             Vector3 minPt = new Vector3(100000.0f, 100000.0f, 100000.0f);
             Vector3 maxPt = new Vector3(0.0f, 0.0f, 0.0f);
 
-            XBoxPropObject tmpObj2 = null;
+            XBoxPropObject prop = null;
             for (int i = 0; i < XBoxPropObject.numObjectsList; i++)
             {
-                tmpObj2 = XBoxPropObject.ObjectList[i];
+                prop = XBoxPropObject.ObjectList[i];
 
-                if (tmpObj2.GetModel() == null)
+                if (prop.GetModel() == null)
                 {
                     continue;
                 }
 
                 // Only object types from Barrel to PhysicsProp count for the bounds and the grid.
-                if ((tmpObj2.ObjType < WorldObject.ObjectType.Barrel) || (tmpObj2.ObjType > WorldObject.ObjectType.PhysicsProp))
+                if ((prop.ObjType < WorldObject.ObjectType.Barrel) || (prop.ObjType > WorldObject.ObjectType.PhysicsProp))
                     continue;
 
-                if (minPt.X > tmpObj2.transform.Translation.X)
+                if (minPt.X > prop.transform.Translation.X)
                 {
-                    minPt.X = tmpObj2.transform.Translation.X;
+                    minPt.X = prop.transform.Translation.X;
                 }
 
-                if (minPt.Y > tmpObj2.transform.Translation.Y)
+                if (minPt.Y > prop.transform.Translation.Y)
                 {
-                    minPt.Y = tmpObj2.transform.Translation.Y;
+                    minPt.Y = prop.transform.Translation.Y;
                 }
 
-                if (minPt.Z > tmpObj2.transform.Translation.Z)
+                if (minPt.Z > prop.transform.Translation.Z)
                 {
-                    minPt.Z = tmpObj2.transform.Translation.Z;
+                    minPt.Z = prop.transform.Translation.Z;
                 }
 
-                if (maxPt.X < tmpObj2.transform.Translation.X)
+                if (maxPt.X < prop.transform.Translation.X)
                 {
-                    maxPt.X = tmpObj2.transform.Translation.X;
+                    maxPt.X = prop.transform.Translation.X;
                 }
 
-                if (maxPt.Y < tmpObj2.transform.Translation.Y)
+                if (maxPt.Y < prop.transform.Translation.Y)
                 {
-                    maxPt.Y = tmpObj2.transform.Translation.Y;
+                    maxPt.Y = prop.transform.Translation.Y;
                 }
 
-                if (maxPt.Z < tmpObj2.transform.Translation.Z)
+                if (maxPt.Z < prop.transform.Translation.Z)
                 {
-                    maxPt.Z = tmpObj2.transform.Translation.Z;
+                    maxPt.Z = prop.transform.Translation.Z;
                 }
             }
 
@@ -197,7 +197,7 @@ namespace Engine
 
             float objectStepSizeX = objectSize.X / gridDimX;
             float objectStepSizeZ = objectSize.Z / gridDimZ;
-            BoundingSphere tmpBoundingSphereX;
+            BoundingSphere propSphere;
             int tmpObjIndex = 0;
             // Float stepping fills 4 by 4 cells; rounding that made one extra step would write
             // past the end of objectGrid.
@@ -215,27 +215,27 @@ namespace Engine
                     objectGrid[tmpObjIndex].bBox.Max.Y = 1000.0f;
                     objectGrid[tmpObjIndex].bBox.Max.Z = z + objectStepSizeZ;
 
-                    bool intesectTypeTmpX = false; 
+                    bool inCell = false; 
                     
                     for (int i = 0; i < XBoxPropObject.numObjectsList; i++)
                     {
-                        tmpObj2 = XBoxPropObject.ObjectList[i];
+                        prop = XBoxPropObject.ObjectList[i];
 
-                        if (tmpObj2.GetModel() == null)
+                        if (prop.GetModel() == null)
                         {
                             continue;
                         }
 
-                        if ((tmpObj2.ObjType < WorldObject.ObjectType.Barrel) || (tmpObj2.ObjType > WorldObject.ObjectType.PhysicsProp))
+                        if ((prop.ObjType < WorldObject.ObjectType.Barrel) || (prop.ObjType > WorldObject.ObjectType.PhysicsProp))
                             continue;
 
-                        tmpBoundingSphereX.Radius = 100.0f;
-                        tmpBoundingSphereX.Center = tmpObj2.transform.Translation;
-                        objectGrid[tmpObjIndex].bBox.Intersects(ref tmpBoundingSphereX, out intesectTypeTmpX);
+                        propSphere.Radius = 100.0f;
+                        propSphere.Center = prop.transform.Translation;
+                        objectGrid[tmpObjIndex].bBox.Intersects(ref propSphere, out inCell);
                         
-                        if (intesectTypeTmpX)
+                        if (inCell)
                         {
-                            objectGrid[tmpObjIndex].props.Add(tmpObj2);
+                            objectGrid[tmpObjIndex].props.Add(prop);
                         }
                     }
                     tmpObjIndex++;
@@ -265,13 +265,13 @@ namespace Engine
 
             Thread.Sleep(1000);
 
-            // Setting 2 lets Update and UpdatePlayer run; 0 and 1 make them return at once.
-            LeveLoaded = 2;
+            // LOADED lets Update and UpdatePlayer run; READY and LOADING make them return at once.
+            LeveLoaded = LOADED;
         }
 
         public override void UpdatePlayer(GameTime gameTime, player playerRef, int qIndex)
         {
-            if ((LeveLoaded == 0) || (LeveLoaded == 1))
+            if ((LeveLoaded == READY) || (LeveLoaded == LOADING))
             {
                 return;
             }
@@ -322,7 +322,7 @@ namespace Engine
 
         public override void Update(GameTime gameTime, int qIndex)
         {
-            if ((LeveLoaded == 0) || (LeveLoaded == 1))
+            if ((LeveLoaded == READY) || (LeveLoaded == LOADING))
             {
                 return;
             }
@@ -358,7 +358,7 @@ namespace Engine
                             EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_NewPos = tmpObj.translation + new Vector3(0.0f, 64.0f, 0.0f);
                             EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_Pos = tmpObj.translation + new Vector3(0.0f, 64.0f, 0.0f);
                             EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_Dir = tmpObj.transform.Forward;
-                            EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_Angles.X = MathHelper.ToDegrees((float)math.AngleBetweenVectors(tmpObj.transform.Forward, Vector3.UnitX));
+                            EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_Angles.X = MathHelper.ToDegrees(math.AngleBetweenVectors(tmpObj.transform.Forward, Vector3.UnitX));
                             EngineGame.m_Players[(int)EngineGame.controllingPlayer].m_Angles.Y = 0.0f;
 
                             EngineGame.m_Players[(int)EngineGame.controllingPlayer].fpsWeapon.RefillAmmo();
@@ -387,7 +387,7 @@ namespace Engine
             else
             {
                 // Marks the level as fully loaded from the first frame after the FPS setup.
-                LeveLoaded = 3;
+                LeveLoaded = LOADED_READY;
             }
 
             WaveMachanic.Update(gameTime, qIndex);
