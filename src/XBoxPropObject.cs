@@ -74,10 +74,10 @@ namespace Engine
             {
                 ModelUtilities utilities = new ModelUtilities();
                 XBoxPropObject.numObjectsList = 0;
-                Texture2D texture = EngineGame.m_Content.Load<Texture2D>(@"textures\decals");
-                Texture2D texture2 = EngineGame.m_Content.Load<Texture2D>(@"textures\decals_norm");
-                EngineGame.MaterialParams.decalsDiffuse.SetValue(texture);
-                EngineGame.MaterialParams.decalsNormal.SetValue(texture2);
+                Texture2D decalsDiffuse = EngineGame.m_Content.Load<Texture2D>(@"textures\decals");
+                Texture2D decalsNormal = EngineGame.m_Content.Load<Texture2D>(@"textures\decals_norm");
+                EngineGame.MaterialParams.decalsDiffuse.SetValue(decalsDiffuse);
+                EngineGame.MaterialParams.decalsNormal.SetValue(decalsNormal);
                 propTexDiff = new Texture2D[11];
                 propTexNorm = new Texture2D[11];
                 this.propType = 0;
@@ -85,24 +85,24 @@ namespace Engine
                 this.textureIndex2 = 0;
                 // 22 model slots; the load loop below fills one per type from Barrel up to, but
                 // not including, NumPropObjects (21), and the last stays empty.
-                int num = 0x16;
-                propModelXBox = new OptimizedModel[num];
+                int numModels = 0x16;
+                propModelXBox = new OptimizedModel[numModels];
                 vertexDeclaration = new VertexDeclaration(EngineGame.GetDevice(), VertexFormatLight.VertexElements);
                 vertexDeclarationShadow = new VertexDeclaration(EngineGame.GetDevice(), VertexFormatShadow.VertexElements);
                 vertexDeclarationShadowCutout = new VertexDeclaration(EngineGame.GetDevice(), VertexFormatShadowCutout.VertexElements);
-                propModel = new Model[num];
-                // One extra slot so the trigger box transforms can sit at index num.
-                propTransforms = new Matrix[num + 1][];
+                propModel = new Model[numModels];
+                // One extra slot so the trigger box transforms can sit at index numModels.
+                propTransforms = new Matrix[numModels + 1][];
                 for (int j = 0; j < 11; j++)
                 {
                     propTexDiff[j] = EngineGame.m_LevelAsset.Load<Texture2D>(@"textures\props\" + propTextureNames[j]);
                     propTexNorm[j] = EngineGame.m_LevelAsset.Load<Texture2D>(@"textures\props\" + propTextureNames[j] + "_norm");
                 }
                 int index = 0;
-                WorldObject.ObjectType i = WorldObject.ObjectType.Barrel;
-                while (i < WorldObject.ObjectType.NumPropObjects)
+                WorldObject.ObjectType type = WorldObject.ObjectType.Barrel;
+                while (type < WorldObject.ObjectType.NumPropObjects)
                 {
-                    propModel[index] = EngineGame.m_LevelAsset.Load<Model>(@"models\props\" + WorldObject.ObjectTypeNames[(int) i]);
+                    propModel[index] = EngineGame.m_LevelAsset.Load<Model>(@"models\props\" + WorldObject.ObjectTypeNames[(int) type]);
                     propTransforms[index] = new Matrix[propModel[index].Bones.Count];
                     propModel[index].CopyAbsoluteBoneTransformsTo(propTransforms[index]);
                     foreach (ModelMesh mesh in propModel[index].Meshes)
@@ -116,40 +116,40 @@ namespace Engine
                     // Runs before the render type pass because SetMeshRenderType reads the
                     // texturePass set here to decide between Normal and NonRenderable.
                     this.SetMeshTexturePass(propModel[index]);
-                    foreach (ModelMesh mesh2 in propModel[index].Meshes)
+                    foreach (ModelMesh mesh in propModel[index].Meshes)
                     {
                         // Physics meshes keep a MeshTag but are never drawn; they are only marked
                         // Physics.
-                        if (!PhysicsWorld.IsPhysicsElement(mesh2))
+                        if (!PhysicsWorld.IsPhysicsElement(mesh))
                         {
-                            this.SetMeshRenderType(mesh2);
+                            this.SetMeshRenderType(mesh);
                         }
                         else
                         {
-                            ((MeshTag) mesh2.Tag).renderType = MeshRenderType.Physics;
+                            ((MeshTag) mesh.Tag).renderType = MeshRenderType.Physics;
                         }
                     }
                     // Optimized copy built after the tags are set, since Draw reads render type,
                     // texture pass and LOD flag from each optimized mesh's Tag.
                     propModelXBox[index] = utilities.OptimizeModel(propModel[index], true);
                     index++;
-                    i++;
+                    type++;
                 }
                 triggerModel = EngineGame.m_LevelAsset.Load<Model>(@"editor\box");
-                propTransforms[num] = new Matrix[triggerModel.Bones.Count];
-                triggerModel.CopyAbsoluteBoneTransformsTo(propTransforms[num]);
+                propTransforms[numModels] = new Matrix[triggerModel.Bones.Count];
+                triggerModel.CopyAbsoluteBoneTransformsTo(propTransforms[numModels]);
                 // The trigger box never gets SetMeshTexturePass, so its meshes end up Normal only
                 // if a render type token appears in the mesh name.
-                foreach (ModelMesh mesh3 in triggerModel.Meshes)
+                foreach (ModelMesh mesh in triggerModel.Meshes)
                 {
-                    mesh3.Tag = new MeshTag();
-                    if (!PhysicsWorld.IsPhysicsElement(mesh3))
+                    mesh.Tag = new MeshTag();
+                    if (!PhysicsWorld.IsPhysicsElement(mesh))
                     {
-                        this.SetMeshRenderType(mesh3);
+                        this.SetMeshRenderType(mesh);
                     }
                     else
                     {
-                        ((MeshTag) mesh3.Tag).renderType = MeshRenderType.Physics;
+                        ((MeshTag) mesh.Tag).renderType = MeshRenderType.Physics;
                     }
                 }
                 propInitialized = true;
@@ -178,9 +178,9 @@ namespace Engine
                 this.boundingSphere.Radius = e.bsRadius;
                 this.boundingSphere.Center = e.bsCenter;
                 // The prop has a LOD level if any of its meshes carries the "lod" name token.
-                foreach (ModelMesh mesh4 in propModel[this.propType].Meshes)
+                foreach (ModelMesh mesh in propModel[this.propType].Meshes)
                 {
-                    if ((mesh4.Tag != null) && ((MeshTag) mesh4.Tag).isLOD)
+                    if ((mesh.Tag != null) && ((MeshTag) mesh.Tag).isLOD)
                     {
                         this.hasLOD = true;
                         break;
