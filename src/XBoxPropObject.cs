@@ -342,33 +342,33 @@ namespace Engine
             // skipped.
             if (this.renderProp && (((this.ObjType != WorldObject.ObjectType.GrassPatch) && (this.ObjType != WorldObject.ObjectType.Bush)) && ((this.ObjType >= WorldObject.ObjectType.Barrel) && (this.ObjType < WorldObject.ObjectType.NumPropObjects))))
             {
-                int num;
-                int num2;
+                int passIndex;
+                int pass2Index;
                 if ((pass == RenderPass.Shadow) || (pass == RenderPass.Shadow2))
                 {
                     if (pass == RenderPass.Shadow)
                     {
-                        num = 0;
-                        while (num < EngineGame.MaterialParams.T_ShadowMapProps.Passes.Count)
+                        passIndex = 0;
+                        while (passIndex < EngineGame.MaterialParams.T_ShadowMapProps.Passes.Count)
                         {
-                            tmpPass = EngineGame.MaterialParams.T_ShadowMapProps.Passes[num];
+                            tmpPass = EngineGame.MaterialParams.T_ShadowMapProps.Passes[passIndex];
                             tmpPass.Begin();
-                            this.RenderShadowEffectPasses(num);
+                            this.RenderShadowEffectPasses(passIndex);
                             tmpPass.End();
-                            num++;
+                            passIndex++;
                         }
                         return;
                     }
                     if (pass == RenderPass.Shadow2)
                     {
-                        num2 = 0;
-                        while (num2 < EngineGame.MaterialParams.T_ShadowMapProps2.Passes.Count)
+                        pass2Index = 0;
+                        while (pass2Index < EngineGame.MaterialParams.T_ShadowMapProps2.Passes.Count)
                         {
-                            tmpPass = EngineGame.MaterialParams.T_ShadowMapProps2.Passes[num2];
+                            tmpPass = EngineGame.MaterialParams.T_ShadowMapProps2.Passes[pass2Index];
                             tmpPass.Begin();
-                            this.RenderShadowEffectPasses(num2);
+                            this.RenderShadowEffectPasses(pass2Index);
                             tmpPass.End();
-                            num2++;
+                            pass2Index++;
                         }
                     }
                     return;
@@ -389,36 +389,36 @@ namespace Engine
                     EngineGame.MaterialParams.propDiffuse2.SetValue(propTexDiff[this.textureIndex2]);
                     EngineGame.MaterialParams.propNormal2.SetValue(propTexNorm[this.textureIndex2]);
                 }
-                int num3;
-                int num4;
+                int index;
+                int meshIndex;
                 if (pass == RenderPass.Normal)
                 {
-                    num = 0;
-                    while (num < EngineGame.MaterialParams.T_PropTwoTextures.Passes.Count)
+                    passIndex = 0;
+                    while (passIndex < EngineGame.MaterialParams.T_PropTwoTextures.Passes.Count)
                     {
-                        tmpPass = EngineGame.MaterialParams.T_PropTwoTextures.Passes[num];
+                        tmpPass = EngineGame.MaterialParams.T_PropTwoTextures.Passes[passIndex];
                         tmpPass.Begin();
-                        num3 = 0;
-                        while (num3 < propModelXBox[this.propType].mesh.Count)
+                        index = 0;
+                        while (index < propModelXBox[this.propType].mesh.Count)
                         {
-                            tmpMesh = propModelXBox[this.propType].mesh[num3];
+                            tmpMesh = propModelXBox[this.propType].mesh[index];
                             tmpTag = (MeshTag) tmpMesh.Tag;
-                            bool flag = false;
+                            bool render = false;
                             // Draws either only LOD meshes or only full detail meshes, never both.
                             if ((!this.renderLOD && !tmpTag.isLOD) || (this.renderLOD && tmpTag.isLOD))
                             {
                                 // Technique pass mapping: 0 is Normal with texture 1, 1 is Normal
                                 // with texture 2, 2 is Cutout with texture 1, 3 is Cutout with
                                 // texture 2.
-                                if ((tmpTag.renderType == MeshRenderType.Normal) && (((num == 0) && (tmpTag.texturePass == MeshTexturePass.TexturePass1)) || ((num == 1) && (tmpTag.texturePass == MeshTexturePass.TexturePass2))))
+                                if ((tmpTag.renderType == MeshRenderType.Normal) && (((passIndex == 0) && (tmpTag.texturePass == MeshTexturePass.TexturePass1)) || ((passIndex == 1) && (tmpTag.texturePass == MeshTexturePass.TexturePass2))))
                                 {
-                                    flag = true;
+                                    render = true;
                                 }
-                                else if ((tmpTag.renderType == MeshRenderType.Cutout) && (((num == 2) && (tmpTag.texturePass == MeshTexturePass.TexturePass1)) || ((num == 3) && (tmpTag.texturePass == MeshTexturePass.TexturePass2))))
+                                else if ((tmpTag.renderType == MeshRenderType.Cutout) && (((passIndex == 2) && (tmpTag.texturePass == MeshTexturePass.TexturePass1)) || ((passIndex == 3) && (tmpTag.texturePass == MeshTexturePass.TexturePass2))))
                                 {
-                                    flag = true;
+                                    render = true;
                                 }
-                                if (flag)
+                                if (render)
                                 {
                                     Matrix.Multiply(ref tmpMesh.transform, ref this.transform, out tmpWorldMat);
                                     EngineGame.MaterialParams.matWorld.SetValue(tmpWorldMat);
@@ -431,25 +431,25 @@ namespace Engine
                                     EngineGame.GetDevice().DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, tmpMesh.numVertice, 0, tmpMesh.numIndice / 3);
                                 }
                             }
-                            num3++;
+                            index++;
                         }
                         tmpPass.End();
-                        num++;
+                        passIndex++;
                     }
                 }
                 if (pass == RenderPass.Decal)
                 {
-                    num3 = 0;
-                    while (num3 < EngineGame.MaterialParams.T_DecalsMaterial.Passes.Count)
+                    index = 0;
+                    while (index < EngineGame.MaterialParams.T_DecalsMaterial.Passes.Count)
                     {
-                        tmpPass = EngineGame.MaterialParams.T_DecalsMaterial.Passes[num3];
+                        tmpPass = EngineGame.MaterialParams.T_DecalsMaterial.Passes[index];
                         tmpPass.Begin();
-                        for (num4 = 0; num4 < propModelXBox[this.propType].mesh.Count; num4++)
+                        for (meshIndex = 0; meshIndex < propModelXBox[this.propType].mesh.Count; meshIndex++)
                         {
-                            tmpMesh = propModelXBox[this.propType].mesh[num4];
+                            tmpMesh = propModelXBox[this.propType].mesh[meshIndex];
                             // Decal meshes are drawn only in the technique's first pass; later
                             // passes draw nothing.
-                            if ((num3 == 0) && (((MeshTag) tmpMesh.Tag).renderType == MeshRenderType.Decal))
+                            if ((index == 0) && (((MeshTag) tmpMesh.Tag).renderType == MeshRenderType.Decal))
                             {
                                 Matrix.Multiply(ref tmpMesh.transform, ref this.transform, out tmpWorldMat);
                                 EngineGame.MaterialParams.matWorld.SetValue(tmpWorldMat);
@@ -461,7 +461,7 @@ namespace Engine
                             }
                         }
                         tmpPass.End();
-                        num3++;
+                        index++;
                     }
                 }
             }
@@ -475,20 +475,20 @@ namespace Engine
         {
             for (int i = 0; i < propModelXBox[this.propType].mesh.Count; i++)
             {
-                bool flag = false;
+                bool render = false;
                 tmpMesh = propModelXBox[this.propType].mesh[i];
                 tmpMeshTagShadow = (MeshTag) tmpMesh.Tag;
                 if (tmpMeshTagShadow.isLOD)
                 {
                     if ((curPass == 0) && (tmpMeshTagShadow.renderType == MeshRenderType.Normal))
                     {
-                        flag = true;
+                        render = true;
                         EngineGame.GetDevice().RenderState.CullMode = CullMode.CullClockwiseFace;
                         EngineGame.GetDevice().VertexDeclaration = vertexDeclarationShadow;
                     }
                     else if (((curPass == 1) && (tmpMeshTagShadow.renderType == MeshRenderType.Cutout)) && (tmpMeshTagShadow.texturePass == MeshTexturePass.TexturePass1))
                     {
-                        flag = true;
+                        render = true;
                         // Cutout shadows render both faces and bind the diffuse texture, since the
                         // alpha cutout needs the texture's alpha; the normal map is bound with it,
                         // as the colour pass skips both once the index is marked.
@@ -503,7 +503,7 @@ namespace Engine
                     }
                     else if (((curPass == 2) && (tmpMeshTagShadow.renderType == MeshRenderType.Cutout)) && (tmpMeshTagShadow.texturePass == MeshTexturePass.TexturePass2))
                     {
-                        flag = true;
+                        render = true;
                         EngineGame.GetDevice().RenderState.CullMode = CullMode.None;
                         EngineGame.GetDevice().VertexDeclaration = vertexDeclarationShadowCutout;
                         if (currentTextureIndex2 != this.textureIndex2)
@@ -513,7 +513,7 @@ namespace Engine
                             EngineGame.MaterialParams.propNormal2.SetValue(propTexNorm[this.textureIndex2]);
                         }
                     }
-                    if (flag)
+                    if (render)
                     {
                         Matrix.Multiply(ref tmpMesh.transform, ref this.transform, out tmpShadowMat);
                         EngineGame.MaterialParams.matWorld.SetValue(tmpShadowMat);
