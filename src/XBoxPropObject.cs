@@ -216,34 +216,34 @@ namespace Engine
             {
                 // NumUnlockTypes stays when the player already carries the weapon the trigger
                 // offers. It is passed on as is.
-                UnlockTypes numUnlockTypes = UnlockTypes.NumUnlockTypes;
+                UnlockTypes unlockType = UnlockTypes.NumUnlockTypes;
                 if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockM4) && (playerRef.fpsWeapon.secondaryWeapon != (int)WeaponTypes.M4))
                 {
-                    numUnlockTypes = UnlockTypes.M4;
+                    unlockType = UnlockTypes.M4;
                 }
                 else if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockAK47) && (playerRef.fpsWeapon.secondaryWeapon != (int)WeaponTypes.AK47))
                 {
-                    numUnlockTypes = UnlockTypes.AK47;
+                    unlockType = UnlockTypes.AK47;
                 }
                 else if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockMAC10) && (playerRef.fpsWeapon.secondaryWeapon != (int)WeaponTypes.Mac10))
                 {
-                    numUnlockTypes = UnlockTypes.Mac10;
+                    unlockType = UnlockTypes.Mac10;
                 }
                 else if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockShotGun) && (playerRef.fpsWeapon.secondaryWeapon != (int)WeaponTypes.ShotGun))
                 {
-                    numUnlockTypes = UnlockTypes.ShotGun;
+                    unlockType = UnlockTypes.ShotGun;
                 }
                 else if (e.ObjType == WorldObject.ObjectType.TriggerUnlockAmmo)
                 {
-                    numUnlockTypes = UnlockTypes.Ammo;
+                    unlockType = UnlockTypes.Ammo;
                 }
                 else if (e.ObjType == WorldObject.ObjectType.TriggerUnlockHealth)
                 {
-                    numUnlockTypes = UnlockTypes.Health;
+                    unlockType = UnlockTypes.Health;
                 }
-                if (UnloackMachanic.UnlockType(numUnlockTypes, e, WaveMachanic.CurrentWave))
+                if (UnloackMachanic.UnlockType(unlockType, e, WaveMachanic.CurrentWave))
                 {
-                    playerRef.UnlockItem(numUnlockTypes, e.Id);
+                    playerRef.UnlockItem(unlockType, e.Id);
                 }
                 return false;
             }
@@ -546,37 +546,37 @@ namespace Engine
         /// </summary>
         public void SetMeshTexturePass(Model md)
         {
-            string str = "";
-            string str2 = "";
+            string textureName1 = "";
+            string textureName2 = "";
             foreach (ModelMesh mesh in md.Meshes)
             {
                 if (mesh.Tag != null)
                 {
-                    int num;
-                    for (num = 0; num < 11; num++)
+                    int i;
+                    for (i = 0; i < 11; i++)
                     {
-                        if (mesh.Name.Contains(propTextureNames[num]))
+                        if (mesh.Name.Contains(propTextureNames[i]))
                         {
-                            if (str == "")
+                            if (textureName1 == "")
                             {
-                                this.textureIndex1 = num;
-                                str = propTextureNames[num];
+                                this.textureIndex1 = i;
+                                textureName1 = propTextureNames[i];
                                 ((MeshTag) mesh.Tag).texturePass = MeshTexturePass.TexturePass1;
                                 break;
                             }
-                            if (mesh.Name.Contains(str))
+                            if (mesh.Name.Contains(textureName1))
                             {
                                 ((MeshTag) mesh.Tag).texturePass = MeshTexturePass.TexturePass1;
                                 break;
                             }
-                            if (str2 == "")
+                            if (textureName2 == "")
                             {
-                                this.textureIndex2 = num;
-                                str2 = propTextureNames[num];
+                                this.textureIndex2 = i;
+                                textureName2 = propTextureNames[i];
                                 ((MeshTag) mesh.Tag).texturePass = MeshTexturePass.TexturePass2;
                                 break;
                             }
-                            if (mesh.Name.Contains(str2))
+                            if (mesh.Name.Contains(textureName2))
                             {
                                 ((MeshTag) mesh.Tag).texturePass = MeshTexturePass.TexturePass2;
                                 break;
@@ -602,18 +602,18 @@ namespace Engine
             {
                 ((MeshTag) m.Tag).renderType = MeshRenderType.Normal;
             }
-            MeshRenderType normal = MeshRenderType.NonRenderable;
+            MeshRenderType renderType = MeshRenderType.NonRenderable;
             // Casting renderTypes indices to MeshRenderType means the enum order must match the
             // array order. The first token found wins, so "physics" is tested before the shorter
             // "phys".
-            while ((int) normal < renderTypes.Length)
+            while ((int) renderType < renderTypes.Length)
             {
-                if (m.Name.Contains(renderTypes[(int) normal]))
+                if (m.Name.Contains(renderTypes[(int) renderType]))
                 {
-                    ((MeshTag) m.Tag).renderType = normal;
+                    ((MeshTag) m.Tag).renderType = renderType;
                     break;
                 }
-                normal++;
+                renderType++;
             }
             if (m.Name.Contains("_bb_"))
             {
