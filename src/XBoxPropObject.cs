@@ -78,8 +78,8 @@ namespace Engine
                 Texture2D decalsNormal = EngineGame.m_Content.Load<Texture2D>(@"textures\decals_norm");
                 EngineGame.MaterialParams.decalsDiffuse.SetValue(decalsDiffuse);
                 EngineGame.MaterialParams.decalsNormal.SetValue(decalsNormal);
-                propTexDiff = new Texture2D[11];
-                propTexNorm = new Texture2D[11];
+                propTexDiff = new Texture2D[PropObject.NumPropTextures];
+                propTexNorm = new Texture2D[PropObject.NumPropTextures];
                 this.propType = 0;
                 this.textureIndex1 = 0;
                 this.textureIndex2 = 0;
@@ -93,7 +93,7 @@ namespace Engine
                 propModel = new Model[numModels];
                 // One extra slot so the trigger box transforms can sit at index numModels.
                 propTransforms = new Matrix[numModels + 1][];
-                for (int j = 0; j < 11; j++)
+                for (int j = 0; j < PropObject.NumPropTextures; j++)
                 {
                     propTexDiff[j] = EngineGame.m_LevelAsset.Load<Texture2D>(@"textures\props\" + propTextureNames[j]);
                     propTexNorm[j] = EngineGame.m_LevelAsset.Load<Texture2D>(@"textures\props\" + propTextureNames[j] + "_norm");
@@ -553,7 +553,7 @@ namespace Engine
                 if (mesh.Tag != null)
                 {
                     int i;
-                    for (i = 0; i < 11; i++)
+                    for (i = 0; i < PropObject.NumPropTextures; i++)
                     {
                         if (mesh.Name.Contains(propTextureNames[i]))
                         {
