@@ -52,11 +52,11 @@ namespace Engine
 
         public int GetPropType()
         {
-            // Every trigger type reports 0x16, one past the last prop model index;
-            // propTransforms[0x16] holds the trigger box transforms.
+            // Every trigger type reports 22, one past the last prop model index;
+            // propTransforms[22] holds the trigger box transforms.
             if (this.ObjType >= WorldObject.ObjectType.TriggerOn && this.ObjType <= WorldObject.ObjectType.TriggerUnlockHealth)
             {
-                return 0x16;
+                return 22;
             }
             return this.propType;
         }
@@ -85,7 +85,7 @@ namespace Engine
                 this.textureIndex2 = 0;
                 // 22 model slots; the load loop below fills one per type from Barrel up to, but
                 // not including, NumPropObjects (21), and the last stays empty.
-                int numModels = 0x16;
+                int numModels = 22;
                 propModelXBox = new OptimizedModel[numModels];
                 vertexDeclaration = new VertexDeclaration(EngineGame.GetDevice(), VertexFormatLight.VertexElements);
                 vertexDeclarationShadow = new VertexDeclaration(EngineGame.GetDevice(), VertexFormatShadow.VertexElements);
