@@ -196,10 +196,10 @@ namespace Engine
 
             tmpFoilage = new FoilageData[xDim * zDim];
 
-            // The names are swapped: upperBound collects the minimum position and lowerBound the
-            // maximum, starting from opposite extremes.
-            Vector3 upperBound = new Vector3(100000, 100000, 100000);
-            Vector3 lowerBound = new Vector3(-100000, -100000, -100000);
+            // minBound collects the minimum position and maxBound the maximum, starting from
+            // opposite extremes.
+            Vector3 minBound = new Vector3(100000, 100000, 100000);
+            Vector3 maxBound = new Vector3(-100000, -100000, -100000);
             float tileLength, tileHeight, tileWidth;
 
             Vector3 Pos;
@@ -210,25 +210,25 @@ namespace Engine
                 Matrix tmpW = tmpTransformList[i];
                 Pos = tmpW.Translation;
 
-                if (Pos.X < upperBound.X) upperBound.X = Pos.X;
-                if (Pos.Y < upperBound.Y) upperBound.Y = Pos.Y;
-                if (Pos.Z < upperBound.Z) upperBound.Z = Pos.Z;
+                if (Pos.X < minBound.X) minBound.X = Pos.X;
+                if (Pos.Y < minBound.Y) minBound.Y = Pos.Y;
+                if (Pos.Z < minBound.Z) minBound.Z = Pos.Z;
 
-                if (Pos.X > lowerBound.X) lowerBound.X = Pos.X;
-                if (Pos.Y > lowerBound.Y) lowerBound.Y = Pos.Y;
-                if (Pos.Z > lowerBound.Z) lowerBound.Z = Pos.Z;
+                if (Pos.X > maxBound.X) maxBound.X = Pos.X;
+                if (Pos.Y > maxBound.Y) maxBound.Y = Pos.Y;
+                if (Pos.Z > maxBound.Z) maxBound.Z = Pos.Z;
             }
 
             // Widened by one unit, so the outermost objects lie inside the outer tiles and a zero
             // extent still gives tiles a size.
-            upperBound.X -= 1; upperBound.Z -= 1;
-            lowerBound.X += 1; lowerBound.Z += 1;
+            minBound.X -= 1; minBound.Z -= 1;
+            maxBound.X += 1; maxBound.Z += 1;
 
             // All three sizes are divided by xDim. With X from 10000 to 12400, each tile is about
             // 100 wide and its half width about 50.
-            tileWidth = (lowerBound.X - upperBound.X) / xDim;
-            tileHeight = (lowerBound.Y - upperBound.Y) / xDim;
-            tileLength = (lowerBound.Z - upperBound.Z) / xDim;
+            tileWidth = (maxBound.X - minBound.X) / xDim;
+            tileHeight = (maxBound.Y - minBound.Y) / xDim;
+            tileLength = (maxBound.Z - minBound.Z) / xDim;
 
             float width = tileWidth / 2;
             float length = tileLength / 2;
@@ -236,15 +236,15 @@ namespace Engine
 
             // Tile centres sit half a tile inside the bounds. Float stepping can yield more or
             // fewer than xDim*zDim cells, and the index loops below assume exactly that many.
-            for (x = upperBound.X + width; x < lowerBound.X; x += tileWidth)
+            for (x = minBound.X + width; x < maxBound.X; x += tileWidth)
             {
-                for (z = upperBound.Z + length; z < lowerBound.Z; z += tileLength)
+                for (z = minBound.Z + length; z < maxBound.Z; z += tileLength)
                 {
                     foilageGrid[num] = new FoilageGrid();
                     foilageGrid[num].render[0] = false;
                     foilageGrid[num].render[1] = false;
                     foilageGrid[num].position.X = x;
-                    foilageGrid[num].position.Y = upperBound.Y;
+                    foilageGrid[num].position.Y = minBound.Y;
                     foilageGrid[num].position.Z = z;
 
 
@@ -275,8 +275,8 @@ namespace Engine
                     {
                         // The tile is found from the offset to the low bounds, so an instance on a
                         // tile edge joins exactly one tile.
-                        if ((int)((tmpTransformList[k].Translation.X - upperBound.X) / tileWidth) == i
-                            && (int)((tmpTransformList[k].Translation.Z - upperBound.Z) / tileLength) == j)
+                        if ((int)((tmpTransformList[k].Translation.X - minBound.X) / tileWidth) == i
+                            && (int)((tmpTransformList[k].Translation.Z - minBound.Z) / tileLength) == j)
                         {
 
 
