@@ -232,7 +232,7 @@ namespace Engine
 
             float width = tileWidth / 2;
             float length = tileLength / 2;
-            int num = 0;
+            int tileIndex = 0;
 
             // Tile centres sit half a tile inside the bounds. Float stepping can yield more or
             // fewer than xDim*zDim cells, and the index loops below assume exactly that many.
@@ -240,24 +240,24 @@ namespace Engine
             {
                 for (z = minBound.Z + length; z < maxBound.Z; z += tileLength)
                 {
-                    foilageGrid[num] = new FoilageGrid();
-                    foilageGrid[num].render[0] = false;
-                    foilageGrid[num].render[1] = false;
-                    foilageGrid[num].position.X = x;
-                    foilageGrid[num].position.Y = minBound.Y;
-                    foilageGrid[num].position.Z = z;
+                    foilageGrid[tileIndex] = new FoilageGrid();
+                    foilageGrid[tileIndex].render[0] = false;
+                    foilageGrid[tileIndex].render[1] = false;
+                    foilageGrid[tileIndex].position.X = x;
+                    foilageGrid[tileIndex].position.Y = minBound.Y;
+                    foilageGrid[tileIndex].position.Z = z;
 
 
-                    tmpFoilage[num] = new FoilageData();
-                    tmpFoilage[num].numIndice = 0;
-                    tmpFoilage[num].numVertice = 0;
-                    tmpFoilage[num].position = foilageGrid[num].position;
-                    num++;
+                    tmpFoilage[tileIndex] = new FoilageData();
+                    tmpFoilage[tileIndex].numIndice = 0;
+                    tmpFoilage[tileIndex].numVertice = 0;
+                    tmpFoilage[tileIndex].position = foilageGrid[tileIndex].position;
+                    tileIndex++;
                 }
             }
             
 
-            num = 0;
+            tileIndex = 0;
 
             // First pass only sizes each tile, so the arrays in the second pass can be allocated
             // once.
@@ -265,10 +265,10 @@ namespace Engine
             {
                 for (j = 0; j < zDim; j++)
                 {
-                    parts[num] = new List<int>();
+                    parts[tileIndex] = new List<int>();
 
-                    foilageGrid[num].numIndice = 0;
-                    foilageGrid[num].numVertice = 0;
+                    foilageGrid[tileIndex].numIndice = 0;
+                    foilageGrid[tileIndex].numVertice = 0;
 
                     // First compute the sizes required.
                     for (k = 0; k < tmpModelList.Count; k++)
@@ -280,7 +280,7 @@ namespace Engine
                         {
 
 
-                            parts[num].Add(k);
+                            parts[tileIndex].Add(k);
 
                             for (int l = 0; l < tmpModelList[k].Meshes.Count; l++)
                             {
@@ -290,24 +290,24 @@ namespace Engine
                                 if (tmpModelList[k].Meshes[l].Name.Contains("foilage"))
                                 {
                                     //number of indices in current mesh, as shorts
-                                    foilageGrid[num].numIndice +=
+                                    foilageGrid[tileIndex].numIndice +=
                                         tmpModelList[k].Meshes[l].IndexBuffer.SizeInBytes / sizeof(Int16);
 
                                     // Number of vertices in current mesh.
-                                    foilageGrid[num].numVertice +=
+                                    foilageGrid[tileIndex].numVertice +=
                                         tmpModelList[k].Meshes[l].MeshParts[0].NumVertices;
 
                                 }
                             }
                         }
                     }
-                    num++;
+                    tileIndex++;
                 }
             }
 
             uint ui = 0;
 
-            num = 0;
+            tileIndex = 0;
             for (i = 0; i < xDim; i++)
             {
                 for (j = 0; j < zDim; j++)
@@ -315,9 +315,9 @@ namespace Engine
 
                     // Tiles with fewer than 2 indices get no buffers; Update and Draw check the
                     // same threshold before using them.
-                    if (foilageGrid[num].numIndice < 2)
+                    if (foilageGrid[tileIndex].numIndice < 2)
                     {
-                        num++;
+                        tileIndex++;
                         continue;
                     }
 
@@ -326,18 +326,18 @@ namespace Engine
                     int vertex = 0;
 
 
-                    indices = new Int16[foilageGrid[num].numIndice];
-                    vertices = new VertexFormatFoilage[foilageGrid[num].numVertice];
+                    indices = new Int16[foilageGrid[tileIndex].numIndice];
+                    vertices = new VertexFormatFoilage[foilageGrid[tileIndex].numVertice];
 
-                    tmpFoilage[num].numIndice = foilageGrid[num].numIndice;
-                    tmpFoilage[num].numVertice = foilageGrid[num].numVertice;
-                    tmpFoilage[num].indices = new Int16[foilageGrid[num].numIndice];
-                    tmpFoilage[num].vertices = new VertexFormatFoilage[foilageGrid[num].numVertice];
+                    tmpFoilage[tileIndex].numIndice = foilageGrid[tileIndex].numIndice;
+                    tmpFoilage[tileIndex].numVertice = foilageGrid[tileIndex].numVertice;
+                    tmpFoilage[tileIndex].indices = new Int16[foilageGrid[tileIndex].numIndice];
+                    tmpFoilage[tileIndex].vertices = new VertexFormatFoilage[foilageGrid[tileIndex].numVertice];
 
                     // Add the verticies to the main buffer.
-                    for (int currPartCount = 0; currPartCount < parts[num].Count; currPartCount++)
+                    for (int currPartCount = 0; currPartCount < parts[tileIndex].Count; currPartCount++)
                     {
-                        int currPartNum = parts[num][currPartCount];
+                        int currPartNum = parts[tileIndex][currPartCount];
 
 
 
@@ -365,7 +365,7 @@ namespace Engine
                                     // Indices are offset by the vertices already written to this
                                     // tile. They are 16-bit, so a tile past 32767 vertices wraps
                                     // and points at wrong vertices.
-                                    tmpFoilage[num].indices[index] = (Int16)(tmpIndices[ind] + vertex);
+                                    tmpFoilage[tileIndex].indices[index] = (Int16)(tmpIndices[ind] + vertex);
                                     indices[index++] = (Int16)(tmpIndices[ind] + vertex);
 
                                 }
@@ -391,7 +391,7 @@ namespace Engine
                                         tmpTransformList[currPartNum];
                                     vertices[vertex].pos = Vector3.Transform(vertices[vertex].pos, w);
 
-                                    tmpFoilage[num].vertices[vertex] = vertices[vertex];
+                                    tmpFoilage[tileIndex].vertices[vertex] = vertices[vertex];
                                     vertex++;
                                     ui++;
 
@@ -403,34 +403,34 @@ namespace Engine
                     }
 
                     // Create our shared index buffer.
-                    foilageGrid[num].indiceBuffer = new IndexBuffer(
+                    foilageGrid[tileIndex].indiceBuffer = new IndexBuffer(
                         EngineGame.GetDevice(),
                         indices.Length * sizeof(Int16),
                         BufferUsage.None,
                         IndexElementSize.SixteenBits);
 
                     // Create our shared vertex buffer.
-                    foilageGrid[num].verticeBuff = new VertexBuffer(
+                    foilageGrid[tileIndex].verticeBuff = new VertexBuffer(
                         EngineGame.GetDevice(),
                         vertices.Length * VertexFormatFoilage.SizeInBytes,
                         BufferUsage.None);
 
                     // Set the index buffer data.
-                    foilageGrid[num].indiceBuffer.SetData(indices);
+                    foilageGrid[tileIndex].indiceBuffer.SetData(indices);
 
                     // Set the vertex buffer data.
-                    foilageGrid[num].verticeBuff.SetData(vertices);
+                    foilageGrid[tileIndex].verticeBuff.SetData(vertices);
 
                     // Create the bounding sphere.
-                    math.SphereFromDistantPoints(ref vertices, foilageGrid[num].numVertice, ref foilageGrid[num].boundingSphere);
+                    math.SphereFromDistantPoints(ref vertices, foilageGrid[tileIndex].numVertice, ref foilageGrid[tileIndex].boundingSphere);
 
 
                     // Only the sphere is saved; Loadfoilage uses its centre as the tile position
                     // for distance tests.
-                    tmpFoilage[num].radius = foilageGrid[num].boundingSphere.Radius;
-                    tmpFoilage[num].center = foilageGrid[num].boundingSphere.Center;
+                    tmpFoilage[tileIndex].radius = foilageGrid[tileIndex].boundingSphere.Radius;
+                    tmpFoilage[tileIndex].center = foilageGrid[tileIndex].boundingSphere.Center;
 
-                    num++;
+                    tileIndex++;
                 }
             }
 
@@ -585,24 +585,24 @@ namespace Engine
 
                 EngineGame.MaterialParams.matWorld.SetValue(tmpWorld);
 
-                int num = 0;
+                int tileIndex = 0;
 
                 for (int x = 0; x < xDim; x++)
                 {
                     for (int z = 0; z < zDim; z++)
                     {
 
-                        if (foilageGrid[num].render[qIndex])
+                        if (foilageGrid[tileIndex].render[qIndex])
                         {
                             EngineGame.MaterialParams.matWorld.SetValue(tmpWorld);
 
                             // Hook up the tile's geometry.
                             EngineGame.GetDevice().Indices =
-                                foilageGrid[num].indiceBuffer;
+                                foilageGrid[tileIndex].indiceBuffer;
                             EngineGame.GetDevice().VertexDeclaration =
                                 vertexDeclaration;
                             EngineGame.GetDevice().Vertices[0].SetSource(
-                                foilageGrid[num].verticeBuff,
+                                foilageGrid[tileIndex].verticeBuff,
                                 0,
                                 VertexFormatFoilage.SizeInBytes);
 
@@ -612,12 +612,12 @@ namespace Engine
                                 PrimitiveType.TriangleList,
                                 0,
                                 0,
-                                foilageGrid[num].numVertice,
+                                foilageGrid[tileIndex].numVertice,
                                 0,
-                                foilageGrid[num].numIndice / 3);
+                                foilageGrid[tileIndex].numIndice / 3);
 
                         }
-                        num++;
+                        tileIndex++;
 
                     }
                 }
