@@ -305,8 +305,6 @@ namespace Engine
                 }
             }
 
-            uint ui = 0;
-
             tileIndex = 0;
             for (i = 0; i < xDim; i++)
             {
@@ -393,7 +391,6 @@ namespace Engine
 
                                     tmpFoilage[tileIndex].vertices[vertex] = vertices[vertex];
                                     vertex++;
-                                    ui++;
 
 
                                 }
@@ -580,8 +577,8 @@ namespace Engine
 
             for (int i = 0; i < EngineGame.MaterialParams.T_PropFoilage.Passes.Count; i++)
             {
-                EffectPass pass2 = EngineGame.MaterialParams.T_PropFoilage.Passes[i];
-                pass2.Begin();
+                EffectPass effectPass = EngineGame.MaterialParams.T_PropFoilage.Passes[i];
+                effectPass.Begin();
 
                 EngineGame.MaterialParams.matWorld.SetValue(tmpWorld);
 
@@ -621,7 +618,7 @@ namespace Engine
 
                     }
                 }
-                pass2.End();
+                effectPass.End();
             }
             EngineGame.MaterialEffect.End();
 
