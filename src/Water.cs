@@ -62,29 +62,29 @@ namespace Engine
 
 			// The struct copy still refers to the same effect parameters, so setting values
 			// through it affects the shared effect.
-			EngineGame.EffectParametersStruct tmp = EngineGame.m_EffectParams;
+			EngineGame.EffectParametersStruct effectParams = EngineGame.m_EffectParams;
 
-			EngineGame.m_Effect.CurrentTechnique = tmp.T_Water;
+			EngineGame.m_Effect.CurrentTechnique = effectParams.T_Water;
             EngineGame.m_Graphics.GraphicsDevice.VertexDeclaration = waterVertexDeclaration;
 			EngineGame.m_Graphics.GraphicsDevice.Vertices[0].SetSource(vertBuff, 0, VERT_POS_NORM_COLOR_TEX2.SizeInBytes);
 
 
-			tmp.Texture3.SetValue(texture);
+			effectParams.Texture3.SetValue(texture);
 
-			Matrix matView = Matrix.Identity;
+			Matrix matWorldViewProj = Matrix.Identity;
 
 			// The world matrix is identity; placement comes from vecWorldOffset instead.
-			matView = Matrix.Multiply(matView, EngineGame.m_Players[playerIndex].qBuffer[qIndex].view);
-			matView = Matrix.Multiply(matView, EngineGame.m_Players[playerIndex].m_Projection);
+			matWorldViewProj = Matrix.Multiply(matWorldViewProj, EngineGame.m_Players[playerIndex].qBuffer[qIndex].view);
+			matWorldViewProj = Matrix.Multiply(matWorldViewProj, EngineGame.m_Players[playerIndex].m_Projection);
 
-			tmp.matWorldViewProj.SetValue(matView);
-			tmp.matTexProj.SetValue(Matrix.Multiply(EngineGame.m_Players[playerIndex].qBuffer[qIndex].view, EngineGame.m_Players[playerIndex].m_Projection));
-			tmp.Texture0.SetValue(texture);
-			tmp.Texture1.SetValue(texture);
-			tmp.fSpecularPower.SetValue(8.0f);
+			effectParams.matWorldViewProj.SetValue(matWorldViewProj);
+			effectParams.matTexProj.SetValue(Matrix.Multiply(EngineGame.m_Players[playerIndex].qBuffer[qIndex].view, EngineGame.m_Players[playerIndex].m_Projection));
+			effectParams.Texture0.SetValue(texture);
+			effectParams.Texture1.SetValue(texture);
+			effectParams.fSpecularPower.SetValue(8.0f);
 
             Vector3 vWater = new Vector3(19660.8f, 0f, -3276.8f);
-            tmp.vecWorldOffset.SetValue(vWater);
+            effectParams.vecWorldOffset.SetValue(vWater);
 
 			EngineGame.m_Effect.Begin();
 
@@ -97,7 +97,7 @@ namespace Engine
 
 			EngineGame.m_Effect.End();
 			// Restores the specular power other draws expect after water used 8.
-			tmp.fSpecularPower.SetValue(24.0f);
+			effectParams.fSpecularPower.SetValue(24.0f);
 		}
 	}
 }
