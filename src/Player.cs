@@ -540,9 +540,9 @@ namespace Engine
            
             // Rotating around Z by the negative yaw turns the shadow projection with the player's
             // heading; the X rotation uses a zero angle and has no effect.
-            Quaternion.CreateFromAxisAngle(ref tmpVectorUnitZ, MathHelper.ToRadians(-yawAngle), out qPitch);
-            Quaternion.CreateFromAxisAngle(ref tmpVectorUnitX, pitchAngle, out qYaw);
-            Quaternion.Multiply(ref qYaw, ref qPitch, out qYawPitch);
+            Quaternion.CreateFromAxisAngle(ref tmpVectorUnitZ, MathHelper.ToRadians(-yawAngle), out qYaw);
+            Quaternion.CreateFromAxisAngle(ref tmpVectorUnitX, pitchAngle, out qPitch);
+            Quaternion.Multiply(ref qPitch, ref qYaw, out qYawPitch);
             Matrix.CreateFromQuaternion(ref qYawPitch, out mRotate);
             // mScale is static and changed in place; the near cascade is scaled 5.5 in X and Y,
             // the far one 1.75, so the near map covers a smaller area in more detail.
@@ -564,9 +564,9 @@ namespace Engine
             pitchAngle = 0.0f;
             distance = 0.0f;
 
-            Quaternion.CreateFromAxisAngle(ref tmpVectorUnitZ, MathHelper.ToRadians(-yawAngle), out qPitch);
-            Quaternion.CreateFromAxisAngle(ref tmpVectorUnitX, pitchAngle, out qYaw);
-            Quaternion.Multiply(ref qYaw, ref qPitch, out qYawPitch);
+            Quaternion.CreateFromAxisAngle(ref tmpVectorUnitZ, MathHelper.ToRadians(-yawAngle), out qYaw);
+            Quaternion.CreateFromAxisAngle(ref tmpVectorUnitX, pitchAngle, out qPitch);
+            Quaternion.Multiply(ref qPitch, ref qYaw, out qYawPitch);
             Matrix.CreateFromQuaternion(ref qYawPitch, out mRotate);
             mScale.M24 = distance;
             mScale.M11 = 1.75f;
@@ -806,8 +806,8 @@ namespace Engine
         static Vector3 lightLookAt = Vector3.Zero;
 
         static Quaternion orientation = Quaternion.Identity;
-        static Quaternion qPitch = Quaternion.Identity;
         static Quaternion qYaw = Quaternion.Identity;
+        static Quaternion qPitch = Quaternion.Identity;
         static Quaternion qYawPitch = Quaternion.Identity;
         static Matrix mRotate = Matrix.Identity;
         static Matrix mScale = Matrix.Identity;
