@@ -410,7 +410,7 @@ namespace Engine
                 // the angle between +Z and that camera's direction.
                 if (UnloackMachanic.IsDrawUnlockMode())
                 {
-                    yawAngle = MathHelper.ToDegrees((float)math.AngleBetweenVectors(tmpVectorUnitZ, UnloackMachanic.unlockCamera.cameraDirection));
+                    yawAngle = MathHelper.ToDegrees(math.AngleBetweenVectors(tmpVectorUnitZ, UnloackMachanic.unlockCamera.cameraDirection));
                     CalculateLightMatrices(ref UnloackMachanic.unlockCamera.cameraPosition, ref UnloackMachanic.unlockCamera.cameraDirection, yawAngle, qIndex);
                 }
                 else
@@ -428,7 +428,7 @@ namespace Engine
                 {
                     // When health reaches zero the camera sinks 3 units per frame until it is 50
                     // units lower.
-                    if (health <= 00 && tmpDeathOffset < 50.0f)
+                    if (health <= 0 && tmpDeathOffset < 50.0f)
                     {
                         tmpDeathOffset += 3.0f;
                     }
