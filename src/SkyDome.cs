@@ -50,12 +50,12 @@ namespace Engine
                 {
                     if (effect != null)
                     {
-                        Matrix matrix = m_DomeTransforms[mesh.ParentBone.Index] * transform;
-                        EngineGame.m_EffectParams.matWorld.SetValue(matrix);
+                        Matrix world = m_DomeTransforms[mesh.ParentBone.Index] * transform;
+                        EngineGame.m_EffectParams.matWorld.SetValue(world);
                         // matRotation gets the same world matrix without translation, for
                         // direction-only lookups.
-                        matrix.Translation = Vector3.Zero;
-                        EngineGame.m_EffectParams.matRotation.SetValue(matrix);
+                        world.Translation = Vector3.Zero;
+                        EngineGame.m_EffectParams.matRotation.SetValue(world);
                         EngineGame.m_Effect.CommitChanges();
                     }
                 }
