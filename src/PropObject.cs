@@ -156,7 +156,7 @@ namespace Engine
             //add world object to physics world 
             AddToPhysicsWorld(obj);
 
-			WorldObject.ActiveWorldObjectList.Add((WorldObject)obj);
+			WorldObject.ActiveWorldObjectList.Add(obj);
 
 			return obj;
 		}
