@@ -103,7 +103,7 @@ namespace Engine
                 right.Normalize();
                 Vector3 up = Vector3.Cross(normal, right);
 
-                Color color = new Color((byte)25, (byte)25, (byte)25);
+                Color color = new Color(25, 25, 25);
                 color.A = (byte)(255 * MathHelper.Clamp(m_Stickers[i].timeLeft / FadeMs, 0.0f, 1.0f));
                 numVerts = particles.AddQuad(verts, numVerts, s.position + normal * SurfaceOffset, right * s.scale, up * s.scale, color);
             }

@@ -53,15 +53,15 @@ namespace Engine
             }
         }
 
-        static readonly Emitter MuzzleFlash = new Emitter(3, 40, 0.3f, 0.12f, 6, 0, new Color((byte)255, (byte)220, (byte)120));
-        static readonly Emitter MuzzleFlashShotty = new Emitter(6, 60, 0.5f, 0.15f, 9, 0, new Color((byte)255, (byte)200, (byte)100));
-        static readonly Emitter Tracer = new Emitter(1, 6000, 0, 0.25f, 2, 0, new Color((byte)255, (byte)240, (byte)160));
-        static readonly Emitter Smoke = new Emitter(2, 30, 0.5f, 1.5f, 8, -20, new Color((byte)90, (byte)90, (byte)90));
-        static readonly Emitter HitMutant = new Emitter(8, 200, 0.8f, 0.5f, 4, 400, new Color((byte)150, (byte)10, (byte)10));
-        static readonly Emitter HitDirt = new Emitter(8, 150, 0.6f, 0.8f, 5, 300, new Color((byte)110, (byte)90, (byte)60));
-        static readonly Emitter HitMetal = new Emitter(10, 400, 0.9f, 0.3f, 1.5f, 600, new Color((byte)255, (byte)230, (byte)150));
-        static readonly Emitter HitRock = new Emitter(8, 200, 0.7f, 0.6f, 3, 500, new Color((byte)140, (byte)140, (byte)130));
-        static readonly Emitter HitWood = new Emitter(6, 180, 0.7f, 0.6f, 3, 500, new Color((byte)120, (byte)80, (byte)40));
+        static readonly Emitter MuzzleFlash = new Emitter(3, 40, 0.3f, 0.12f, 6, 0, new Color(255, 220, 120));
+        static readonly Emitter MuzzleFlashShotty = new Emitter(6, 60, 0.5f, 0.15f, 9, 0, new Color(255, 200, 100));
+        static readonly Emitter Tracer = new Emitter(1, 6000, 0, 0.25f, 2, 0, new Color(255, 240, 160));
+        static readonly Emitter Smoke = new Emitter(2, 30, 0.5f, 1.5f, 8, -20, new Color(90, 90, 90));
+        static readonly Emitter HitMutant = new Emitter(8, 200, 0.8f, 0.5f, 4, 400, new Color(150, 10, 10));
+        static readonly Emitter HitDirt = new Emitter(8, 150, 0.6f, 0.8f, 5, 300, new Color(110, 90, 60));
+        static readonly Emitter HitMetal = new Emitter(10, 400, 0.9f, 0.3f, 1.5f, 600, new Color(255, 230, 150));
+        static readonly Emitter HitRock = new Emitter(8, 200, 0.7f, 0.6f, 3, 500, new Color(140, 140, 130));
+        static readonly Emitter HitWood = new Emitter(6, 180, 0.7f, 0.6f, 3, 500, new Color(120, 80, 40));
 
         /// <summary>
         /// The live particles, shared by the spawning threads and the update thread.
