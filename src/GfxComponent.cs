@@ -42,7 +42,6 @@ namespace Engine
             SurfaceFormat format;
             adapter = e.GraphicsDeviceInformation.Adapter;
             format = adapter.CurrentDisplayMode.Format;
-            DisplayMode ds = adapter.CurrentDisplayMode;
 
             // Defaults to no multisampling; the checks below raise it only when the adapter
             // reports support.
