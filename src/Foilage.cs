@@ -196,10 +196,10 @@ namespace Engine
 
             tmpFoilage = new FoilageData[xDim * zDim];
 
-            // The names are swapped: upperBound collects the minimum position and lowerBound the
-            // maximum, starting from opposite extremes.
-            Vector3 upperBound = new Vector3(100000, 100000, 100000);
-            Vector3 lowerBound = new Vector3(-100000, -100000, -100000);
+            // minBound collects the minimum position and maxBound the maximum, starting from
+            // opposite extremes.
+            Vector3 minBound = new Vector3(100000, 100000, 100000);
+            Vector3 maxBound = new Vector3(-100000, -100000, -100000);
             float tileLength, tileHeight, tileWidth;
 
             Vector3 Pos;
@@ -210,54 +210,54 @@ namespace Engine
                 Matrix tmpW = tmpTransformList[i];
                 Pos = tmpW.Translation;
 
-                if (Pos.X < upperBound.X) upperBound.X = Pos.X;
-                if (Pos.Y < upperBound.Y) upperBound.Y = Pos.Y;
-                if (Pos.Z < upperBound.Z) upperBound.Z = Pos.Z;
+                if (Pos.X < minBound.X) minBound.X = Pos.X;
+                if (Pos.Y < minBound.Y) minBound.Y = Pos.Y;
+                if (Pos.Z < minBound.Z) minBound.Z = Pos.Z;
 
-                if (Pos.X > lowerBound.X) lowerBound.X = Pos.X;
-                if (Pos.Y > lowerBound.Y) lowerBound.Y = Pos.Y;
-                if (Pos.Z > lowerBound.Z) lowerBound.Z = Pos.Z;
+                if (Pos.X > maxBound.X) maxBound.X = Pos.X;
+                if (Pos.Y > maxBound.Y) maxBound.Y = Pos.Y;
+                if (Pos.Z > maxBound.Z) maxBound.Z = Pos.Z;
             }
 
             // Widened by one unit, so the outermost objects lie inside the outer tiles and a zero
             // extent still gives tiles a size.
-            upperBound.X -= 1; upperBound.Z -= 1;
-            lowerBound.X += 1; lowerBound.Z += 1;
+            minBound.X -= 1; minBound.Z -= 1;
+            maxBound.X += 1; maxBound.Z += 1;
 
             // All three sizes are divided by xDim. With X from 10000 to 12400, each tile is about
             // 100 wide and its half width about 50.
-            tileWidth = (lowerBound.X - upperBound.X) / xDim;
-            tileHeight = (lowerBound.Y - upperBound.Y) / xDim;
-            tileLength = (lowerBound.Z - upperBound.Z) / xDim;
+            tileWidth = (maxBound.X - minBound.X) / xDim;
+            tileHeight = (maxBound.Y - minBound.Y) / xDim;
+            tileLength = (maxBound.Z - minBound.Z) / xDim;
 
             float width = tileWidth / 2;
             float length = tileLength / 2;
-            int num = 0;
+            int tileIndex = 0;
 
             // Tile centres sit half a tile inside the bounds. Float stepping can yield more or
             // fewer than xDim*zDim cells, and the index loops below assume exactly that many.
-            for (x = upperBound.X + width; x < lowerBound.X; x += tileWidth)
+            for (x = minBound.X + width; x < maxBound.X; x += tileWidth)
             {
-                for (z = upperBound.Z + length; z < lowerBound.Z; z += tileLength)
+                for (z = minBound.Z + length; z < maxBound.Z; z += tileLength)
                 {
-                    foilageGrid[num] = new FoilageGrid();
-                    foilageGrid[num].render[0] = false;
-                    foilageGrid[num].render[1] = false;
-                    foilageGrid[num].position.X = x;
-                    foilageGrid[num].position.Y = upperBound.Y;
-                    foilageGrid[num].position.Z = z;
+                    foilageGrid[tileIndex] = new FoilageGrid();
+                    foilageGrid[tileIndex].render[0] = false;
+                    foilageGrid[tileIndex].render[1] = false;
+                    foilageGrid[tileIndex].position.X = x;
+                    foilageGrid[tileIndex].position.Y = minBound.Y;
+                    foilageGrid[tileIndex].position.Z = z;
 
 
-                    tmpFoilage[num] = new FoilageData();
-                    tmpFoilage[num].numIndice = 0;
-                    tmpFoilage[num].numVertice = 0;
-                    tmpFoilage[num].position = foilageGrid[num].position;
-                    num++;
+                    tmpFoilage[tileIndex] = new FoilageData();
+                    tmpFoilage[tileIndex].numIndice = 0;
+                    tmpFoilage[tileIndex].numVertice = 0;
+                    tmpFoilage[tileIndex].position = foilageGrid[tileIndex].position;
+                    tileIndex++;
                 }
             }
             
 
-            num = 0;
+            tileIndex = 0;
 
             // First pass only sizes each tile, so the arrays in the second pass can be allocated
             // once.
@@ -265,22 +265,22 @@ namespace Engine
             {
                 for (j = 0; j < zDim; j++)
                 {
-                    parts[num] = new List<int>();
+                    parts[tileIndex] = new List<int>();
 
-                    foilageGrid[num].numIndice = 0;
-                    foilageGrid[num].numVertice = 0;
+                    foilageGrid[tileIndex].numIndice = 0;
+                    foilageGrid[tileIndex].numVertice = 0;
 
                     // First compute the sizes required.
                     for (k = 0; k < tmpModelList.Count; k++)
                     {
                         // The tile is found from the offset to the low bounds, so an instance on a
                         // tile edge joins exactly one tile.
-                        if ((int)((tmpTransformList[k].Translation.X - upperBound.X) / tileWidth) == i
-                            && (int)((tmpTransformList[k].Translation.Z - upperBound.Z) / tileLength) == j)
+                        if ((int)((tmpTransformList[k].Translation.X - minBound.X) / tileWidth) == i
+                            && (int)((tmpTransformList[k].Translation.Z - minBound.Z) / tileLength) == j)
                         {
 
 
-                            parts[num].Add(k);
+                            parts[tileIndex].Add(k);
 
                             for (int l = 0; l < tmpModelList[k].Meshes.Count; l++)
                             {
@@ -290,24 +290,22 @@ namespace Engine
                                 if (tmpModelList[k].Meshes[l].Name.Contains("foilage"))
                                 {
                                     //number of indices in current mesh, as shorts
-                                    foilageGrid[num].numIndice +=
+                                    foilageGrid[tileIndex].numIndice +=
                                         tmpModelList[k].Meshes[l].IndexBuffer.SizeInBytes / sizeof(Int16);
 
                                     // Number of vertices in current mesh.
-                                    foilageGrid[num].numVertice +=
+                                    foilageGrid[tileIndex].numVertice +=
                                         tmpModelList[k].Meshes[l].MeshParts[0].NumVertices;
 
                                 }
                             }
                         }
                     }
-                    num++;
+                    tileIndex++;
                 }
             }
 
-            uint ui = 0;
-
-            num = 0;
+            tileIndex = 0;
             for (i = 0; i < xDim; i++)
             {
                 for (j = 0; j < zDim; j++)
@@ -315,9 +313,9 @@ namespace Engine
 
                     // Tiles with fewer than 2 indices get no buffers; Update and Draw check the
                     // same threshold before using them.
-                    if (foilageGrid[num].numIndice < 2)
+                    if (foilageGrid[tileIndex].numIndice < 2)
                     {
-                        num++;
+                        tileIndex++;
                         continue;
                     }
 
@@ -326,18 +324,18 @@ namespace Engine
                     int vertex = 0;
 
 
-                    indices = new Int16[foilageGrid[num].numIndice];
-                    vertices = new VertexFormatFoilage[foilageGrid[num].numVertice];
+                    indices = new Int16[foilageGrid[tileIndex].numIndice];
+                    vertices = new VertexFormatFoilage[foilageGrid[tileIndex].numVertice];
 
-                    tmpFoilage[num].numIndice = foilageGrid[num].numIndice;
-                    tmpFoilage[num].numVertice = foilageGrid[num].numVertice;
-                    tmpFoilage[num].indices = new Int16[foilageGrid[num].numIndice];
-                    tmpFoilage[num].vertices = new VertexFormatFoilage[foilageGrid[num].numVertice];
+                    tmpFoilage[tileIndex].numIndice = foilageGrid[tileIndex].numIndice;
+                    tmpFoilage[tileIndex].numVertice = foilageGrid[tileIndex].numVertice;
+                    tmpFoilage[tileIndex].indices = new Int16[foilageGrid[tileIndex].numIndice];
+                    tmpFoilage[tileIndex].vertices = new VertexFormatFoilage[foilageGrid[tileIndex].numVertice];
 
                     // Add the verticies to the main buffer.
-                    for (int currPartCount = 0; currPartCount < parts[num].Count; currPartCount++)
+                    for (int currPartCount = 0; currPartCount < parts[tileIndex].Count; currPartCount++)
                     {
-                        int currPartNum = parts[num][currPartCount];
+                        int currPartNum = parts[tileIndex][currPartCount];
 
 
 
@@ -365,7 +363,7 @@ namespace Engine
                                     // Indices are offset by the vertices already written to this
                                     // tile. They are 16-bit, so a tile past 32767 vertices wraps
                                     // and points at wrong vertices.
-                                    tmpFoilage[num].indices[index] = (Int16)(tmpIndices[ind] + vertex);
+                                    tmpFoilage[tileIndex].indices[index] = (Int16)(tmpIndices[ind] + vertex);
                                     indices[index++] = (Int16)(tmpIndices[ind] + vertex);
 
                                 }
@@ -391,9 +389,8 @@ namespace Engine
                                         tmpTransformList[currPartNum];
                                     vertices[vertex].pos = Vector3.Transform(vertices[vertex].pos, w);
 
-                                    tmpFoilage[num].vertices[vertex] = vertices[vertex];
+                                    tmpFoilage[tileIndex].vertices[vertex] = vertices[vertex];
                                     vertex++;
-                                    ui++;
 
 
                                 }
@@ -403,34 +400,34 @@ namespace Engine
                     }
 
                     // Create our shared index buffer.
-                    foilageGrid[num].indiceBuffer = new IndexBuffer(
+                    foilageGrid[tileIndex].indiceBuffer = new IndexBuffer(
                         EngineGame.GetDevice(),
                         indices.Length * sizeof(Int16),
                         BufferUsage.None,
                         IndexElementSize.SixteenBits);
 
                     // Create our shared vertex buffer.
-                    foilageGrid[num].verticeBuff = new VertexBuffer(
+                    foilageGrid[tileIndex].verticeBuff = new VertexBuffer(
                         EngineGame.GetDevice(),
                         vertices.Length * VertexFormatFoilage.SizeInBytes,
                         BufferUsage.None);
 
                     // Set the index buffer data.
-                    foilageGrid[num].indiceBuffer.SetData(indices);
+                    foilageGrid[tileIndex].indiceBuffer.SetData(indices);
 
                     // Set the vertex buffer data.
-                    foilageGrid[num].verticeBuff.SetData(vertices);
+                    foilageGrid[tileIndex].verticeBuff.SetData(vertices);
 
                     // Create the bounding sphere.
-                    math.SphereFromDistantPoints(ref vertices, foilageGrid[num].numVertice, ref foilageGrid[num].boundingSphere);
+                    math.SphereFromDistantPoints(ref vertices, foilageGrid[tileIndex].numVertice, ref foilageGrid[tileIndex].boundingSphere);
 
 
                     // Only the sphere is saved; Loadfoilage uses its centre as the tile position
                     // for distance tests.
-                    tmpFoilage[num].radius = foilageGrid[num].boundingSphere.Radius;
-                    tmpFoilage[num].center = foilageGrid[num].boundingSphere.Center;
+                    tmpFoilage[tileIndex].radius = foilageGrid[tileIndex].boundingSphere.Radius;
+                    tmpFoilage[tileIndex].center = foilageGrid[tileIndex].boundingSphere.Center;
 
-                    num++;
+                    tileIndex++;
                 }
             }
 
@@ -580,29 +577,29 @@ namespace Engine
 
             for (int i = 0; i < EngineGame.MaterialParams.T_PropFoilage.Passes.Count; i++)
             {
-                EffectPass pass2 = EngineGame.MaterialParams.T_PropFoilage.Passes[i];
-                pass2.Begin();
+                EffectPass effectPass = EngineGame.MaterialParams.T_PropFoilage.Passes[i];
+                effectPass.Begin();
 
                 EngineGame.MaterialParams.matWorld.SetValue(tmpWorld);
 
-                int num = 0;
+                int tileIndex = 0;
 
                 for (int x = 0; x < xDim; x++)
                 {
                     for (int z = 0; z < zDim; z++)
                     {
 
-                        if (foilageGrid[num].render[qIndex])
+                        if (foilageGrid[tileIndex].render[qIndex])
                         {
                             EngineGame.MaterialParams.matWorld.SetValue(tmpWorld);
 
                             // Hook up the tile's geometry.
                             EngineGame.GetDevice().Indices =
-                                foilageGrid[num].indiceBuffer;
+                                foilageGrid[tileIndex].indiceBuffer;
                             EngineGame.GetDevice().VertexDeclaration =
                                 vertexDeclaration;
                             EngineGame.GetDevice().Vertices[0].SetSource(
-                                foilageGrid[num].verticeBuff,
+                                foilageGrid[tileIndex].verticeBuff,
                                 0,
                                 VertexFormatFoilage.SizeInBytes);
 
@@ -612,16 +609,16 @@ namespace Engine
                                 PrimitiveType.TriangleList,
                                 0,
                                 0,
-                                foilageGrid[num].numVertice,
+                                foilageGrid[tileIndex].numVertice,
                                 0,
-                                foilageGrid[num].numIndice / 3);
+                                foilageGrid[tileIndex].numIndice / 3);
 
                         }
-                        num++;
+                        tileIndex++;
 
                     }
                 }
-                pass2.End();
+                effectPass.End();
             }
             EngineGame.MaterialEffect.End();
 

@@ -52,11 +52,11 @@ namespace Engine
 
         public int GetPropType()
         {
-            // Every trigger type reports 0x16, one past the last prop model index;
-            // propTransforms[0x16] holds the trigger box transforms.
+            // Every trigger type reports 22, one past the last prop model index;
+            // propTransforms[22] holds the trigger box transforms.
             if (this.ObjType >= WorldObject.ObjectType.TriggerOn && this.ObjType <= WorldObject.ObjectType.TriggerUnlockHealth)
             {
-                return 0x16;
+                return 22;
             }
             return this.propType;
         }
@@ -74,35 +74,35 @@ namespace Engine
             {
                 ModelUtilities utilities = new ModelUtilities();
                 XBoxPropObject.numObjectsList = 0;
-                Texture2D texture = EngineGame.m_Content.Load<Texture2D>(@"textures\decals");
-                Texture2D texture2 = EngineGame.m_Content.Load<Texture2D>(@"textures\decals_norm");
-                EngineGame.MaterialParams.decalsDiffuse.SetValue(texture);
-                EngineGame.MaterialParams.decalsNormal.SetValue(texture2);
-                propTexDiff = new Texture2D[11];
-                propTexNorm = new Texture2D[11];
+                Texture2D decalsDiffuse = EngineGame.m_Content.Load<Texture2D>(@"textures\decals");
+                Texture2D decalsNormal = EngineGame.m_Content.Load<Texture2D>(@"textures\decals_norm");
+                EngineGame.MaterialParams.decalsDiffuse.SetValue(decalsDiffuse);
+                EngineGame.MaterialParams.decalsNormal.SetValue(decalsNormal);
+                propTexDiff = new Texture2D[PropObject.NumPropTextures];
+                propTexNorm = new Texture2D[PropObject.NumPropTextures];
                 this.propType = 0;
                 this.textureIndex1 = 0;
                 this.textureIndex2 = 0;
                 // 22 model slots; the load loop below fills one per type from Barrel up to, but
                 // not including, NumPropObjects (21), and the last stays empty.
-                int num = 0x16;
-                propModelXBox = new OptimizedModel[num];
+                int numModels = 22;
+                propModelXBox = new OptimizedModel[numModels];
                 vertexDeclaration = new VertexDeclaration(EngineGame.GetDevice(), VertexFormatLight.VertexElements);
                 vertexDeclarationShadow = new VertexDeclaration(EngineGame.GetDevice(), VertexFormatShadow.VertexElements);
                 vertexDeclarationShadowCutout = new VertexDeclaration(EngineGame.GetDevice(), VertexFormatShadowCutout.VertexElements);
-                propModel = new Model[num];
-                // One extra slot so the trigger box transforms can sit at index num.
-                propTransforms = new Matrix[num + 1][];
-                for (int j = 0; j < 11; j++)
+                propModel = new Model[numModels];
+                // One extra slot so the trigger box transforms can sit at index numModels.
+                propTransforms = new Matrix[numModels + 1][];
+                for (int j = 0; j < PropObject.NumPropTextures; j++)
                 {
                     propTexDiff[j] = EngineGame.m_LevelAsset.Load<Texture2D>(@"textures\props\" + propTextureNames[j]);
                     propTexNorm[j] = EngineGame.m_LevelAsset.Load<Texture2D>(@"textures\props\" + propTextureNames[j] + "_norm");
                 }
                 int index = 0;
-                WorldObject.ObjectType i = WorldObject.ObjectType.Barrel;
-                while (i < WorldObject.ObjectType.NumPropObjects)
+                WorldObject.ObjectType type = WorldObject.ObjectType.Barrel;
+                while (type < WorldObject.ObjectType.NumPropObjects)
                 {
-                    propModel[index] = EngineGame.m_LevelAsset.Load<Model>(@"models\props\" + WorldObject.ObjectTypeNames[(int) i]);
+                    propModel[index] = EngineGame.m_LevelAsset.Load<Model>(@"models\props\" + WorldObject.ObjectTypeNames[(int) type]);
                     propTransforms[index] = new Matrix[propModel[index].Bones.Count];
                     propModel[index].CopyAbsoluteBoneTransformsTo(propTransforms[index]);
                     foreach (ModelMesh mesh in propModel[index].Meshes)
@@ -116,40 +116,40 @@ namespace Engine
                     // Runs before the render type pass because SetMeshRenderType reads the
                     // texturePass set here to decide between Normal and NonRenderable.
                     this.SetMeshTexturePass(propModel[index]);
-                    foreach (ModelMesh mesh2 in propModel[index].Meshes)
+                    foreach (ModelMesh mesh in propModel[index].Meshes)
                     {
                         // Physics meshes keep a MeshTag but are never drawn; they are only marked
                         // Physics.
-                        if (!PhysicsWorld.IsPhysicsElement(mesh2))
+                        if (!PhysicsWorld.IsPhysicsElement(mesh))
                         {
-                            this.SetMeshRenderType(mesh2);
+                            this.SetMeshRenderType(mesh);
                         }
                         else
                         {
-                            ((MeshTag) mesh2.Tag).renderType = MeshRenderType.Physics;
+                            ((MeshTag) mesh.Tag).renderType = MeshRenderType.Physics;
                         }
                     }
                     // Optimized copy built after the tags are set, since Draw reads render type,
                     // texture pass and LOD flag from each optimized mesh's Tag.
                     propModelXBox[index] = utilities.OptimizeModel(propModel[index], true);
                     index++;
-                    i++;
+                    type++;
                 }
                 triggerModel = EngineGame.m_LevelAsset.Load<Model>(@"editor\box");
-                propTransforms[num] = new Matrix[triggerModel.Bones.Count];
-                triggerModel.CopyAbsoluteBoneTransformsTo(propTransforms[num]);
+                propTransforms[numModels] = new Matrix[triggerModel.Bones.Count];
+                triggerModel.CopyAbsoluteBoneTransformsTo(propTransforms[numModels]);
                 // The trigger box never gets SetMeshTexturePass, so its meshes end up Normal only
                 // if a render type token appears in the mesh name.
-                foreach (ModelMesh mesh3 in triggerModel.Meshes)
+                foreach (ModelMesh mesh in triggerModel.Meshes)
                 {
-                    mesh3.Tag = new MeshTag();
-                    if (!PhysicsWorld.IsPhysicsElement(mesh3))
+                    mesh.Tag = new MeshTag();
+                    if (!PhysicsWorld.IsPhysicsElement(mesh))
                     {
-                        this.SetMeshRenderType(mesh3);
+                        this.SetMeshRenderType(mesh);
                     }
                     else
                     {
-                        ((MeshTag) mesh3.Tag).renderType = MeshRenderType.Physics;
+                        ((MeshTag) mesh.Tag).renderType = MeshRenderType.Physics;
                     }
                 }
                 propInitialized = true;
@@ -178,9 +178,9 @@ namespace Engine
                 this.boundingSphere.Radius = e.bsRadius;
                 this.boundingSphere.Center = e.bsCenter;
                 // The prop has a LOD level if any of its meshes carries the "lod" name token.
-                foreach (ModelMesh mesh4 in propModel[this.propType].Meshes)
+                foreach (ModelMesh mesh in propModel[this.propType].Meshes)
                 {
-                    if ((mesh4.Tag != null) && ((MeshTag) mesh4.Tag).isLOD)
+                    if ((mesh.Tag != null) && ((MeshTag) mesh.Tag).isLOD)
                     {
                         this.hasLOD = true;
                         break;
@@ -216,34 +216,34 @@ namespace Engine
             {
                 // NumUnlockTypes stays when the player already carries the weapon the trigger
                 // offers. It is passed on as is.
-                UnlockTypes numUnlockTypes = UnlockTypes.NumUnlockTypes;
+                UnlockTypes unlockType = UnlockTypes.NumUnlockTypes;
                 if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockM4) && (playerRef.fpsWeapon.secondaryWeapon != (int)WeaponTypes.M4))
                 {
-                    numUnlockTypes = UnlockTypes.M4;
+                    unlockType = UnlockTypes.M4;
                 }
                 else if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockAK47) && (playerRef.fpsWeapon.secondaryWeapon != (int)WeaponTypes.AK47))
                 {
-                    numUnlockTypes = UnlockTypes.AK47;
+                    unlockType = UnlockTypes.AK47;
                 }
                 else if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockMAC10) && (playerRef.fpsWeapon.secondaryWeapon != (int)WeaponTypes.Mac10))
                 {
-                    numUnlockTypes = UnlockTypes.Mac10;
+                    unlockType = UnlockTypes.Mac10;
                 }
                 else if ((e.ObjType == WorldObject.ObjectType.TriggerUnlockShotGun) && (playerRef.fpsWeapon.secondaryWeapon != (int)WeaponTypes.ShotGun))
                 {
-                    numUnlockTypes = UnlockTypes.ShotGun;
+                    unlockType = UnlockTypes.ShotGun;
                 }
                 else if (e.ObjType == WorldObject.ObjectType.TriggerUnlockAmmo)
                 {
-                    numUnlockTypes = UnlockTypes.Ammo;
+                    unlockType = UnlockTypes.Ammo;
                 }
                 else if (e.ObjType == WorldObject.ObjectType.TriggerUnlockHealth)
                 {
-                    numUnlockTypes = UnlockTypes.Health;
+                    unlockType = UnlockTypes.Health;
                 }
-                if (UnloackMachanic.UnlockType(numUnlockTypes, e, WaveMachanic.CurrentWave))
+                if (UnloackMachanic.UnlockType(unlockType, e, WaveMachanic.CurrentWave))
                 {
-                    playerRef.UnlockItem(numUnlockTypes, e.Id);
+                    playerRef.UnlockItem(unlockType, e.Id);
                 }
                 return false;
             }
@@ -342,33 +342,33 @@ namespace Engine
             // skipped.
             if (this.renderProp && (((this.ObjType != WorldObject.ObjectType.GrassPatch) && (this.ObjType != WorldObject.ObjectType.Bush)) && ((this.ObjType >= WorldObject.ObjectType.Barrel) && (this.ObjType < WorldObject.ObjectType.NumPropObjects))))
             {
-                int num;
-                int num2;
+                int passIndex;
+                int pass2Index;
                 if ((pass == RenderPass.Shadow) || (pass == RenderPass.Shadow2))
                 {
                     if (pass == RenderPass.Shadow)
                     {
-                        num = 0;
-                        while (num < EngineGame.MaterialParams.T_ShadowMapProps.Passes.Count)
+                        passIndex = 0;
+                        while (passIndex < EngineGame.MaterialParams.T_ShadowMapProps.Passes.Count)
                         {
-                            tmpPass = EngineGame.MaterialParams.T_ShadowMapProps.Passes[num];
+                            tmpPass = EngineGame.MaterialParams.T_ShadowMapProps.Passes[passIndex];
                             tmpPass.Begin();
-                            this.RenderShadowEffectPasses(num);
+                            this.RenderShadowEffectPasses(passIndex);
                             tmpPass.End();
-                            num++;
+                            passIndex++;
                         }
                         return;
                     }
                     if (pass == RenderPass.Shadow2)
                     {
-                        num2 = 0;
-                        while (num2 < EngineGame.MaterialParams.T_ShadowMapProps2.Passes.Count)
+                        pass2Index = 0;
+                        while (pass2Index < EngineGame.MaterialParams.T_ShadowMapProps2.Passes.Count)
                         {
-                            tmpPass = EngineGame.MaterialParams.T_ShadowMapProps2.Passes[num2];
+                            tmpPass = EngineGame.MaterialParams.T_ShadowMapProps2.Passes[pass2Index];
                             tmpPass.Begin();
-                            this.RenderShadowEffectPasses(num2);
+                            this.RenderShadowEffectPasses(pass2Index);
                             tmpPass.End();
-                            num2++;
+                            pass2Index++;
                         }
                     }
                     return;
@@ -389,36 +389,36 @@ namespace Engine
                     EngineGame.MaterialParams.propDiffuse2.SetValue(propTexDiff[this.textureIndex2]);
                     EngineGame.MaterialParams.propNormal2.SetValue(propTexNorm[this.textureIndex2]);
                 }
-                int num3;
-                int num4;
+                int index;
+                int meshIndex;
                 if (pass == RenderPass.Normal)
                 {
-                    num = 0;
-                    while (num < EngineGame.MaterialParams.T_PropTwoTextures.Passes.Count)
+                    passIndex = 0;
+                    while (passIndex < EngineGame.MaterialParams.T_PropTwoTextures.Passes.Count)
                     {
-                        tmpPass = EngineGame.MaterialParams.T_PropTwoTextures.Passes[num];
+                        tmpPass = EngineGame.MaterialParams.T_PropTwoTextures.Passes[passIndex];
                         tmpPass.Begin();
-                        num3 = 0;
-                        while (num3 < propModelXBox[this.propType].mesh.Count)
+                        index = 0;
+                        while (index < propModelXBox[this.propType].mesh.Count)
                         {
-                            tmpMesh = propModelXBox[this.propType].mesh[num3];
+                            tmpMesh = propModelXBox[this.propType].mesh[index];
                             tmpTag = (MeshTag) tmpMesh.Tag;
-                            bool flag = false;
+                            bool render = false;
                             // Draws either only LOD meshes or only full detail meshes, never both.
                             if ((!this.renderLOD && !tmpTag.isLOD) || (this.renderLOD && tmpTag.isLOD))
                             {
                                 // Technique pass mapping: 0 is Normal with texture 1, 1 is Normal
                                 // with texture 2, 2 is Cutout with texture 1, 3 is Cutout with
                                 // texture 2.
-                                if ((tmpTag.renderType == MeshRenderType.Normal) && (((num == 0) && (tmpTag.texturePass == MeshTexturePass.TexturePass1)) || ((num == 1) && (tmpTag.texturePass == MeshTexturePass.TexturePass2))))
+                                if ((tmpTag.renderType == MeshRenderType.Normal) && (((passIndex == 0) && (tmpTag.texturePass == MeshTexturePass.TexturePass1)) || ((passIndex == 1) && (tmpTag.texturePass == MeshTexturePass.TexturePass2))))
                                 {
-                                    flag = true;
+                                    render = true;
                                 }
-                                else if ((tmpTag.renderType == MeshRenderType.Cutout) && (((num == 2) && (tmpTag.texturePass == MeshTexturePass.TexturePass1)) || ((num == 3) && (tmpTag.texturePass == MeshTexturePass.TexturePass2))))
+                                else if ((tmpTag.renderType == MeshRenderType.Cutout) && (((passIndex == 2) && (tmpTag.texturePass == MeshTexturePass.TexturePass1)) || ((passIndex == 3) && (tmpTag.texturePass == MeshTexturePass.TexturePass2))))
                                 {
-                                    flag = true;
+                                    render = true;
                                 }
-                                if (flag)
+                                if (render)
                                 {
                                     Matrix.Multiply(ref tmpMesh.transform, ref this.transform, out tmpWorldMat);
                                     EngineGame.MaterialParams.matWorld.SetValue(tmpWorldMat);
@@ -431,25 +431,25 @@ namespace Engine
                                     EngineGame.GetDevice().DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, tmpMesh.numVertice, 0, tmpMesh.numIndice / 3);
                                 }
                             }
-                            num3++;
+                            index++;
                         }
                         tmpPass.End();
-                        num++;
+                        passIndex++;
                     }
                 }
                 if (pass == RenderPass.Decal)
                 {
-                    num3 = 0;
-                    while (num3 < EngineGame.MaterialParams.T_DecalsMaterial.Passes.Count)
+                    index = 0;
+                    while (index < EngineGame.MaterialParams.T_DecalsMaterial.Passes.Count)
                     {
-                        tmpPass = EngineGame.MaterialParams.T_DecalsMaterial.Passes[num3];
+                        tmpPass = EngineGame.MaterialParams.T_DecalsMaterial.Passes[index];
                         tmpPass.Begin();
-                        for (num4 = 0; num4 < propModelXBox[this.propType].mesh.Count; num4++)
+                        for (meshIndex = 0; meshIndex < propModelXBox[this.propType].mesh.Count; meshIndex++)
                         {
-                            tmpMesh = propModelXBox[this.propType].mesh[num4];
+                            tmpMesh = propModelXBox[this.propType].mesh[meshIndex];
                             // Decal meshes are drawn only in the technique's first pass; later
                             // passes draw nothing.
-                            if ((num3 == 0) && (((MeshTag) tmpMesh.Tag).renderType == MeshRenderType.Decal))
+                            if ((index == 0) && (((MeshTag) tmpMesh.Tag).renderType == MeshRenderType.Decal))
                             {
                                 Matrix.Multiply(ref tmpMesh.transform, ref this.transform, out tmpWorldMat);
                                 EngineGame.MaterialParams.matWorld.SetValue(tmpWorldMat);
@@ -461,7 +461,7 @@ namespace Engine
                             }
                         }
                         tmpPass.End();
-                        num3++;
+                        index++;
                     }
                 }
             }
@@ -475,20 +475,20 @@ namespace Engine
         {
             for (int i = 0; i < propModelXBox[this.propType].mesh.Count; i++)
             {
-                bool flag = false;
+                bool render = false;
                 tmpMesh = propModelXBox[this.propType].mesh[i];
                 tmpMeshTagShadow = (MeshTag) tmpMesh.Tag;
                 if (tmpMeshTagShadow.isLOD)
                 {
                     if ((curPass == 0) && (tmpMeshTagShadow.renderType == MeshRenderType.Normal))
                     {
-                        flag = true;
+                        render = true;
                         EngineGame.GetDevice().RenderState.CullMode = CullMode.CullClockwiseFace;
                         EngineGame.GetDevice().VertexDeclaration = vertexDeclarationShadow;
                     }
                     else if (((curPass == 1) && (tmpMeshTagShadow.renderType == MeshRenderType.Cutout)) && (tmpMeshTagShadow.texturePass == MeshTexturePass.TexturePass1))
                     {
-                        flag = true;
+                        render = true;
                         // Cutout shadows render both faces and bind the diffuse texture, since the
                         // alpha cutout needs the texture's alpha; the normal map is bound with it,
                         // as the colour pass skips both once the index is marked.
@@ -503,7 +503,7 @@ namespace Engine
                     }
                     else if (((curPass == 2) && (tmpMeshTagShadow.renderType == MeshRenderType.Cutout)) && (tmpMeshTagShadow.texturePass == MeshTexturePass.TexturePass2))
                     {
-                        flag = true;
+                        render = true;
                         EngineGame.GetDevice().RenderState.CullMode = CullMode.None;
                         EngineGame.GetDevice().VertexDeclaration = vertexDeclarationShadowCutout;
                         if (currentTextureIndex2 != this.textureIndex2)
@@ -513,7 +513,7 @@ namespace Engine
                             EngineGame.MaterialParams.propNormal2.SetValue(propTexNorm[this.textureIndex2]);
                         }
                     }
-                    if (flag)
+                    if (render)
                     {
                         Matrix.Multiply(ref tmpMesh.transform, ref this.transform, out tmpShadowMat);
                         EngineGame.MaterialParams.matWorld.SetValue(tmpShadowMat);
@@ -546,37 +546,37 @@ namespace Engine
         /// </summary>
         public void SetMeshTexturePass(Model md)
         {
-            string str = "";
-            string str2 = "";
+            string textureName1 = "";
+            string textureName2 = "";
             foreach (ModelMesh mesh in md.Meshes)
             {
                 if (mesh.Tag != null)
                 {
-                    int num;
-                    for (num = 0; num < 11; num++)
+                    int i;
+                    for (i = 0; i < PropObject.NumPropTextures; i++)
                     {
-                        if (mesh.Name.Contains(propTextureNames[num]))
+                        if (mesh.Name.Contains(propTextureNames[i]))
                         {
-                            if (str == "")
+                            if (textureName1 == "")
                             {
-                                this.textureIndex1 = num;
-                                str = propTextureNames[num];
+                                this.textureIndex1 = i;
+                                textureName1 = propTextureNames[i];
                                 ((MeshTag) mesh.Tag).texturePass = MeshTexturePass.TexturePass1;
                                 break;
                             }
-                            if (mesh.Name.Contains(str))
+                            if (mesh.Name.Contains(textureName1))
                             {
                                 ((MeshTag) mesh.Tag).texturePass = MeshTexturePass.TexturePass1;
                                 break;
                             }
-                            if (str2 == "")
+                            if (textureName2 == "")
                             {
-                                this.textureIndex2 = num;
-                                str2 = propTextureNames[num];
+                                this.textureIndex2 = i;
+                                textureName2 = propTextureNames[i];
                                 ((MeshTag) mesh.Tag).texturePass = MeshTexturePass.TexturePass2;
                                 break;
                             }
-                            if (mesh.Name.Contains(str2))
+                            if (mesh.Name.Contains(textureName2))
                             {
                                 ((MeshTag) mesh.Tag).texturePass = MeshTexturePass.TexturePass2;
                                 break;
@@ -602,18 +602,18 @@ namespace Engine
             {
                 ((MeshTag) m.Tag).renderType = MeshRenderType.Normal;
             }
-            MeshRenderType normal = MeshRenderType.NonRenderable;
+            MeshRenderType renderType = MeshRenderType.NonRenderable;
             // Casting renderTypes indices to MeshRenderType means the enum order must match the
             // array order. The first token found wins, so "physics" is tested before the shorter
             // "phys".
-            while ((int) normal < renderTypes.Length)
+            while ((int) renderType < renderTypes.Length)
             {
-                if (m.Name.Contains(renderTypes[(int) normal]))
+                if (m.Name.Contains(renderTypes[(int) renderType]))
                 {
-                    ((MeshTag) m.Tag).renderType = normal;
+                    ((MeshTag) m.Tag).renderType = renderType;
                     break;
                 }
-                normal++;
+                renderType++;
             }
             if (m.Name.Contains("_bb_"))
             {
