@@ -274,7 +274,7 @@ namespace Engine
 			if (boxDist < minBoxDist)
 			{
 				minBoxDist = boxDist;
-				normal = (float)Math.Sign(point.X) * Vector3.UnitX;
+				normal = Math.Sign(point.X) * Vector3.UnitX;
 			}
 
 			// closest to vertical
@@ -282,7 +282,7 @@ namespace Engine
 			if (boxDist < minBoxDist)
 			{
 				minBoxDist = boxDist;
-				normal = (float)Math.Sign(point.Y) * Vector3.UnitY;
+				normal = Math.Sign(point.Y) * Vector3.UnitY;
 			}
 
 			// closest to side
@@ -290,7 +290,7 @@ namespace Engine
 			if (boxDist < minBoxDist)
 			{
 				minBoxDist = boxDist;
-				normal = (float)Math.Sign(point.Z) * Vector3.UnitZ;
+				normal = Math.Sign(point.Z) * Vector3.UnitZ;
 			}
 			return normal;
 		}

@@ -70,31 +70,31 @@ namespace Engine
             // where fx + fz equals 1.
             if (fx + fz >= 1.0f)
             {
-                p0.X = (float)(x * HM_SCALE + HM_SCALE);
+                p0.X = x * HM_SCALE + HM_SCALE;
                 p0.Y = m_Heightmap[x + 1, y];
-                p0.Z = (float)(y * HM_SCALE);
+                p0.Z = y * HM_SCALE;
 
-                p1.X = (float)(x * HM_SCALE);
+                p1.X = x * HM_SCALE;
                 p1.Y = m_Heightmap[x, y + 1];
-                p1.Z = (float)(y * HM_SCALE + HM_SCALE);
+                p1.Z = y * HM_SCALE + HM_SCALE;
 
-                p2.X = (float)(x * HM_SCALE + HM_SCALE);
+                p2.X = x * HM_SCALE + HM_SCALE;
                 p2.Y = m_Heightmap[x + 1, y+1];
-                p2.Z = (float)(y * HM_SCALE + HM_SCALE);
+                p2.Z = y * HM_SCALE + HM_SCALE;
             }
             else
             {
-                p0.X = (float)(x * HM_SCALE);
+                p0.X = x * HM_SCALE;
                 p0.Y = m_Heightmap[x, y];
-                p0.Z = (float)(y * HM_SCALE);
+                p0.Z = y * HM_SCALE;
 
-                p1.X = (float)(x * HM_SCALE);
+                p1.X = x * HM_SCALE;
                 p1.Y = m_Heightmap[x, y + 1];
-                p1.Z = (float)(y * HM_SCALE + HM_SCALE);
+                p1.Z = y * HM_SCALE + HM_SCALE;
 
-                p2.X = (float)(x * HM_SCALE + HM_SCALE);
+                p2.X = x * HM_SCALE + HM_SCALE;
                 p2.Y = m_Heightmap[x + 1, y];
-                p2.Z = (float)(y * HM_SCALE);
+                p2.Z = y * HM_SCALE;
             }
 
             Vector3 edge0 = p1 - p0;
@@ -145,17 +145,17 @@ namespace Engine
                 Vector3 p1 = Vector3.Zero;
                 Vector3 p2 = Vector3.Zero;
 
-                p0.X = (float)(x * HM_SCALE);
+                p0.X = x * HM_SCALE;
                 p0.Y = m_Heightmap[x, y];
-                p0.Z = (float)(y * HM_SCALE);
+                p0.Z = y * HM_SCALE;
 
-                p1.X = (float)((x+1) * HM_SCALE);
+                p1.X = (x+1) * HM_SCALE;
                 p1.Y = m_Heightmap[x+1, y];
-                p1.Z = (float)(y * HM_SCALE);
+                p1.Z = y * HM_SCALE;
 
-                p2.X = (float)(x * HM_SCALE);
+                p2.X = x * HM_SCALE;
                 p2.Y = m_Heightmap[x, y + 1];
-                p2.Z = (float)((y + 1) * HM_SCALE);
+                p2.Z = (y + 1) * HM_SCALE;
 
                 float lineParam = 0.0f;
 
@@ -167,9 +167,9 @@ namespace Engine
                     return lineParam;
                 }
 
-                p0.X = (float)((x + 1) * HM_SCALE);
+                p0.X = (x + 1) * HM_SCALE;
                 p0.Y = m_Heightmap[x + 1, y + 1];
-                p0.Z = (float)((y + 1) * HM_SCALE);
+                p0.Z = (y + 1) * HM_SCALE;
 
                 if (math.IntersectRayTriangle(ref ray.Position, ref ray.Direction, ref p2, ref p1, ref p0, ref lineParam))
                 {
@@ -210,8 +210,8 @@ namespace Engine
             {
                 for (int j2 = 0; j2 < HM_AABB_SIZE_Z; j2++)
                 {
-                    min.X = (float)(i2 * HM_AABB_SCALE * HM_SCALE);
-                    min.Z = (float)(j2 * HM_AABB_SCALE * HM_SCALE);
+                    min.X = i2 * HM_AABB_SCALE * HM_SCALE;
+                    min.Z = j2 * HM_AABB_SCALE * HM_SCALE;
 
                     max.X = min.X + HM_AABB_SCALE * HM_SCALE;
                     max.Z = min.Z + HM_AABB_SCALE * HM_SCALE;
