@@ -571,9 +571,6 @@ namespace Engine
                             {
                                 tmpPhyObj = PhysicsWorldXBox.physGrid[objGrid].props[objI];
 
-                                Vector3 boundSphereDist = (tmpPhyObj.boundingSphere.Center - tmpNewPos);
-                                float tmpDis = boundSphereDist.LengthSquared();
-
                                 {
                                     numCollisionTest++;
 
@@ -754,9 +751,6 @@ namespace Engine
                             for (int objI = 0; objI < PhysicsWorldXBox.physGrid[objGrid].props.Count; objI++)
                             {
                                 tmpPhyObj = PhysicsWorldXBox.physGrid[objGrid].props[objI];
-
-                                Vector3 boundSphereDist = (tmpPhyObj.boundingSphere.Center - tmpNewPos);
-                                float tmpDis = boundSphereDist.LengthSquared();
                             
                                 {
                                     numCollisionTest++;
