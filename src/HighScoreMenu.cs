@@ -345,7 +345,7 @@ namespace Engine
                 // Guards against a zero place value so the loop always keeps multiplying by at
                 // least 1.
                 placeValue = placeValue == 0 ? 1 : placeValue;
-                result += ((int)chars[i] - 48)*placeValue;
+                result += (chars[i] - 48)*placeValue;
                 placeValue /= 10;
             }
             return result;
