@@ -299,7 +299,7 @@ namespace Engine
                                     float disVal = 1.0f - (botDis * 0.25f) / (80.0f * 80.0f);
                                     // Base damage 8 rises by 1 every 16 waves; at wave 32 and
                                     // point-blank range that is 10.
-                                    playerRef.health -= (int)((disVal * (8.0f + ((float)(WaveMachanic.CurrentWave) / 16.0f))));
+                                    playerRef.health -= (int)((disVal * (8.0f + (WaveMachanic.CurrentWave / 16.0f))));
                                     playerRef.healthMeter += disVal * 0.25f;
                                     if (playerRef.healthMeter > 1.0f)
                                     {
@@ -398,7 +398,7 @@ namespace Engine
 
                         if (count > 0)
                         {
-                            tmpAlign = tmpAlign / (float)count;
+                            tmpAlign = tmpAlign / count;
                             tmpAvoid += tmpAlign;
                         }
 
@@ -407,7 +407,7 @@ namespace Engine
                         tmpAvoid.Normalize();
                         // Lerps with a factor of 0.0075 per millisecond, so a 16 ms frame turns
                         // about 12 percent toward the new heading.
-                        tmpAvoid = math.Vec3Lerp(curBot.Direction, tmpAvoid, (float)gameTime.ElapsedGameTime.Milliseconds * 0.0075f);
+                        tmpAvoid = math.Vec3Lerp(curBot.Direction, tmpAvoid, gameTime.ElapsedGameTime.Milliseconds * 0.0075f);
                         tmpAvoid.Normalize();
 
                         curBot.Direction = tmpAvoid;

@@ -30,10 +30,10 @@ namespace Engine
 		/// Values are distinct so one byte holds both terrain and search state per node; anything
 		/// other than zero is walkable terrain.
 		/// </summary>
-		const byte FLG_CLEAR = (byte)0;		// Cannot traverse
-		const byte FLG_WALKABLE = (byte)1;	// Free to traverse
-		const byte FLG_OPEN = (byte)3;		// On the open list
-		const byte FLG_CLOSED = (byte)5;	// Already traversed - no need to process again
+		const byte FLG_CLEAR = 0;		// Cannot traverse
+		const byte FLG_WALKABLE = 1;	// Free to traverse
+		const byte FLG_OPEN = 3;		// On the open list
+		const byte FLG_CLOSED = 5;	// Already traversed - no need to process again
 
 		/// <summary>
 		/// The world covered is 256 nodes of 128 units, 32768 units per axis.

@@ -304,10 +304,10 @@ namespace Engine
                 Viewport viewport = EngineGame.GetGame().GraphicsDevice.Viewport;
                 Vector2 size = new Vector2(viewport.Width / 2, viewport.Height / 2);
 
-                Color txtColour = new Color((byte)255, (byte)255, (byte)255, (byte)255);
-                txtColour.R = (byte)240;
-                txtColour.G = (byte)240;
-                txtColour.B = (byte)240;
+                Color txtColour = new Color(255, 255, 255, 255);
+                txtColour.R = 240;
+                txtColour.G = 240;
+                txtColour.B = 240;
 
                 Menu.spriteBatch.Begin();
                 if(EngineGame.m_Players[(int)EngineGame.controllingPlayer].numOfLives <= 0)

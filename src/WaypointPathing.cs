@@ -125,8 +125,8 @@ namespace Engine
             maxDim += new Vector3(500.0f, 500.0f, 500.0f);
 
             // Example: X spanning -500..1500 after padding gives xGridSize = 2000 / 8 = 250.
-            xGridSize = (maxDim.X - minDim.X) / (float)dimXGrid;
-            zGridSize = (maxDim.Z - minDim.Z) / (float)dimZGrid;
+            xGridSize = (maxDim.X - minDim.X) / dimXGrid;
+            zGridSize = (maxDim.Z - minDim.Z) / dimZGrid;
 
             int curGrid = 0;
             // Exactly 64 cells are built, counted rather than stepped in floats, whose rounding

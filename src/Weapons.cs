@@ -804,13 +804,13 @@ namespace Engine
                     draw = true;
                     // Integer division gives the tens digit: 90 reserve rounds gives 9 here and 0
                     // for the units mesh.
-                    float tmp = (int)((float)totalAmmo / 10.0f);
+                    float tmp = (int)(totalAmmo / 10.0f);
                     EngineGame.m_EffectParams.weaponBulletUVOffset.SetValue(tmp*hudUV);
                 }
                 else if (meshNum == 1 && mesh.Name == "counter3")
                 {
                     draw = true;
-                    float tmp = (float)(totalAmmo % 10);
+                    float tmp = totalAmmo % 10;
                     EngineGame.m_EffectParams.weaponBulletUVOffset.SetValue(tmp*hudUV);
                 }
                 if (draw)
